@@ -1,0 +1,91 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using System.Windows.Navigation;
+using NExtensions;
+using NExtensions.Animation;
+using NExtensions.InversionOfControl;
+using NExtensions.ViewModel;
+using MelnoDex.Core.Services;
+using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
+using MelnoDex.Core.Messaging;
+using MelnoDex.Utils;
+using MelnoDex.Views.Player;
+using GalaSoft.MvvmLight.Messaging;
+
+namespace MelnoDex.Views
+{
+    public partial class MainView
+    {
+        public MainView()
+        {
+            InitializeComponent();
+            
+            if (!DeeplinkHandler.IsSkipeHomeView)
+            {
+                frame.Source = new Uri("/Home/HomeView", UriKind.Relative);
+            }
+
+            Application.Current.RootVisual.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler(this.OnMouseLeftButtonDown), handledEventsToo: false);
+            Application.Current.RootVisual.AddHandler(KeyDownEvent, new KeyEventHandler(this.OnKeyDown), handledEventsToo: false);
+            Application.Current.Host.Content.FullScreenChanged += new EventHandler(Content_FullScreenChanged);
+        }
+
+        private bool isInitialized;
+        private void OnFrameNavigated(object sender, NavigationEventArgs e)
+        {
+            var frame = sender as NavigationService;
+            if (frame != null && !isInitialized)
+            {
+                IoC.Register(typeof(NavigationService), frame);
+                isInitialized=true;
+            }
+
+            SettingsButton.Visibility = e.Content is PlayerView ? Visibility.Collapsed : Visibility.Visible;
+            var l = Visibility.Collapsed;
+            if (e.Content is PlayerView)
+            {
+                l = Visibility.Collapsed;
+                VisualStateManager.GoToState(this, PlayerContentState.Name, true);
+            }
+            else
+            {
+                l = Application.Current.Host.Content.IsFullScreen ? Visibility.Visible : Visibility.Collapsed;
+                VisualStateManager.GoToState(this, DefaultContentState.Name, true);
+            }
+            this.FullScreenMessage.Visibility = l;
+        }
+
+        private void Content_FullScreenChanged(object sender, EventArgs e)
+        {
+            if (Application.Current.Host.Content.IsFullScreen && !(frame.Content is PlayerView))
+            {
+                FullScreenMessage.Visibility = System.Windows.Visibility.Visible;
+            }
+            else
+            {
+                FullScreenMessage.Visibility = System.Windows.Visibility.Collapsed;
+            }
+        }
+
+        private void OnKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Escape && Application.Current.Host.Content.IsFullScreen)
+            {
+                Application.Current.Host.Content.IsFullScreen = false;
+                e.Handled = true;
+            }
+        }
+
+        private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (frame.Content is PlayerView)
+                return;
+
+            if (e.ClickCount == 2)
+                Application.Current.Host.Content.IsFullScreen = !Application.Current.Host.Content.IsFullScreen;
+        }
+    }
+}
