@@ -145,7 +145,7 @@ namespace NExtensions.FolderBrowser
                 currentWindow.Width = 350;
                 currentWindow.Content = this;
                 currentWindow.Show();
-                currentWindow.Closing += new EventHandler<ClosingEventArgs>(parentClosed);
+                currentWindow.Closing += parentClosed;
             }
             else
             {
@@ -191,7 +191,7 @@ namespace NExtensions.FolderBrowser
 
             if (currentWindow != null)
             {
-                currentWindow.Closing -= new EventHandler<ClosingEventArgs>(parentClosed);
+                currentWindow.Closing -= parentClosed;
                 currentWindow.Content = null;
                 currentWindow = null;
             }

@@ -1,0 +1,8 @@
+namespace NExtensions.Data
+{
+    public enum VisibilityCondition
+    {
+        IfTrue,
+        IfFalse
+    }
+}
