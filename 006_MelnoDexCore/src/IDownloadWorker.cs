@@ -71,17 +71,18 @@ namespace MelnoDex.Core
     }
 
     /// <summary>
-    /// None is the default value, so an uninitialized state reads as None, not NotStarted.
+    /// Undefined is the default value, so an uninitialized state reads as Undefined, not NotStarted.
     /// </summary>
     public enum DownloadState
     {
-        None,
+        Undefined,
         NotStarted,
         Paused,
-        Transferring,
+        Downloading,
         Completed,
-        FileError,
-        ConnectionError
+        Failed,
+        NoInternet,
+        Waiting
     }
 
     /// <summary>
@@ -90,8 +91,8 @@ namespace MelnoDex.Core
     /// </summary>
     public enum DownloadType
     {
-        File,
-        SmoothStreaming,
-        Movie
+        DownloadInBackground,
+        DownloadSmoothVideo,
+        DownloadFull
     }
 }

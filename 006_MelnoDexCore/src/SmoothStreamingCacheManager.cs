@@ -92,7 +92,7 @@ namespace MelnoDex.Core
         /// Drops only the cache entry; the manager and its event handlers stay alive while anyone
         /// else holds it. Null input is ignored.
         /// </summary>
-        internal static void Unregister(AssetInfo assetInfo)
+        public static void Unregister(AssetInfo assetInfo)
         {
             if (assetInfo == null)
             {

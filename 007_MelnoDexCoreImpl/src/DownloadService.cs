@@ -10,7 +10,6 @@ using NExtensions;
 using NExtensions.Connectivity;
 using NExtensions.InversionOfControl;
 using NExtensions.Messaging;
-using NExtensions.Security.Cryptography;
 
 namespace MelnoDex.Core.Impl
 {

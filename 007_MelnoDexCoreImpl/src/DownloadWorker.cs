@@ -146,7 +146,7 @@ namespace MelnoDex.Core.Impl
 
         public void Cancel()
         {
-            this.State = DownloadState.NotDownloaded;
+            this.State = DownloadState.NotStarted;
             // Checked in Start's catch block, which deletes the partial file only for a cancel.
             this.cancelRequested = true;
             if (this.client != null)
@@ -228,7 +228,7 @@ namespace MelnoDex.Core.Impl
                     var response = responseTask;
                     if (response.Headers[HttpRequestHeader.ContentType] == "text/html")
                     {
-                        this.State = DownloadState.InvalidUri;
+                        this.State = DownloadState.Failed;
                         return;
                     }
                     var lenHeader = response.Headers[HttpRequestHeader.ContentLength];
@@ -257,7 +257,7 @@ namespace MelnoDex.Core.Impl
                 }
                 catch
                 {
-                    this.State = DownloadState.InvalidUri;
+                    this.State = DownloadState.Failed;
                     return;
                 }
             }
@@ -281,7 +281,6 @@ namespace MelnoDex.Core.Impl
 
             try
             {
-                this.client.AllowReadStreamBuffering = false;
                 // Asks only for the remaining bytes, e.g. "bytes=65536-131072" after one chunk.
                 this.client.Headers[HttpRequestHeader.Range] = string.Format(BYTES_RANGE, this.position, this.totalFileSize);
                 this.State = DownloadState.Downloading;
@@ -330,7 +329,7 @@ namespace MelnoDex.Core.Impl
                 }
                 else
                 {
-                    this.State = DownloadState.InvalidUri;
+                    this.State = DownloadState.Failed;
                 }
 
                 return;

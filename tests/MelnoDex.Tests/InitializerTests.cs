@@ -1,4 +1,9 @@
 using System.Reflection;
+using MelnoDex.Core;
+using MelnoDex.Core.Configuration;
+using MelnoDex.Core.Impl.Services;
+using MelnoDex.Core.Services;
+using NExtensions.Connectivity;
 using NExtensions.InversionOfControl;
 using Xunit;
 
@@ -19,19 +24,46 @@ namespace MelnoDex.Tests
     [Singleton]
     public class SingletonService : ISingletonService { }
 
-    [Collection("IoC")]
     public class InitializerTests
     {
         [Fact]
         public void BindsOnlyInterfacesWithOneImplementor()
         {
-            IoC.Clear();
             Initializer.InitializeAssembliesWithoutServices(Assembly.GetExecutingAssembly());
 
             Assert.IsType<SingleImplementor>(IoC.Get<ISingleImplemented>());
             Assert.NotSame(IoC.Get<ISingleImplemented>(), IoC.Get<ISingleImplemented>());
             Assert.False(IoC.IsRegistered<ITwiceImplemented>());
             Assert.Same(IoC.Get<ISingletonService>(), IoC.Get<ISingletonService>());
+        }
+
+        [Fact]
+        public void BindsTheServicesOfTheProgram()
+        {
+            TestApp.Start();
+
+            Assert.IsType<MelnoDexService>(IoC.Get<IMelnoDexService>());
+            Assert.IsType<VideoRepositoryService>(IoC.Get<IVideoRepositoryService>());
+            Assert.IsType<LicensesManager>(IoC.Get<ILicensesManager>());
+            Assert.IsType<SharedDownloadListManager>(IoC.Get<ISharedDownloadListManager>());
+            Assert.Same(IoC.Get<IUserInfoManager>(), IoC.Get<IUserInfoManager>());
+            Assert.Same(IoC.Get<ISettingsManager>(), IoC.Get<ISettingsManager>());
+            Assert.Same(IoC.Get<IDownloadService>(), IoC.Get<IDownloadService>());
+            Assert.Same(IoC.Get<IRecordedVideosManager>(), IoC.Get<IRecordedVideosManager>());
+            Assert.Same(IoC.Get<INetworkConnectivity>(), IoC.Get<INetworkConnectivity>());
+            Assert.Same(IoC.Get<IMelnoDexConfiguration>(), IoC.Get<IMelnoDexConfiguration>());
+        }
+
+        [Fact]
+        public void ReadsTheShippedConfiguration()
+        {
+            TestApp.Start();
+
+            var configuration = IoC.Get<IMelnoDexConfiguration>();
+            Assert.Equal("localhost", configuration.MelnoDexServiceHost);
+            Assert.Equal(8443, configuration.HeartBeatServicePortNumber);
+            Assert.Equal(16, System.Text.Encoding.UTF8.GetByteCount(configuration.HeartBeatKey));
+            Assert.Equal(16, System.Text.Encoding.UTF8.GetByteCount(configuration.HeartBeatIV));
         }
     }
 }

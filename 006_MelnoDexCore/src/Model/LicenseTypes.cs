@@ -11,16 +11,16 @@ namespace MelnoDex.Core.Model
         None,
         [XmlEnum(Name = "1")]
         [EnumMember]
-        Rented,
+        Vod,
         /// <summary>
-        /// Subscribed is written as "SVOD" by the data contract serialiser but as "2" by
+        /// Svod is written as "SVOD" by the data contract serialiser but as "2" by
         /// XmlSerializer, so the two formats never agree on this member.
         /// </summary>
         [XmlEnum(Name = "2")]
         [EnumMember(Value = "SVOD")]
-        Subscribed,
+        Svod,
         [XmlEnum(Name = "3")]
         [EnumMember]
-        Purchased
+        Def
     }
 }

@@ -9,8 +9,6 @@ using Microsoft.Runtime.CompilerServices;
 using Microsoft.Threading.Tasks;
 using NExtensions.InversionOfControl;
 using System.Windows;
-using MelnoDex.Core.Impl.Services.Tracer;
-using MelnoDex.Core.Utils.Logger;
 
 namespace MelnoDex.Core.Impl.Services
 {

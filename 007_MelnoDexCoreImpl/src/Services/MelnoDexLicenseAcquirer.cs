@@ -95,7 +95,7 @@ namespace MelnoDex.Core.Impl.Services
 			{
 				using (var reader = new StreamReader(licenseChallenge))
 				{
-					LicenseResponse = await IoC.Get<IMelnoDexService>().GetLicense(clientId, contentId, reader.ReadToEnd(), DrmType.PlayReady, deviceDetails, isStreaming);
+					LicenseResponse = await IoC.Get<IMelnoDexService>().GetLicense(clientId, contentId, reader.ReadToEnd(), DrmType.PLAYREADY, deviceDetails, isStreaming);
 
 					if (LicenseResponse != null)
 					{

@@ -594,7 +594,7 @@ namespace MelnoDex.Core.Impl.Services
         {
             try
             {
-                Version version = new AssemblyName(Application.Current.GetType().Assembly.FullName).Version;
+                System.Version version = new AssemblyName(Application.Current.GetType().Assembly.FullName).Version;
                 if (version == null)
                 {
                     return "unknown";

@@ -344,7 +344,7 @@ namespace MelnoDex.Core.Impl.Services
             if (Enum.TryParse((string)root.Element("VideoType"), true, out videoType))
                 initParams.VideoType = videoType;
 
-            if (initParams.VideoType == VideoType.Bonus)
+            if (initParams.VideoType == VideoType.BonusType)
                 initParams.BonusUrl = (string)root.Element("BonusUrl");
 
             var user = root.Element("User");
@@ -402,7 +402,7 @@ namespace MelnoDex.Core.Impl.Services
             int evnelinPrograIdValue;
             if (!string.IsNullOrEmpty(evnelinProgramId) && int.TryParse(evnelinProgramId, out evnelinPrograIdValue))
             {
-                licenseResponse.EvnelinProgramId = evnelinPrograIdValue;
+                licenseResponse.AtawadProgramId = evnelinPrograIdValue;
             }
 
             licenseResponse.License = (string)document.Root.Element("str_licence");

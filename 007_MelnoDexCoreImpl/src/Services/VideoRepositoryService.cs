@@ -155,7 +155,7 @@ namespace MelnoDex.Core.Impl.Services
 				if (File.Exists(thumbnailName))
 					continue;
 
-				this.DownloadService.AddDownload(video.Id, video.SmallPosterUrl, thumbnailName);
+				this.DownloadService.AddDownload(video.Id, video.SmallPosterUrl, thumbnailName, DownloadType.DownloadInBackground);
 			}
 
 			var mainDataFile = Path.Combine(favoritesPath, "favoris.data");

@@ -70,7 +70,7 @@ namespace MelnoDex.Core
             // later.
             if (!IoC.Get<INetworkConnectivity>().HasInternetAccess)
             {
-                State = DownloadState.NoInternetConnection;
+                State = DownloadState.NoInternet;
                 return;
             }
 
@@ -162,7 +162,7 @@ namespace MelnoDex.Core
             // The current state is saved so ResumeOldState can restore it when the connection
             // comes back.
             this.oldState = this.State;
-            State = DownloadState.NoInternetConnection;
+            State = DownloadState.NoInternet;
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace MelnoDex.Core
             else
                 State = oldState;
 
-            if (oldState == DownloadState.Started)
+            if (oldState == DownloadState.Downloading)
                 Start();
         }
 
@@ -225,10 +225,10 @@ namespace MelnoDex.Core
             // With no connection the intent to start is kept in oldState, so ResumeOldState can
             // start the download once the connection returns.
             if(!IoC.Get<INetworkConnectivity>().HasInternetAccess)
-                this.oldState = DownloadState.Started;
+                this.oldState = DownloadState.Downloading;
             else
             {
-                State = DownloadState.Started;
+                State = DownloadState.Downloading;
                 if (DownloadManager == null)
                 {
                     var t = await SmoothStreamingCacheManager.GetAssetManagerAsync(this.assetInfo);
@@ -267,7 +267,7 @@ namespace MelnoDex.Core
                             ProgressValue = (int)DownloadManager.AssetLog.TotalProgress;
                             // A Start issued while initialisation was running keeps its Started
                             // state; every other state becomes Waiting.
-                            if (this.State != DownloadState.Started)
+                            if (this.State != DownloadState.Downloading)
                                 State = DownloadState.Waiting;
                             isInitialized = true;
                         });
