@@ -33,7 +33,7 @@ namespace MelnoDex
    {
       Startup += OnApplicationStartup;
       Exit += OnApplicationExit;
-      UnhandledException += OnApplicationUnhandledException;
+      this.UnhandledException += OnApplicationUnhandledException;
 
       InitializeComponent();
 #pragma warning disable 4014
@@ -51,7 +51,7 @@ namespace MelnoDex
       public async Task<bool> CheckUpdateAndDownload()
       {
          var tcs = new TaskCompletionSource<bool>();
-         if (!IsRunningOutOfBrowser)
+         if (!this.IsRunningOutOfBrowser)
          {
             tcs.TrySetResult(false);
          }
@@ -146,12 +146,12 @@ namespace MelnoDex
       private void OnApplicationStartup(object sender, StartupEventArgs e)
       {
          var shell = new Shell(true);
-         RootVisual = shell;
+         this.RootVisual = shell;
 
 
          // rechercher d'autre instance ouverte de l'application
          // Note: pas possible sur mac
-         if (IsRunningOutOfBrowser && Environment.OSVersion.Platform != PlatformID.MacOSX)
+         if (this.IsRunningOutOfBrowser && Environment.OSVersion.Platform != PlatformID.MacOSX)
             try
             {
                new LocalMessageReceiver("MelnoDexV2SingleInstance").Listen();
@@ -185,12 +185,12 @@ namespace MelnoDex
          Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/MelnoDex.Common;component/Styles/CommonStyles.xaml", UriKind.Relative) });
          Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/MelnoDex;component/Common/StandardStyles.xaml", UriKind.Relative) });
 
-         if (!HasElevatedPermissions)
+         if (!this.HasElevatedPermissions)
          {
             MessageBox.Show(MelnoDex.Resources.Resources.Instance.Application_Permission_Message);
          }
          shell.Content = new MainView();
-         shell.HideSplashscreenSB.Begin();
+         ((System.Windows.Media.Animation.Storyboard)shell.Resources["HideSplashscreenSB"]).Begin();
       }
 
       private void OnApplicationUnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)

@@ -392,7 +392,7 @@ namespace MelnoDex.Utils
                 LaunchMovieDetail(video);
                 return;
             }
-            NavigateToPlayerView(video.OneMinuteBeforeUrl, new PlayerParameters(video, true, VideoType.PREVIEW));
+            NavigateToPlayerView(video.OneMinuteBeforeUrl, new PlayerParameters(video, true, VideoType.OneMinuteBeforeType));
         }
 
         private static void LaunchTrailer(VideoItem video)
@@ -402,7 +402,7 @@ namespace MelnoDex.Utils
                 LaunchMovieDetail(video);
                 return;
             }
-            NavigateToPlayerView(video.TrailerUrl, new PlayerParameters(video, true, VideoType.TRAILER));
+            NavigateToPlayerView(video.TrailerUrl, new PlayerParameters(video, true, VideoType.TrailerType));
         }
 
         private static void LaunchTwoMinutesAfter(VideoItem video)
@@ -412,7 +412,7 @@ namespace MelnoDex.Utils
                 LaunchMovieDetail(video);
                 return;
             }
-            NavigateToPlayerView(video.TwoMinutesAfterUrl, new PlayerParameters(video, true, VideoType.REPLAY));
+            NavigateToPlayerView(video.TwoMinutesAfterUrl, new PlayerParameters(video, true, VideoType.TwoMinutesAfterType));
         }
 
         private static void NavigateToPlayerView(Uri uri, PlayerParameters playerParameters)
@@ -428,7 +428,7 @@ namespace MelnoDex.Utils
             IoC.Get<NavigationService>().Navigate(navigateUri, playerParameters);
         }
 
-        private static void PlayMovie(VideoItem video)
+        internal static void PlayMovie(VideoItem video)
         {
             // The play message is always sent, even when neither branch below navigates, for
             // example when the video is not ready and has no streaming URI.

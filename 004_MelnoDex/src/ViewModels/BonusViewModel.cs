@@ -4,15 +4,10 @@ using GalaSoft.MvvmLight;
 using MelnoDex.Core.Model;
 using MelnoDex.Core.Services;
 using MelnoDex.Core.Resources;
-using MelnoDex.Core.Exceptions;
 using System.Windows.Navigation;
-using MelnoDex.Utils.Navigation;
 using Microsoft.SilverlightMediaFramework.Core;
 using GalaSoft.MvvmLight.Command;
 using MelnoDex.Core.Player.Model;
-using MelnoDex.Core.Metrics;
-using MelnoDex.Core.Services.Media;
-using MelnoDex.Core.Services.Download;
 using NExtensions.Input;
 using NExtensions.InversionOfControl;
 using NExtensions.Navigation;
@@ -40,7 +35,7 @@ namespace MelnoDex.ViewModels
 			{
 				Uri uri = bonus.Uri;
 				// The clip URI goes both into the query string and into the player parameters.
-				IoC.Get<NExtensions.Navigation.NavigationService>().Navigate(new Uri(string.Format("/Player/PlayerView?contentUri={0}", uri), UriKind.Relative), new PlayerParameters(this.Video, true, VideoType.Bonus, uri), null, null);
+				IoC.Get<NExtensions.Navigation.NavigationService>().Navigate(new Uri(string.Format("/Player/PlayerView?contentUri={0}", uri), UriKind.Relative), new PlayerParameters(this.Video, true, VideoType.BonusType, uri), null, null);
 			}
 		}
 	}

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using NExtensions;
-using NExtensions.Animation;
 using NExtensions.InversionOfControl;
 using NExtensions.ViewModel;
 using MelnoDex.Core.Services;
@@ -22,10 +21,12 @@ namespace MelnoDex.Views
         public MainView()
         {
             InitializeComponent();
-            
+            // The view models' navigation service, over the frame's, mapping /{path} to /Views/{path}.xaml
+            IoC.Register(new NExtensions.Navigation.NavigationService(frame.NavigationService) { UriMapper = uri => new Uri("/Views" + uri.OriginalString.Split('?')[0] + ".xaml", UriKind.Relative) });
+
             if (!DeeplinkHandler.IsSkipeHomeView)
             {
-                frame.Source = new Uri("/Home/HomeView", UriKind.Relative);
+                IoC.Get<NExtensions.Navigation.NavigationService>().Navigate("/Home/HomeView");
             }
 
             Application.Current.RootVisual.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler(this.OnMouseLeftButtonDown), handledEventsToo: false);
@@ -33,16 +34,8 @@ namespace MelnoDex.Views
             Application.Current.Host.Content.FullScreenChanged += new EventHandler(Content_FullScreenChanged);
         }
 
-        private bool isInitialized;
         private void OnFrameNavigated(object sender, NavigationEventArgs e)
         {
-            var frame = sender as NavigationService;
-            if (frame != null && !isInitialized)
-            {
-                IoC.Register(typeof(NavigationService), frame);
-                isInitialized=true;
-            }
-
             SettingsButton.Visibility = e.Content is PlayerView ? Visibility.Collapsed : Visibility.Visible;
             var l = Visibility.Collapsed;
             if (e.Content is PlayerView)

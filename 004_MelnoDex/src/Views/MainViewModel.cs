@@ -274,7 +274,7 @@ namespace MelnoDex.Views
             }
         }
 
-        async void OnMainWindowClosing(object sender, ClosingEventArgs e)
+        async void OnMainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (!isCloseConfirmed)
             {

@@ -51,6 +51,10 @@ namespace NExtensions.Navigation
         {
             get { return history; }
         }
+        /// <summary>
+        /// Maps a uri given to Navigate to the uri of its page, as Silverlight's Frame.UriMapper did; null keeps it.
+        /// </summary>
+        public Func<Uri, Uri> UriMapper { get; set; }
         private Uri currentUri;
         public Uri CurrentUri
         {
@@ -268,7 +272,7 @@ namespace NExtensions.Navigation
                     action(e.Content);
                 };
             BaseNavigationService.Navigated += h;
-            BaseNavigationService.Navigate(uri);
+            BaseNavigationService.Navigate(UriMapper != null ? UriMapper(uri) : uri);
         }
         public Command<string> NavigateTo { get; private set; }
     }

@@ -2,6 +2,7 @@ namespace NExtensions.ViewModel
 {
   using System;
   using System.ComponentModel;
+  using System.Linq.Expressions;
   using System.Windows;
   using System.Windows.Threading;
   using System.Runtime.Serialization;
@@ -77,6 +78,14 @@ namespace NExtensions.ViewModel
     {
       // Routed through the virtual method so subclasses can intercept every change.
       this.OnPropertyChanged(propertyName);
+    }
+
+    /// <summary>
+    /// Raises PropertyChanged for the property named by a parameterless lambda, e.g. () => this.Title.
+    /// </summary>
+    public void RaisePropertyChanged<TProperty>(Expression<Func<TProperty>> expression)
+    {
+      this.RaisePropertyChanged(((MemberExpression)expression.Body).Member.Name);
     }
 
     #endregion

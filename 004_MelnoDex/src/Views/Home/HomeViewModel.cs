@@ -14,7 +14,7 @@ namespace MelnoDex.Views.Home
     using MelnoDex.Core.Services;
     using MelnoDex.Helpers;
     using MelnoDex.Messaging;
-    using MelnoDex.Resources;
+    using Resources = MelnoDex.Resources;
     using MelnoDex.UserControls;
     using MelnoDex.Utils;
     using MelnoDex.ViewModels;
@@ -420,7 +420,7 @@ namespace MelnoDex.Views.Home
                     Resources.Resources.Instance.HomeView_PurchasedVideosFilterName, 
                     this.myVideos.Count(
                         a =>
-                        a.Video.LicenseDetails != null && a.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Bought));
+                        a.Video.LicenseDetails != null && a.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Def));
             }
         }
 
@@ -450,8 +450,7 @@ namespace MelnoDex.Views.Home
                     this.myVideos.Count(
                         a =>
                         a.Video.LicenseDetails != null
-                        && (a.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Play
-                            || a.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.PlayAndDownload)));
+                        && a.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Vod));
             }
         }
 
@@ -622,13 +621,12 @@ namespace MelnoDex.Views.Home
                     break;
 
                 case VideosFilters.Purchased:
-                    filter = video => video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Bought;
+                    filter = video => video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Def;
                     break;
 
                 case VideosFilters.Rented:
                     filter = video =>
-                             video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Play
-                             || video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.PlayAndDownload;
+                             video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Vod;
                     break;
 
                 case VideosFilters.Downloaded:

@@ -1,0 +1,9 @@
+namespace MelnoDex.Messaging
+{
+    /// <summary>
+    /// Asks for the settings panel to be closed.
+    /// </summary>
+    public class CloseSettingsPanelMessage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelnoDex.Messaging
+{
+    /// <summary>
+    /// Sent when the settings panel is hidden without validating its edits.
+    /// </summary>
+    public class EditSettingsCanceled
+    {
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Windows;
+using MelnoDex.Core;
+using MelnoDex.Core.Messaging;
+using MelnoDex.Core.Model;
+using MelnoDex.Core.Services;
+using MelnoDex.Utils;
+using NExtensions.Input;
+using NExtensions.InversionOfControl;
+using NExtensions.Messaging;
+using NExtensions.Navigation;
+using NExtensions.ViewModel;
+
+namespace MelnoDex.ViewModels
+{
+    /// <summary>
+    /// One video of a list: its download state and its licences on this machine, and the commands to download,
+    /// play and view it.
+    /// </summary>
+    public class VideoViewModel : NotifyingObject
+    {
+        protected class Listener : MessageListenerBase<VideoViewModel>
+        {
+            public Listener(VideoViewModel target) : base(target)
+            {
+                Messenger.Register<DownloadStateChanged>(this, mess => HandleMessage(o => o.HandleDownloadStateChanged(mess)));
+                Messenger.Register<DownloadProgressChanged>(this, mess => HandleMessage(o => o.HandleDownloadProgressChanged(mess)));
+                Messenger.Register<LicenseStateChangedMessage>(this, mess => HandleMessage(o => o.HandleLicenseStateChanged(mess)));
+            }
+        }
+
+        private readonly Listener messageListener;
+        private bool hasValidLicense;
+        private VideoItem video;
+
+        public VideoViewModel()
+        {
+            messageListener = new Listener(this);
+            DownloadCommand = new Command(DoDownload);
+            PlayVideoCommand = new Command(() => DeeplinkHandler.PlayMovie(Video));
+            ViewDetailCommand = new Command(() => IoC.Get<NavigationService>().Navigate(new Uri("/Details/DetailsView?contentId=" + Video.Id, UriKind.Relative), Video));
+        }
+
+        public VideoItem Video
+        {
+            get { return video; }
+            set
+            {
+                if (video != value)
+                {
+                    video = value;
+                    this.RaisePropertyChanged(o => o.Video);
+                    // The licences are read again and come back with LicenseStateChangedMessage.
+                    if (video != null && video.KID.HasValue)
+                    {
+                        IoC.Get<ILicensesManager>().CheckLicense(video.KID.Value);
+                    }
+                }
+            }
+        }
+
+        public string Title
+        {
+            get { return Video.Title; }
+        }
+
+        public DateTime? DateAdded
+        {
+            get { return Video.DateAdded; }
+        }
+
+        public Uri TrailerUrl
+        {
+            get { return Video.TrailerUrl; }
+        }
+
+        public DownloadState DownloadState
+        {
+            get { return Video.State; }
+        }
+
+        /// <summary>
+        /// True while this machine holds a licence for the video's key id.
+        /// </summary>
+        public bool HasValidLicense
+        {
+            get { return hasValidLicense; }
+            private set
+            {
+                if (hasValidLicense != value)
+                {
+                    hasValidLicense = value;
+                    this.RaisePropertyChanged(o => o.HasValidLicense);
+                }
+            }
+        }
+
+        public Command DownloadCommand { get; private set; }
+
+        public Command PlayVideoCommand { get; protected set; }
+
+        public Command ViewDetailCommand { get; private set; }
+
+        /// <summary>
+        /// Records the video and downloads it into the store: a smooth streaming manifest as a smooth video,
+        /// anything else as a plain file.
+        /// </summary>
+        public void DoDownload()
+        {
+            if (Video.DownloadUri == null)
+            {
+                MessageBox.Show(Resources.Resources.Instance.VideoViewModel_CanNotDownload);
+                return;
+            }
+            var recordedVideosManager = IoC.Get<IRecordedVideosManager>();
+            recordedVideosManager.AddRecord(Video);
+            var isSmooth = Video.DownloadUri.AbsolutePath.EndsWith("/Manifest", StringComparison.OrdinalIgnoreCase);
+            IoC.Get<IDownloadService>().AddDownload(Video.Id, Video.DownloadUri, recordedVideosManager.GetMovieFilePath(Video),
+                isSmooth ? DownloadType.DownloadSmoothVideo : DownloadType.DownloadFull, false, Video.Quality);
+        }
+
+        private void HandleDownloadStateChanged(DownloadStateChanged mess)
+        {
+            // The poster is downloaded under the same id, so the uri tells the movie's download.
+            if (Video != null && mess.Id == Video.Id && mess.DownloadUri == Video.DownloadUri)
+            {
+                Video.State = mess.State;
+                this.RaisePropertyChanged(o => o.DownloadState);
+            }
+        }
+
+        private void HandleDownloadProgressChanged(DownloadProgressChanged mess)
+        {
+            if (Video != null && mess.Id == Video.Id)
+            {
+                Video.ProgressValue = IoC.Get<IDownloadService>().GetDownloadProgress(Video.Id, Video.DownloadUri);
+            }
+        }
+
+        private void HandleLicenseStateChanged(LicenseStateChangedMessage mess)
+        {
+            if (Video != null && Video.KID == mess.KeyId)
+            {
+                HasValidLicense = mess.Licenses != null && mess.Licenses.Length > 0;
+            }
+        }
+    }
+}

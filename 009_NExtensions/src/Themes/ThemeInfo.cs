@@ -1,0 +1,4 @@
+using System.Windows;
+
+// The default styles of the controls (HorizontalListBox, FolderBrowserDialog) are in themes/generic.xaml.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]

@@ -1,0 +1,40 @@
+// Stand-in for Silverlight's Page (System.Windows.Controls.Navigation), whose frame calls OnNavigatedTo when the
+// page becomes its content and OnNavigatedFrom when it is left; WPF's Page has neither. The page follows the
+// application's Navigated events to call them.
+using System.Windows.Navigation;
+
+namespace System.Windows.Controls
+{
+    public class SilverlightPage : Page
+    {
+        private object navigator;
+
+        public SilverlightPage()
+        {
+            if (Application.Current != null) Application.Current.Navigated += OnApplicationNavigated;
+        }
+
+        protected virtual void OnNavigatedTo(NavigationEventArgs e)
+        {
+        }
+
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e)
+        {
+        }
+
+        private void OnApplicationNavigated(object sender, NavigationEventArgs e)
+        {
+            if (e.Content == this)
+            {
+                navigator = e.Navigator;
+                OnNavigatedTo(e);
+            }
+            else if (navigator != null && e.Navigator == navigator)
+            {
+                navigator = null;
+                Application.Current.Navigated -= OnApplicationNavigated;
+                OnNavigatedFrom(e);
+            }
+        }
+    }
+}
