@@ -1,6 +1,7 @@
 // Stand-in for the IIS Smooth Streaming client (Microsoft.Web.Media.SmoothStreaming): the cache contract that
 // the offline store implements and the media element that asks it (a renderer stand-in: nothing is decoded).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 
@@ -108,6 +109,51 @@ namespace Microsoft.Web.Media.SmoothStreaming
     {
         public ISmoothStreamingCache SmoothStreamingCache { get; set; }
 
+        /// <summary>Index of the playing segment of the manifest; null until a manifest is read.</summary>
+        public int? CurrentSegmentIndex { get; set; }
+
+        public ManifestInfo ManifestInfo { get; } = new ManifestInfo();
+
         public event System.Windows.RoutedEventHandler MediaOpened;
+    }
+
+    public class ManifestInfo
+    {
+        public List<SegmentInfo> Segments { get; } = new List<SegmentInfo>();
+    }
+
+    public class SegmentInfo
+    {
+        public List<StreamInfo> AvailableStreams { get; } = new List<StreamInfo>();
+    }
+
+    public class StreamInfo
+    {
+        public System.Windows.Media.MediaStreamType Type { get; set; }
+
+        public List<TrackInfo> AvailableTracks { get; } = new List<TrackInfo>();
+
+        public List<TrackInfo> SelectedTracks { get; } = new List<TrackInfo>();
+
+        public void SelectTracks(IList<TrackInfo> tracks, bool flushBuffer)
+        {
+            SelectedTracks.Clear();
+            SelectedTracks.AddRange(tracks);
+        }
+    }
+
+    public class TrackInfo
+    {
+        public ulong Bitrate { get; set; }
+    }
+}
+
+namespace System.Windows.Media
+{
+    public enum MediaStreamType
+    {
+        Audio,
+        Video,
+        Script
     }
 }

@@ -11,7 +11,6 @@ using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Plugins;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
 using Microsoft.SilverlightMediaFramework.Plugins.SmoothStreaming;
-using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
 using Microsoft.SilverlightMediaFramework.Utilities.Metadata;
 using NExtensions.InversionOfControl;
 
