@@ -7,7 +7,6 @@ using MelnoDex.Core.Resources;
 using System.Windows.Navigation;
 using Microsoft.SilverlightMediaFramework.Core;
 using GalaSoft.MvvmLight.Command;
-using MelnoDex.Core.Player.Model;
 using NExtensions.Input;
 using NExtensions.InversionOfControl;
 using NExtensions.Navigation;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using MelnoDex.Core.Player;
-using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
 
 namespace MelnoDex.Views.Settings
 {
