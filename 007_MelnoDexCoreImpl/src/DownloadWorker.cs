@@ -289,6 +289,12 @@ namespace MelnoDex.Core.Impl
                 var length = 0;
                 while ((length = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                 {
+                    // CancelAsync does not end a response already being read in .NET, so a stop
+                    // (pause, cancel, waiting, no network) ends the read here.
+                    if (this.State != DownloadState.Downloading)
+                    {
+                        throw new WebException(null, WebExceptionStatus.RequestCanceled);
+                    }
                     // If the target is deleted during the download, this throws into the catch
                     // block below, which ends or retries the download.
                     if (!File.Exists(this.FinalFilePath))

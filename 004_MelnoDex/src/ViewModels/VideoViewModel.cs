@@ -3,6 +3,7 @@ using System.Windows;
 using MelnoDex.Core;
 using MelnoDex.Core.Messaging;
 using MelnoDex.Core.Model;
+using MelnoDex.Core.Notifications;
 using MelnoDex.Core.Services;
 using MelnoDex.Utils;
 using NExtensions.Input;
@@ -31,6 +32,7 @@ namespace MelnoDex.ViewModels
 
         private readonly Listener messageListener;
         private bool hasValidLicense;
+        private bool isReadyToPlayNotified;
         private VideoItem video;
 
         public VideoViewModel()
@@ -117,6 +119,16 @@ namespace MelnoDex.ViewModels
             var isSmooth = Video.DownloadUri.AbsolutePath.EndsWith("/Manifest", StringComparison.OrdinalIgnoreCase);
             IoC.Get<IDownloadService>().AddDownload(Video.Id, Video.DownloadUri, recordedVideosManager.GetMovieFilePath(Video),
                 isSmooth ? DownloadType.DownloadSmoothVideo : DownloadType.DownloadFull, false, Video.Quality);
+            Notify(NotificationType.DownloadStarted);
+        }
+
+        /// <summary>Shows the toast of the download when the settings allow it.</summary>
+        private void Notify(NotificationType type)
+        {
+            if (IoC.Get<ISettingsManager>().DisplayNotifications)
+            {
+                Notifier.Show(Video, type);
+            }
         }
 
         private void HandleDownloadStateChanged(DownloadStateChanged mess)
@@ -124,8 +136,13 @@ namespace MelnoDex.ViewModels
             // The poster is downloaded under the same id, so the uri tells the movie's download.
             if (Video != null && mess.Id == Video.Id && mess.DownloadUri == Video.DownloadUri)
             {
+                var wasCompleted = Video.State == DownloadState.Completed;
                 Video.State = mess.State;
                 this.RaisePropertyChanged(o => o.DownloadState);
+                if (mess.State == DownloadState.Completed && !wasCompleted)
+                {
+                    Notify(NotificationType.DownloadCompleted);
+                }
             }
         }
 
@@ -134,6 +151,11 @@ namespace MelnoDex.ViewModels
             if (Video != null && mess.Id == Video.Id)
             {
                 Video.ProgressValue = IoC.Get<IDownloadService>().GetDownloadProgress(Video.Id, Video.DownloadUri);
+                if (mess.IsReadyToPlay && !isReadyToPlayNotified)
+                {
+                    isReadyToPlayNotified = true;
+                    Notify(NotificationType.VideoReadyToPlay);
+                }
             }
         }
 

@@ -26,6 +26,7 @@ namespace MelnoDex.Core.Impl.Services
             RecordedVideos = new List<VideoItem>();
             // A new video store holds other records.
             IoC.Get<IMessenger>().Register<VideoStoreChanged>(this, mess => LoadRecords());
+            IoC.Get<IMessenger>().Register<DownloadStateChanged>(this, OnDownloadStateChanged);
         }
 
         public List<VideoItem> RecordedVideos { get; private set; }
@@ -135,8 +136,23 @@ namespace MelnoDex.Core.Impl.Services
             storageManager.DeleteFile(GetDescriptionFilePath(recorded.Id));
             storageManager.DeleteFile(GetImageFilePath(recorded));
             storageManager.DeleteDirectory(GetMovieFilePath(recorded));
+            storageManager.DeleteFile(GetMovieFilePath(recorded));
             IoC.Get<ISharedDownloadListManager>().RemoveRecordedVideoId(recorded.Id);
             IoC.Get<IMessenger>().Send(new RecordsChangedMessage(null, recorded));
+        }
+
+        /// <summary>
+        /// The state of a recorded video's download is kept with its description (the poster, downloaded
+        /// under the same id, has another uri).
+        /// </summary>
+        private void OnDownloadStateChanged(DownloadStateChanged mess)
+        {
+            var video = RecordedVideos.FirstOrDefault(v => v.Id == mess.Id && v.DownloadUri == mess.DownloadUri);
+            if (video != null && video.State != mess.State)
+            {
+                video.State = mess.State;
+                SaveVideo(video);
+            }
         }
 
         /// <summary>Writes the video's description, replacing the one in the store.</summary>

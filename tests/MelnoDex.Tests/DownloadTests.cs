@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using GalaSoft.MvvmLight.Messaging;
+using System.Windows;
+using MelnoDex.Core;
+using MelnoDex.Core.Impl.Services;
+using MelnoDex.Core.Model;
+using MelnoDex.Core.Services;
+using Microsoft.GarviRix.EnhancedMovies.Cache;
+using Microsoft.Web.Media.SmoothStreaming;
+using MelnoDex.Core.Messaging;
+using NExtensions.InversionOfControl;
+using Xunit;
+
+namespace MelnoDex.Tests
+{
+    public class DownloadTests
+    {
+        private static readonly Uri PlainFile = new Uri("http://localhost/media/files/1003.mp4");
+
+        private static string NewFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "melnodex-dl-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>Waits until the download of the id reaches the state (messages of the program).</summary>
+        private static void WaitFor(string id, DownloadState state, Action start, Func<bool> condition = null, int seconds = 30)
+        {
+            using (var reached = new ManualResetEventSlim())
+            {
+                var token = new object();
+                Messenger.Default.Register<DownloadStateChanged>(token, m => { if (m.Id == id && m.State == state && (condition == null || condition())) reached.Set(); });
+                start();
+                var ok = reached.Wait(TimeSpan.FromSeconds(seconds));
+                Messenger.Default.Unregister(token);
+                Assert.True(ok, "no " + state + " for " + id);
+            }
+        }
+
+        [Fact]
+        public void PlainDownloadCompletesAndResumesAfterPause()
+        {
+            TestApp.Start();
+            var service = IoC.Get<IDownloadService>();
+            var path = Path.Combine(NewFolder(), "1003.mp4");
+            var progress = new List<int>();
+            var token = new object();
+            Messenger.Default.Register<DownloadProgressChanged>(token, m =>
+            {
+                if (m.Id != "plain-1") return;
+                progress.Add(m.ProgressValue);
+                if (progress.Count == 1) service.PauseDownload("plain-1", PlainFile);
+            });
+            WaitFor("plain-1", DownloadState.Paused, () => service.AddDownload("plain-1", PlainFile, path, DownloadType.DownloadFull), () => progress.Count > 0);
+            Thread.Sleep(500);
+            var partial = new FileInfo(path).Length;
+            WaitFor("plain-1", DownloadState.Completed, () => service.ResumeDownload("plain-1", PlainFile));
+            Messenger.Default.Unregister(token);
+
+            var expected = new HttpClient().GetByteArrayAsync(PlainFile).Result;
+            Assert.InRange(partial, 1, expected.Length - 1);
+            Assert.Equal(expected, File.ReadAllBytes(path));
+            Assert.False(File.Exists(path + ".lock"));
+            Assert.Equal(100, progress.Last());
+        }
+    
+        [Fact]
+        public void SmoothDownloadIsStoredRecordedAndServedByTheCache()
+        {
+            TestApp.Start();
+            Application.Current.RootVisual = new FrameworkElement();
+            var manifest = new Uri("http://localhost/media/dl/1002.ism/manifest");
+            var records = IoC.Get<IRecordedVideosManager>();
+            var video = new VideoItem { Id = "1002", Title = "Nuit Blanche", DownloadUri = manifest };
+            records.AddRecord(video);
+            var folder = records.GetMovieFilePath(video);
+            var progress = new List<int>();
+            var token = new object();
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "1002") progress.Add(m.ProgressValue); });
+
+            WaitFor("1002", DownloadState.Completed, () => IoC.Get<IDownloadService>().AddDownload("1002", manifest, folder, DownloadType.DownloadSmoothVideo), seconds: 60);
+            Messenger.Default.Unregister(token);
+
+            Assert.Equal(100, progress.Last());
+            Assert.True(File.Exists(Path.Combine(folder, "Asset.Log")));
+            var restarted = new RecordedVideosManager();
+            restarted.LoadRecords();
+            Assert.Equal(DownloadState.Completed, restarted.RecordedVideos.Single(v => v.Id == "1002").State);
+
+            var cache = new SmoothStreamingCacheImpl(new AssetInfo("1002", folder, new[] { manifest }, 0, null, 50), new SmoothStreamingMediaElement());
+            var fragment = new Uri("http://localhost/media/dl/1002.ism/QualityLevels(2200000)/Fragments(video=20000000)");
+            var response = cache.EndRetrieve(cache.BeginRetrieve(new CacheRequest(fragment), null, null));
+            var stored = new MemoryStream();
+            response.Response.CopyTo(stored);
+            Assert.Equal(new HttpClient().GetByteArrayAsync(fragment).Result, stored.ToArray());
+        }
+    }
+}
