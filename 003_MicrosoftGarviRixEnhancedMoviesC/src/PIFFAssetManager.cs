@@ -328,7 +328,7 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
             using (var fs = new FileStream(assetInfo.ManifestPath(manifestUri), FileMode.Create, FileAccess.ReadWrite))
             {
                 new CacheResponse(
-                                        RespStream.Length,
+                                        wresp.ContentLength,
                                         wresp.ContentType,
                                         wresp.Headers,
                                         RespStream,
@@ -847,7 +847,7 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
                 {
                     // The folder name is taken as the track id, matching the per-track folders
                     // created in PrepareRequestInfo.
-                    var TrackId = DirPath.Substring(DirPath.LastIndexOf(Path.DirectorySeparatorChar)).TrimStart('\\');
+                    var TrackId = DirPath.Substring(DirPath.LastIndexOf(Path.DirectorySeparatorChar)).TrimStart(Path.DirectorySeparatorChar);
                     foreach (var header in Files)
                     {
                         if (Path.GetExtension(header) != ".metadata")

@@ -402,7 +402,7 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache {
 
                     var FilePath = (from fn in _GroupFilePaths[TitleFolder]
                                     where Path.GetExtension(fn) == ".metadata"
-                                    let Times = Path.GetFileNameWithoutExtension(fn).Split(new[] { '_' }).Select(tm => Convert.ToInt64(tm)).ToArray()
+                                    let Times = Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(fn)).Split(new[] { '_' }).Select(tm => Convert.ToInt64(tm)).ToArray()
                                     where ((Times[0] <= lStartTime) && (Times[1] > lStartTime))
                                     select fn).FirstOrDefault();
 

@@ -13,6 +13,7 @@ using MelnoDex.Core.Services;
 using Microsoft.GarviRix.EnhancedMovies.Cache;
 using Microsoft.Web.Media.SmoothStreaming;
 using MelnoDex.Core.Messaging;
+using NExtensions.Connectivity;
 using NExtensions.InversionOfControl;
 using Xunit;
 
@@ -99,6 +100,38 @@ namespace MelnoDex.Tests
             var stored = new MemoryStream();
             response.Response.CopyTo(stored);
             Assert.Equal(new HttpClient().GetByteArrayAsync(fragment).Result, stored.ToArray());
+        }
+    
+        [Fact]
+        public void DownloadErrorPathsCancelAndLostNetwork()
+        {
+            TestApp.Start();
+            var service = IoC.Get<IDownloadService>();
+            var folder = NewFolder();
+            var missing = new Uri("http://localhost/media/files/none.mp4");
+            WaitFor("missing", DownloadState.Failed, () => service.AddDownload("missing", missing, Path.Combine(folder, "none.mp4"), DownloadType.DownloadFull));
+
+            var cancelled = Path.Combine(folder, "cancelled.mp4");
+            var token = new object();
+            var started = false;
+            // Plain downloads of one uri share a worker, so each download here has its own uri.
+            var toCancel = new Uri(PlainFile + "?cancelled");
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "cancelled" && !started) { started = true; service.CancelDownload("cancelled", toCancel); } });
+            WaitFor("cancelled", DownloadState.NotStarted, () => service.AddDownload("cancelled", toCancel, cancelled, DownloadType.DownloadFull), () => started);
+            Messenger.Default.Unregister(token);
+            Thread.Sleep(500);
+            Assert.False(File.Exists(cancelled) || File.Exists(cancelled + ".lock"));
+
+            // The probe finds the network again on its next tick and the download carries on.
+            var offline = Path.Combine(folder, "offline.mp4");
+            var connectivity = (NetworkConnectivity)IoC.Get<INetworkConnectivity>();
+            var states = new List<DownloadState>();
+            Messenger.Default.Register<DownloadStateChanged>(token, m => { if (m.Id == "offline") states.Add(m.State); });
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "offline" && connectivity.HasInternetAccess && !states.Contains(DownloadState.NoInternet)) connectivity.HasInternetAccess = false; });
+            WaitFor("offline", DownloadState.Completed, () => service.AddDownload("offline", new Uri(PlainFile + "?offline"), offline, DownloadType.DownloadFull));
+            Messenger.Default.Unregister(token);
+            Assert.Contains(DownloadState.NoInternet, states);
+            Assert.Equal(3145728, new FileInfo(offline).Length);
         }
     }
 }

@@ -45,5 +45,22 @@ namespace MelnoDex.Tests
             Assert.False(IoC.Get<ISharedDownloadListManager>().CheckIsVideorecorded("rec-1"));
             Messenger.Default.Unregister(this);
         }
+    
+        [Fact]
+        public void SharedListKeepsItsQueueAndIdsAcrossInstances()
+        {
+            TestApp.Start();
+            var page = new SharedDownloadListManager();
+            page.EnqueueVideo(new VideoItem { Id = "q-1", Title = "En attente" });
+            page.AddRecordedVideoId("r-1");
+
+            var application = new SharedDownloadListManager();
+            Assert.True(application.CheckIsVideorecorded("q-1"));
+            Assert.True(application.CheckIsVideorecorded("r-1"));
+            Assert.Equal("En attente", Assert.Single(application.PopQueuedVideos()).Title);
+            Assert.Empty(new SharedDownloadListManager().PopQueuedVideos());
+            application.RemoveRecordedVideoId("r-1");
+            Assert.False(page.CheckIsVideorecorded("r-1"));
+        }
     }
 }

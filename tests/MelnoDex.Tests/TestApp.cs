@@ -29,7 +29,8 @@ namespace MelnoDex.Tests
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
-            Environment.SetEnvironmentVariable("XDG_VIDEOS_DIR", Path.Combine(home, "Videos"));
+            // The user's videos folder, where the video store lies (GetFolderPath gives "" for a missing one).
+            Directory.CreateDirectory(Path.Combine(home, "Videos"));
         }
 
         public static void Start()
