@@ -56,6 +56,9 @@ public class Media(Store store)
     public MediaFile Find(string path, string host)
     {
         var lower = path.ToLowerInvariant();
+        // The application package the client was installed from (its auto-update reads Last-Modified).
+        if (lower == "/clientbin/melnodex.xap")
+            return new MediaFile(files.GetOrAdd(lower, _ => new byte[4096]), "application/x-silverlight-app");
         if (lower.EndsWith("/manifest"))
         {
             var p = FindPresentation(path[..^9]);

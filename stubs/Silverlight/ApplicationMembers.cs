@@ -50,10 +50,26 @@ namespace System.Windows
         }
     }
 
-    /// <summary>Silverlight's SilverlightHost: the page source, navigation state and content of the plug-in.</summary>
+    /// <summary>
+    /// Silverlight's SilverlightHost: the application's source (the package it was installed from, which the
+    /// back end replacement serves), navigation state and content of the plug-in.
+    /// </summary>
     public class SilverlightHost
     {
-        public Uri Source { get; set; } = new Uri("file:///MelnoDex.xap");
+#if WPF
+        public SilverlightHost()
+        {
+            // The out-of-browser installation of the package, as the Silverlight runtime kept it.
+            var folder = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Silverlight", "OutOfBrowser", "1." + Source.Host);
+            if (!IO.Directory.Exists(folder))
+            {
+                IO.Directory.CreateDirectory(folder);
+                IO.File.WriteAllText(IO.Path.Combine(folder, "metadata"), "OriginalSourceUri=" + Source, Text.Encoding.Unicode);
+            }
+        }
+#endif
+
+        public Uri Source { get; set; } = new Uri("http://localhost/ClientBin/MelnoDex.xap");
 
         public string NavigationState { get; set; } = string.Empty;
 
