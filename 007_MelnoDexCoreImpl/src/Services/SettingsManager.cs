@@ -100,6 +100,8 @@ namespace MelnoDex.Core.Impl.Services
         }
         private void SaveSettings()
         {
+            // File.Open does not create missing folders (first run), so the folder is created first.
+            IoC.Get<StorageManager>().CreateDirectory(Path.GetDirectoryName(SettingsFilePath));
             // An existing file is truncated so a shorter payload leaves no old bytes behind.
             // FileMode.Truncate throws on a missing file, so a missing file is opened with
             // OpenOrCreate instead.
