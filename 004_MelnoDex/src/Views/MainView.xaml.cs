@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -21,6 +22,11 @@ namespace MelnoDex.Views
         public MainView()
         {
             InitializeComponent();
+            // The view model's CurrentVisualState is the WindowStates state shown (Normal or SettingsPane)
+            var viewModel = (MainViewModel)DataContext;
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentVisualState") VisualStateManager.GoToState(this, viewModel.CurrentVisualState, true); };
+            // The host's NavigationState follows the frame's page as /{path}, as Silverlight's frame kept it
+            frame.Navigating += (s, e) => Application.Current.Host.NavigationState = Regex.Match("" + e.Uri, "/Views(/[^.?]*)").Groups[1].Value;
             // The view models' navigation service, over the frame's, mapping /{path} to /Views/{path}.xaml
             IoC.Register(new NExtensions.Navigation.NavigationService(frame.NavigationService) { UriMapper = uri => new Uri("/Views" + uri.OriginalString.Split('?')[0] + ".xaml", UriKind.Relative) });
 
