@@ -301,6 +301,12 @@ namespace MelnoDex.Views
                     isMessageOpened = false;
                 }
             }
+            // A close let through keeps the window's placement for the next start.
+            if (!e.Cancel)
+            {
+                Window window = Application.Current.MainWindow;
+                ((App)Application.Current).StoreWindowProperties(window.WindowState == WindowState.Maximized, new Rect(window.Left, window.Top, window.Width, window.Height));
+            }
         }
 
         void ShowCurrentDownloads()
