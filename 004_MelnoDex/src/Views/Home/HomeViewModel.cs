@@ -816,7 +816,7 @@ namespace MelnoDex.Views.Home
 
         private void HideLogin()
         {
-            // The control is hidden but the reference is kept.
+            // The control is closed; ShowLogin drops it then, so a later sign-out shows a new one.
             if (this.loginControlTask != null)
             {
                 this.loginControlTask.Hide();
@@ -1020,6 +1020,7 @@ namespace MelnoDex.Views.Home
                 }
 
                 await this.loginControlTask.Show();
+                this.loginControlTask = null;
             }
         }
 
