@@ -305,7 +305,7 @@ namespace MelnoDex.Views
             if (!e.Cancel)
             {
                 Window window = Application.Current.MainWindow;
-                ((App)Application.Current).StoreWindowProperties(window.WindowState == WindowState.Maximized, new Rect(window.Left, window.Top, window.Width, window.Height));
+                ((App)Application.Current).StoreWindowProperties(window.WindowState == WindowState.Maximized, new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight));
             }
         }
 
