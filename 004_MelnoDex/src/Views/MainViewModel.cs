@@ -301,7 +301,7 @@ namespace MelnoDex.Views
                     isMessageOpened = false;
                 }
             }
-            // A close let through keeps the window's placement for the next start.
+            // A close let through stores the window's placement.
             if (!e.Cancel)
             {
                 Window window = Application.Current.MainWindow;
