@@ -41,6 +41,7 @@ namespace MelnoDex.Tests
             Initializer.InitializeAssemblies(typeof(ISharedDownloadListManager).Assembly,
                                              typeof(SharedDownloadListManager).Assembly,
                                              typeof(INetworkConnectivity).Assembly);
+            IoC.Get<INetworkConnectivity>().Start();
             IoC.Get<IMelnoDexConfiguration>().Initialize();
             IoC.Get<IRecordedVideosManager>().LoadRecords();
         }
