@@ -53,7 +53,7 @@ public class HeartBeat(Store store)
         {
             if (int.TryParse(Arg("timecode"), out var timeCode))
                 account.TimeCodes[Arg("contentId")] = timeCode;
-            sessions.RemoveAll(s => s.ClientId == account.ClientId && s.DeviceKey == Arg("deviceId") && (op == "stopPlay" || s != session));
+            sessions.RemoveAll(s => s.ClientId == account.ClientId && s.DeviceKey == Arg("deviceId") && (op != "pingHeartBeat" || s != session));
             if (op == "startPlay")
                 sessions.Add(session = new Session(account.ClientId, Arg("deviceId"), Arg("contentId"), Guid.NewGuid().ToString("N")));
             if (op != "stopPlay")

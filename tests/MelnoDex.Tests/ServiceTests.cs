@@ -159,8 +159,11 @@ namespace MelnoDex.Tests
             string Read(string header) => CryptoHelper.DecryptStringFromBytes(Convert.FromBase64String(header),
                 Encoding.UTF8.GetBytes(configuration.HeartBeatKey), Encoding.UTF8.GetBytes(configuration.HeartBeatIV));
 
+            var first = (await Service.StartPlayAsync(user.ClientId, 1003, key, 10)).ToDictionary(p => p.Key, p => p.Value);
+            Assert.Equal("OK", first["status"]);
+            // Starting again on the same device (the player reopened without stopping) replaces the session.
             var session = (await Service.StartPlayAsync(user.ClientId, 1003, key, 10)).ToDictionary(p => p.Key, p => p.Value);
-            Assert.Equal("OK", session["status"]);
+            Assert.NotEqual(first["sessionId"], session["sessionId"]);
             var elsewhere = await Service.StartPlayAsync(user.ClientId, 1003, "DEVKEY-4242-2", 0);
             Assert.Contains(new KeyValuePair<string, string>("status", "ALREADY_IN_USE"), elsewhere);
             Assert.Contains("\"status\":\"OK\"", Read(await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 20, session["question"])));
