@@ -17,11 +17,8 @@ using Xunit;
 
 namespace MelnoDex.Tests
 {
-    /// <summary>
-    /// The jobs that talk to the back end replacement (bash stubs/Backend/start.sh --reset first). Each test
-    /// changes only data no other test reads: alice's 1003 bookmark, pending download and player actions,
-    /// bob's devices and 1003.
-    /// </summary>
+    // Against the back end replacement, from its shipped data (start.sh --reset). Data changed here is read
+    // by no other test: alice's 1003 bookmark, pending download, player actions; bob's devices and 1003.
     public class ServiceTests
     {
         private static IMelnoDexService Service => IoC.Get<IMelnoDexService>();
@@ -161,7 +158,7 @@ namespace MelnoDex.Tests
 
             var first = (await Service.StartPlayAsync(user.ClientId, 1003, key, 10)).ToDictionary(p => p.Key, p => p.Value);
             Assert.Equal("OK", first["status"]);
-            // Starting again on the same device (the player reopened without stopping) replaces the session.
+            // A new start on the same device (player reopened, no stop) replaces the session.
             var session = (await Service.StartPlayAsync(user.ClientId, 1003, key, 10)).ToDictionary(p => p.Key, p => p.Value);
             Assert.NotEqual(first["sessionId"], session["sessionId"]);
             var elsewhere = await Service.StartPlayAsync(user.ClientId, 1003, "DEVKEY-4242-2", 0);
