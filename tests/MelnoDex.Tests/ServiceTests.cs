@@ -104,20 +104,21 @@ namespace MelnoDex.Tests
         {
             var user = await SignIn("alice", "alice123");
             var records = IoC.Get<IRecordedVideosManager>();
-            var copy = new VideoItem { Id = "1002", Title = "Nuit Blanche à Lyon", Duration = 96 };
+            var copy = new VideoItem { Id = "1001", Title = "Le Chemin des Dunes", Duration = 104 };
             records.AddRecord(copy);
             try
             {
                 var videos = await IoC.Get<IVideoRepositoryService>().GetUserVideosAsync(user.ClientId);
-                Assert.Same(copy, videos.Single(v => v.Id == "1002"));
-                Assert.Equal(48, copy.LicenseDetails.RentalDuration);
+                Assert.Same(copy, videos.Single(v => v.Id == "1001"));
+                Assert.Equal(1234, copy.Bookmark);
+                Assert.Equal(LicenseTypes.Def, copy.LicenseDetails.LicenseType);
 
                 var connectivity = (NetworkConnectivity)IoC.Get<INetworkConnectivity>();
                 connectivity.HasInternetAccess = false;
                 var offline = await IoC.Get<IVideoRepositoryService>().GetUserVideosAsync(user.ClientId);
                 connectivity.HasInternetAccess = true;
                 Assert.Contains(copy, offline);
-                Assert.DoesNotContain(offline, v => v.Id == "1001");
+                Assert.DoesNotContain(offline, v => v.Id == "1003");
             }
             finally
             {
