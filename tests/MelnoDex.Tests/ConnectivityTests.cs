@@ -44,9 +44,9 @@ namespace MelnoDex.Tests
             {
                 RunBackendScript("start.sh");
             }
-            Assert.True(WaitUntil(() => connectivity.HasInternetAccess));
+            // Each change is announced once: lost, then found again.
+            Assert.True(WaitUntil(() => changes == 2 && connectivity.HasInternetAccess));
             Messenger.Default.Unregister(this);
-            Assert.Equal(2, changes);
         }
     }
 }
