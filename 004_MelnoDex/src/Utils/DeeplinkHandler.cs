@@ -439,7 +439,7 @@ namespace MelnoDex.Utils
                 // The tp tick value makes each URI unique, so navigation runs even when the same
                 // content is requested again.
                 var navigateUri = new Uri(string.Format("/Player/PlayerView?contentUri={0}&tp={1}", video.StreamingUri, DateTime.Now.Ticks), UriKind.Relative);
-                IoC.Get<NavigationService>().Navigate(navigateUri, new PlayerParameters(video));
+                IoC.Get<NavigationService>().Navigate(navigateUri, new PlayerParameters(video, true));
                 return;
             }
 

@@ -151,6 +151,7 @@ namespace MelnoDex.ViewModels
             if (Video != null && mess.Id == Video.Id)
             {
                 Video.ProgressValue = IoC.Get<IDownloadService>().GetDownloadProgress(Video.Id, Video.DownloadUri);
+                Video.IsReadyToPlay |= mess.IsReadyToPlay;
                 if (mess.IsReadyToPlay && !isReadyToPlayNotified)
                 {
                     isReadyToPlayNotified = true;

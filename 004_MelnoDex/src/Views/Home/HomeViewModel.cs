@@ -954,7 +954,7 @@ namespace MelnoDex.Views.Home
             IoC.Get<NavigationService>()
                 .Navigate(
                     new Uri(string.Format("/Player/PlayerView?contentUri={0}", this.HighlightedRecommendation.Video.TrailerUrl), UriKind.Relative), 
-                    new PlayerParameters(this.HighlightedRecommendation.Video, true));
+                    new PlayerParameters(this.HighlightedRecommendation.Video, true, VideoType.TrailerType));
         }
 
         private void RemoveVideo(VideoItem video)
