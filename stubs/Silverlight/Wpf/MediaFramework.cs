@@ -56,6 +56,8 @@ namespace Microsoft.SilverlightMediaFramework.Core
 
         public FeatureVisibility CaptionsVisibility { get; set; }
 
+        public double VolumeLevel { get; set; }
+
         public IEnumerable<IMediaStream> AvailableAudioStreams
         {
             get { return Streams(StreamType.Audio); }

@@ -12,6 +12,7 @@ namespace MelnoDex.Views.Player
         public PlayerView()
         {
             InitializeComponent();
+            DataContext = new PlayerViewModel(player);
         }
 
         /// <summary>
