@@ -301,6 +301,12 @@ namespace MelnoDex.Views
                     isMessageOpened = false;
                 }
             }
+            // A close let through stores the window's placement.
+            if (!e.Cancel)
+            {
+                Window window = Application.Current.MainWindow;
+                ((App)Application.Current).StoreWindowProperties(window.WindowState == WindowState.Maximized, new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight));
+            }
         }
 
         void ShowCurrentDownloads()
