@@ -3,9 +3,16 @@ using System.Windows;
 using MelnoDex.Core;
 using MelnoDex.Core.Messaging;
 using MelnoDex.Core.Model;
+using MelnoDex.Core.Model.MelnoDexApi;
+using MelnoDex.Helpers;
+using MelnoDex.Messaging;
+using MelnoDex.UserControls;
+using MelnoDex.Views.Player;
+using GalaSoft.MvvmLight.Messaging;
 using MelnoDex.Core.Notifications;
 using MelnoDex.Core.Services;
 using MelnoDex.Utils;
+using NExtensions;
 using NExtensions.Input;
 using NExtensions.InversionOfControl;
 using NExtensions.Messaging;
@@ -40,6 +47,8 @@ namespace MelnoDex.ViewModels
             messageListener = new Listener(this);
             DownloadCommand = new Command(DoDownload);
             PlayVideoCommand = new Command(() => DeeplinkHandler.PlayMovie(Video));
+            DeleteCommand = new Command(DoDelete);
+            RemoveCommand = new Command(DoRemove);
             ViewDetailCommand = new Command(() => IoC.Get<NavigationService>().Navigate(new Uri("/Details/DetailsView?contentId=" + Video.Id, UriKind.Relative), Video));
         }
 
@@ -103,16 +112,75 @@ namespace MelnoDex.ViewModels
 
         public Command ViewDetailCommand { get; private set; }
 
+        /// <summary>Deletes the copy downloaded on this machine.</summary>
+        public Command DeleteCommand { get; private set; }
+
+        /// <summary>Removes the video from the user's account.</summary>
+        public Command RemoveCommand { get; private set; }
+
+        private async void DoDelete()
+        {
+            var strings = Resources.Resources.Instance;
+            if (!await new ConfirmationControl().Show(strings.DetailsView_Delete_Button, strings.VideoViewModel_ConfirmDelete_Description1, strings.VideoViewModel_ConfirmDelete_Description2, strings.VideoViewModel_ConfirmDelete_DeleteButton, false))
+                return;
+            IoC.Get<IRecordedVideosManager>().RemoveRecord(Video);
+            Video.State = DownloadState.NotStarted;
+            this.RaisePropertyChanged(o => o.DownloadState);
+            IoC.Get<IMessenger>().Send(new VideoDeleted { Video = Video, LocalDelete = true });
+        }
+
+        private async void DoRemove()
+        {
+            var strings = Resources.Resources.Instance;
+            if (!await new ConfirmationControl().Show(strings.DetailsView_Remove_Button, strings.VideoViewModel_ConfirmRemove_Description1, strings.VideoViewModel_ConfirmRemove_Description2, strings.VideoViewModel_ConfirmRemove_RemoveButton, false))
+                return;
+            try
+            {
+                await IoC.Get<IMelnoDexService>().RemoveUserMovieAsync(IoC.Get<IUserInfoManager>().ClientId, Video.Id);
+            }
+            catch (Exception ex)
+            {
+                ExceptionManager.ShowError(ex).DoNotWait();
+                return;
+            }
+            IoC.Get<IRecordedVideosManager>().RemoveRecord(Video);
+            IoC.Get<IMessenger>().Send(new VideoDeleted { Video = Video, LocalDelete = false });
+        }
+
         /// <summary>
         /// Records the video and downloads it into the store: a smooth streaming manifest as a smooth video,
         /// anything else as a plain file.
         /// </summary>
-        public void DoDownload()
+        public async void DoDownload()
         {
             if (Video.DownloadUri == null)
             {
                 MessageBox.Show(Resources.Resources.Instance.VideoViewModel_CanNotDownload);
                 return;
+            }
+            // A protected video is downloaded only with its persistent licence.
+            if (Video.KID.HasValue)
+            {
+                var messenger = IoC.Get<IMessenger>();
+                messenger.Send(new LicenseCheckingMessage { VideoViewModel = this });
+                try
+                {
+                    await PlayerViewModel.EnsureLicense(Video, false, Video.KID.Value);
+                }
+                catch (LicenseException ex)
+                {
+                    PlayerViewModel.ShowLicenseError(ex.LicenseResponse);
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    ExceptionManager.ShowError(ex).DoNotWait();
+                    return;
+                }
+                finally
+                {
+                    messenger.Send(new LicenseCheckedMessage());
+                }
             }
             var recordedVideosManager = IoC.Get<IRecordedVideosManager>();
             recordedVideosManager.AddRecord(Video);

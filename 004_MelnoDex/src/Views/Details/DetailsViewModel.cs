@@ -21,7 +21,15 @@ namespace MelnoDex.Views.Details
 
         public DetailsViewModel()
         {
-            PlayTrailerCommand = new Command(() => IoC.Get<NavigationService>().Navigate(new Uri(string.Format("/Player/PlayerView?contentUri={0}", Video.TrailerUrl), UriKind.Relative), new PlayerParameters(Video.Video, true, VideoType.TrailerType)));
+            PlayTrailerCommand = new Command(() => PlayClip(Video.TrailerUrl, VideoType.TrailerType));
+            PlayOneMinuteBeforeCommand = new Command(() => PlayClip(Video.Video.OneMinuteBeforeUrl, VideoType.OneMinuteBeforeType));
+            PlayTwoMinutesAfterCommand = new Command(() => PlayClip(Video.Video.TwoMinutesAfterUrl, VideoType.TwoMinutesAfterType));
+        }
+
+        private void PlayClip(Uri uri, VideoType type)
+        {
+            if (uri != null)
+                IoC.Get<NavigationService>().Navigate(new Uri(string.Format("/Player/PlayerView?contentUri={0}", uri), UriKind.Relative), new PlayerParameters(Video.Video, true, type));
         }
 
         public VideoViewModel Video
@@ -51,6 +59,10 @@ namespace MelnoDex.Views.Details
         }
 
         public Command PlayTrailerCommand { get; private set; }
+
+        public Command PlayOneMinuteBeforeCommand { get; private set; }
+
+        public Command PlayTwoMinutesAfterCommand { get; private set; }
 
         public override async void Load(object context)
         {

@@ -91,7 +91,7 @@ namespace MelnoDex.Views.Player
                 // A smooth manifest tells whether the media is protected; a movie's plain file has the movie's key.
                 var keyId = isSmooth ? await GetKeyId(uri, filePath) : parameters.VideoType == VideoType.MovieType ? video.KID : null;
                 if (keyId != null)
-                    await EnsureLicense(keyId.Value);
+                    await EnsureLicense(video, parameters.IsStreamed, keyId.Value);
             }
             catch (LicenseException ex)
             {
@@ -182,22 +182,22 @@ namespace MelnoDex.Views.Player
 
         /// <summary>
         /// Returns when the licence of the key is held on this machine (a downloaded movie) or given by getLicence;
-        /// otherwise throws LicenseException.
+        /// otherwise throws LicenseException. A download asks for a persistent licence before it starts.
         /// </summary>
-        private async Task EnsureLicense(Guid keyId)
+        internal static async Task EnsureLicense(VideoItem video, bool isStreamed, Guid keyId)
         {
             var licensesManager = IoC.Get<ILicensesManager>();
             await licensesManager.CheckLicense(keyId);
             var licenses = licensesManager.GetLicenses(keyId);
-            if (!parameters.IsStreamed && licenses != null && licenses.Length > 0)
+            if (!isStreamed && licenses != null && licenses.Length > 0)
                 return;
             var userInfo = IoC.Get<IUserInfoManager>();
-            var acquirer = new MelnoDexLicenseAcquirer(userInfo.ClientId, parameters.Video.ArticleId, userInfo.DeviceDetails, parameters.IsStreamed, parameters.Video.LicenseDetails);
+            var acquirer = new MelnoDexLicenseAcquirer(userInfo.ClientId, video.ArticleId, userInfo.DeviceDetails, isStreamed, video.LicenseDetails);
             var completed = new TaskCompletionSource<Exception>();
             acquirer.AcquireLicenseCompleted += (s, e) => completed.TrySetResult(e.Error);
             acquirer.AcquireLicenseAsync(keyId);
             if (await completed.Task != null)
-                throw new LicenseException(acquirer.LicenseResponse, parameters.Video);
+                throw new LicenseException(acquirer.LicenseResponse, video);
         }
 
         /// <summary>The PlayReady header of a smooth manifest, read as SmoothDownloadWorker reads it, or null.</summary>
@@ -213,7 +213,7 @@ namespace MelnoDex.Views.Player
         /// <summary>
         /// The licence server's refusal: the devices of the account when it holds too many, else its message.
         /// </summary>
-        private static void ShowLicenseError(GetLicenseResponse response)
+        internal static void ShowLicenseError(GetLicenseResponse response)
         {
             var strings = LicenseStrings.Instance;
             var status = response == null ? null : response.Status;
