@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using MelnoDex.Core;
 using MelnoDex.Core.Messaging;
+using MelnoDex.Core.Impl.Services;
 using MelnoDex.Core.Model;
 using MelnoDex.Core.Model.MelnoDexApi;
 using MelnoDex.Helpers;
@@ -34,6 +35,7 @@ namespace MelnoDex.ViewModels
                 Messenger.Register<DownloadStateChanged>(this, mess => HandleMessage(o => o.HandleDownloadStateChanged(mess)));
                 Messenger.Register<DownloadProgressChanged>(this, mess => HandleMessage(o => o.HandleDownloadProgressChanged(mess)));
                 Messenger.Register<LicenseStateChangedMessage>(this, mess => HandleMessage(o => o.HandleLicenseStateChanged(mess)));
+                Messenger.Register<PlayReadyHeaderMessage>(this, mess => HandleMessage(o => o.HandlePlayReadyHeader(mess)));
             }
         }
 
@@ -224,6 +226,19 @@ namespace MelnoDex.ViewModels
                 {
                     isReadyToPlayNotified = true;
                     Notify(NotificationType.VideoReadyToPlay);
+                }
+            }
+        }
+
+        /// <summary>A downloaded video's manifest names its key when the video had none.</summary>
+        private void HandlePlayReadyHeader(PlayReadyHeaderMessage mess)
+        {
+            if (Video != null && mess.Id == Video.Id && !Video.KID.HasValue)
+            {
+                Video.KID = PlayReady.ExtractKID(mess.Header);
+                if (Video.KID.HasValue)
+                {
+                    IoC.Get<ILicensesManager>().CheckLicense(Video.KID.Value);
                 }
             }
         }
