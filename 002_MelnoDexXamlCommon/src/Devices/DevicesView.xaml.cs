@@ -14,6 +14,17 @@ namespace MelnoDex.Xaml.Common.Devices
     public DevicesView()
     {
       InitializeComponent();
+      // The view model's CurrentState is the visual state shown.
+      DataContextChanged += (s, e) =>
+      {
+        var vm = e.NewValue as DevicesViewModel;
+        if (vm == null) return;
+        if (vm.CurrentState != null) VisualStateManager.GoToState(this, vm.CurrentState, false);
+        vm.PropertyChanged += (o, a) =>
+        {
+          if (a.PropertyName == "CurrentState" && vm.CurrentState != null) VisualStateManager.GoToState(this, vm.CurrentState, true);
+        };
+      };
     }
 
     private void OnRemoveDeviceClick(object sender,
