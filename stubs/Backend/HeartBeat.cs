@@ -6,10 +6,11 @@ using System.Text.Json;
 namespace MelnoDex.Backend;
 
 /// <summary>
-/// Sessions per account, device key and title. Every answer is the header CryptoHelper reads:
-/// Base64 of AES-CBC-PKCS7 (key and IV: UTF-8 bytes of HeartBeatKey, HeartBeatIV) of a flat
+/// Sessions per account, device key and title. startPlay and stopPlay answer the header CryptoHelper
+/// reads: Base64 of AES-CBC-PKCS7 (key and IV: UTF-8 bytes of HeartBeatKey, HeartBeatIV) of a flat
 /// JSON object of strings: status, and for a live session sessionId, question, pingFrequency.
-/// A ping must send back the last question, plain or encrypted the same way.
+/// pingHeartBeat answers, as the client's PingHeartBeatAsync returns it, the next question in clear
+/// (the status when it is not OK). A ping must send back the last question, plain or encrypted.
 /// </summary>
 public class HeartBeat(Store store)
 {
@@ -65,6 +66,8 @@ public class HeartBeat(Store store)
                 answer["pingFrequency"] = Settings.PingFrequency.ToString();
             }
         }
+        if (op == "pingHeartBeat")
+            return status == "OK" ? session.Question : status;
         return Crypt(JsonSerializer.Serialize(answer), true);
     }
 

@@ -28,16 +28,14 @@ namespace System.Windows.Browser
         public static HtmlElement Plugin { get; } = new HtmlElement();
     }
 
+    /// <summary>The plug-in element: it has no parameter children here, and so no properties to read.</summary>
     public class HtmlElement
     {
-        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-
         public IEnumerable<HtmlElement> Children { get; } = new List<HtmlElement>();
 
         public object GetProperty(string name)
         {
-            object value;
-            return properties.TryGetValue(name, out value) ? value : null;
+            return null;
         }
     }
 

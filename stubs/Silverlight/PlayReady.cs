@@ -46,8 +46,6 @@ namespace System.Windows.Media
         /// <summary>Custom data sent with the challenge to the licence server.</summary>
         public string ChallengeCustomData { get; set; }
 
-        public Uri LicenseServerUriOverride { get; set; }
-
         public event EventHandler<AcquireLicenseCompletedEventArgs> AcquireLicenseCompleted;
 
         /// <summary>Makes the challenge for the key (its PlayReady header carries the key id) and hands it on.</summary>
@@ -57,7 +55,7 @@ namespace System.Windows.Media
             var header = "<WRMHEADER xmlns=\"" + HeaderNamespace + "\" version=\"4.0.0.0\"><DATA><KID>"
                 + Convert.ToBase64String(keyId.ToByteArray()) + "</KID><CUSTOMATTRIBUTES>" + ChallengeCustomData
                 + "</CUSTOMATTRIBUTES></DATA></WRMHEADER>";
-            OnAcquireLicense(new MemoryStream(Text.Encoding.UTF8.GetBytes(header)), LicenseServerUriOverride);
+            OnAcquireLicense(new MemoryStream(Text.Encoding.UTF8.GetBytes(header)), null);
         }
 
         protected virtual void OnAcquireLicense(Stream licenseChallenge, Uri licenseServerUri)

@@ -4,13 +4,9 @@ namespace System.Threading.Tasks
 {
     public static class TaskEx
     {
-        public static Task Run(Action action) { return Task.Run(action); }
-
         public static Task<T> Run<T>(Func<T> function) { return Task.Run(function); }
 
         public static Task Run(Func<Task> function) { return Task.Run(function); }
-
-        public static Task<T> Run<T>(Func<Task<T>> function) { return Task.Run(function); }
 
         public static Task Delay(int milliseconds) { return Task.Delay(milliseconds); }
 

@@ -153,10 +153,6 @@ namespace MelnoDex.Tests
             await acquired.Task.WaitAsync(TimeSpan.FromSeconds(10));
             var key = user.DeviceKey;
             Assert.NotNull(key);
-            var configuration = IoC.Get<IMelnoDexConfiguration>();
-            string Read(string header) => CryptoHelper.DecryptStringFromBytes(Convert.FromBase64String(header),
-                Encoding.UTF8.GetBytes(configuration.HeartBeatKey), Encoding.UTF8.GetBytes(configuration.HeartBeatIV));
-
             var first = (await Service.StartPlayAsync(user.ClientId, 1003, key, 10)).ToDictionary(p => p.Key, p => p.Value);
             Assert.Equal("OK", first["status"]);
             // A new start on the same device (player reopened, no stop) replaces the session.
@@ -164,12 +160,14 @@ namespace MelnoDex.Tests
             Assert.NotEqual(first["sessionId"], session["sessionId"]);
             var elsewhere = await Service.StartPlayAsync(user.ClientId, 1003, "DEVKEY-4242-2", 0);
             Assert.Contains(new KeyValuePair<string, string>("status", "ALREADY_IN_USE"), elsewhere);
-            Assert.Contains("\"status\":\"OK\"", Read(await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 20, session["question"])));
-            Assert.Contains("BAD_QUESTION", Read(await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 20, session["question"])));
+            // Each beat answers the next question; the one before is then stale.
+            var next = await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 20, session["question"]);
+            Assert.Matches("^[0-9A-F]{16}$", next);
+            Assert.Equal("BAD_QUESTION", await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 20, session["question"]));
             await Service.TrackVideoQuality("1003", 1000000, 20, session["sessionId"]);
             Assert.Contains(BackendLog("Tracking"), t => t.Contains("id_session=" + session["sessionId"]) && t.Contains("debit=1000000"));
             await Service.StopPlayAsync(user.ClientId, 1003, key, 30);
-            Assert.Contains("NO_SESSION", Read(await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 30, session["question"])));
+            Assert.Equal("NO_SESSION", await Service.PingHeartBeatAsync(user.ClientId, 1003, key, 30, next));
 
             var bookmark = (await Service.GetUserMoviesAsync(user.ClientId, "1003")).Single().Bookmark;
             Assert.Equal(30, bookmark);

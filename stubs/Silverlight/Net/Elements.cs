@@ -46,20 +46,9 @@ namespace System.Windows
     {
     }
 
-    public enum Visibility
-    {
-        Visible,
-        Hidden,
-        Collapsed
-    }
-
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class RoutedEventArgs : EventArgs
-    {
-    }
-
-    public class Rect
     {
     }
 }

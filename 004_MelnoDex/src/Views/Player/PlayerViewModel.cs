@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Json;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -248,13 +247,10 @@ namespace MelnoDex.Views.Player
         private async void PingHeartBeat()
         {
             var userInfo = IoC.Get<IUserInfoManager>();
-            var configuration = IoC.Get<IMelnoDexConfiguration>();
             try
             {
-                // The answer is the header startPlay sends too, which the service does not decrypt here.
-                var answer = await IoC.Get<IMelnoDexService>().PingHeartBeatAsync(userInfo.ClientId, ProgramId, userInfo.DeviceKey, TimeCode, question);
-                var json = CryptoHelper.DecryptStringFromBytes(Convert.FromBase64String(answer), Encoding.UTF8.GetBytes(configuration.HeartBeatKey), Encoding.UTF8.GetBytes(configuration.HeartBeatIV));
-                question = Question(JsonValue.Parse(json).Cast<KeyValuePair<string, JsonValue>>().Select(p => new KeyValuePair<string, string>(p.Key, (string)p.Value)));
+                // Each beat answers the question of the next one.
+                question = await IoC.Get<IMelnoDexService>().PingHeartBeatAsync(userInfo.ClientId, ProgramId, userInfo.DeviceKey, TimeCode, question);
             }
             catch (Exception)
             {
