@@ -20,8 +20,8 @@ public class Media(Store store)
     private static string PathOf(string url) => Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.AbsolutePath.ToLowerInvariant() : null;
 
     /// <summary>
-    /// The presentation a catalogue URL names: a movie's own (its length, PlayReady header if
-    /// protected) or a trailer, clip or bonus (ClipSeconds, clear).
+    /// The presentation a catalogue URL names: a movie's own (its length, its PlayReady header)
+    /// or a trailer, clip or bonus (ClipSeconds, clear).
     /// </summary>
     private (Movie Movie, List<long> Durations, bool Protected)? FindPresentation(string ismPath)
     {
@@ -29,7 +29,7 @@ public class Media(Store store)
         foreach (var m in store.Data.Catalogue)
         {
             if (new[] { m.Streaming, m.Download, m.DownloadMac }.Any(u => PathOf(u) == manifest))
-                return (m, Durations(m.MediaSeconds ?? Settings.MovieSeconds), m.Protected);
+                return (m, Durations(m.MediaSeconds ?? Settings.MovieSeconds), true);
             if (new[] { m.Trailer, m.OneMinuteBefore, m.TwoMinutesAfter }.Concat(m.Bonuses.Select(b => b.Url)).Any(u => PathOf(u) == manifest))
                 return (m, Durations(Settings.ClipSeconds), false);
         }

@@ -1,6 +1,6 @@
 // Stand-in for the PlayReady client of the Silverlight runtime (a device): LicenseAcquirer sends a challenge
-// through the project's OnAcquireLicense and keeps a licence only when the licence server answers one;
-// LicenseManagement lists the licences this machine holds.
+// through the project's OnAcquireLicense; a device stand-in cannot check a licence, so it keeps none, and
+// LicenseManagement finds none on this machine.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -9,27 +9,13 @@ namespace System.Windows.Media
 {
     public sealed class MediaLicense
     {
-        public MediaLicense(Guid keyId, byte[] data)
-        {
-            KeyId = keyId;
-            Data = data;
-        }
-
-        public Guid KeyId { get; private set; }
-
-        public byte[] Data { get; private set; }
     }
 
     public static class LicenseManagement
     {
-        internal static readonly List<MediaLicense> Store = new List<MediaLicense>();
-
         public static IEnumerable<MediaLicense> SelectLicenses(Guid keyId)
         {
-            lock (Store)
-            {
-                return Store.Where(license => license.KeyId == keyId).ToArray();
-            }
+            return Enumerable.Empty<MediaLicense>();
         }
     }
 
@@ -41,7 +27,6 @@ namespace System.Windows.Media
     public class LicenseAcquirer
     {
         private const string HeaderNamespace = "http://schemas.microsoft.com/DRM/2007/03/PlayReadyHeader";
-        private Guid pendingKeyId;
 
         /// <summary>Custom data sent with the challenge to the licence server.</summary>
         public string ChallengeCustomData { get; set; }
@@ -51,7 +36,6 @@ namespace System.Windows.Media
         /// <summary>Makes the challenge for the key (its PlayReady header carries the key id) and hands it on.</summary>
         public void AcquireLicenseAsync(Guid keyId)
         {
-            pendingKeyId = keyId;
             var header = "<WRMHEADER xmlns=\"" + HeaderNamespace + "\" version=\"4.0.0.0\"><DATA><KID>"
                 + Convert.ToBase64String(keyId.ToByteArray()) + "</KID><CUSTOMATTRIBUTES>" + ChallengeCustomData
                 + "</CUSTOMATTRIBUTES></DATA></WRMHEADER>";
@@ -62,23 +46,13 @@ namespace System.Windows.Media
         {
         }
 
-        /// <summary>An empty answer is a refusal; any other is stored as the licence of the pending key.</summary>
+        /// <summary>An empty answer is a refusal; any other cannot be checked here, so no licence is kept either.</summary>
         protected void SetLicenseResponse(Stream licenseResponse)
         {
-            var data = new MemoryStream();
-            licenseResponse.CopyTo(data);
-            var args = new AcquireLicenseCompletedEventArgs();
-            if (data.Length == 0)
+            var args = new AcquireLicenseCompletedEventArgs
             {
-                args.Error = new InvalidOperationException("The licence server gave no licence.");
-            }
-            else
-            {
-                lock (LicenseManagement.Store)
-                {
-                    LicenseManagement.Store.Add(new MediaLicense(pendingKeyId, data.ToArray()));
-                }
-            }
+                Error = new InvalidOperationException(licenseResponse.Length == 0 ? "The licence server gave no licence." : "This device cannot check a licence.")
+            };
             if (AcquireLicenseCompleted != null) AcquireLicenseCompleted(this, args);
         }
     }

@@ -1,13 +1,18 @@
 // Stand-in for the Silverlight Media Framework player (SMFPlayer and the plug-in types Player uses): a renderer
 // stand-in that opens the playlist's items and runs the player's hooks (cache provider, manifest, media opened,
-// playback position) on a clock; no media is fetched or decoded.
+// playback position) on a clock. A smooth item's manifest and, as the clock passes their start times, the fragments
+// of the selected streams are asked of the selected cache, else of the media host; nothing is decoded.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using System.Xml.Linq;
 using Microsoft.SilverlightMediaFramework.Plugins;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
 using Microsoft.SilverlightMediaFramework.Plugins.SmoothStreaming;
@@ -34,17 +39,24 @@ namespace Microsoft.SilverlightMediaFramework.Core
 
     public class SMFPlayer : Control, IDisposable
     {
+        private static readonly HttpClient Http = new HttpClient();
         private readonly DispatcherTimer clock = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        private long timeScale;
 
         public SMFPlayer()
         {
             clock.Tick += (s, e) =>
             {
+                var from = PlaybackPosition;
                 PlaybackPosition = PlaybackPosition.Add(clock.Interval) < EndPosition ? PlaybackPosition.Add(clock.Interval) : EndPosition;
+                RequestFragments(from, PlaybackPosition);
                 OnPlaybackPositionChanged();
                 if (PlaybackPosition >= EndPosition) Pause();
             };
         }
+
+        /// <summary>Raised once the item is open: a smooth item after its manifest is read and OnManifestReady has run.</summary>
+        public event EventHandler MediaOpened;
 
         public ObservableCollection<PlaylistItem> Playlist { get; } = new ObservableCollection<PlaylistItem>();
 
@@ -117,9 +129,102 @@ namespace Microsoft.SilverlightMediaFramework.Core
                 var element = new SmoothStreamingMediaElement();
                 ActiveAdaptiveMediaPlugin = new SmoothStreamingMediaPlugin(element);
                 element.SmoothStreamingCache = SelectAdaptiveCacheProvider() as ISmoothStreamingCache;
-                OnManifestReady();
+                OpenManifest(item, element);
+                return;
             }
+            OpenMedia();
+        }
+
+        private void OpenMedia()
+        {
             OnMediaOpened();
+            if (MediaOpened != null) MediaOpened(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Reads the manifest: its duration, the streams of its one segment (the video's tracks also in ManifestInfo),
+        /// each stream's fragment start times and URL pattern.
+        /// </summary>
+        private async void OpenManifest(PlaylistItem item, SmoothStreamingMediaElement element)
+        {
+            XElement manifest;
+            using (var stream = await Retrieve(element.SmoothStreamingCache, item.MediaSource))
+            {
+                manifest = XDocument.Load(stream).Root;
+            }
+            if (CurrentPlaylistItem != item) return;
+            timeScale = (long?)manifest.Attribute("TimeScale") ?? 10000000;
+            EndPosition = TimeSpan.FromSeconds((double)(long)manifest.Attribute("Duration") / timeScale);
+            var segment = ((SmoothStreamingMediaPlugin)ActiveAdaptiveMediaPlugin).CurrentSegment;
+            var segmentInfo = new SegmentInfo();
+            foreach (var index in manifest.Elements("StreamIndex"))
+            {
+                var type = ((string)index.Attribute("Type")).ToLowerInvariant();
+                var stream = new ManifestStream
+                {
+                    SubType = (string)index.Attribute("Subtype"),
+                    Language = (string)index.Attribute("Language"),
+                    Name = (string)index.Attribute("Name"),
+                    Url = (string)index.Attribute("Url"),
+                    Bitrates = index.Elements("QualityLevel").Select(level => (ulong)level.Attribute("Bitrate")).ToList()
+                };
+                // Captions and subtitles are the caption streams; other text streams are data.
+                stream.Type = type == "video" ? StreamType.Video : type == "audio" ? StreamType.Audio
+                    : stream.SubType == "CAPT" || stream.SubType == "SUBT" ? StreamType.CC : StreamType.Text;
+                // A fragment starts at its t, else where the one before it ends.
+                long next = 0;
+                foreach (var chunk in index.Elements("c"))
+                {
+                    var start = (long?)chunk.Attribute("t") ?? next;
+                    stream.StartTimes.Add(start);
+                    next = start + ((long?)chunk.Attribute("d") ?? 0);
+                }
+                segment.AvailableStreams.Add(stream);
+                if (stream.Type == StreamType.Video)
+                {
+                    var info = new StreamInfo { Type = System.Windows.Media.MediaStreamType.Video };
+                    info.AvailableTracks.AddRange(stream.Bitrates.Select(bitrate => new TrackInfo { Bitrate = bitrate }));
+                    segmentInfo.AvailableStreams.Add(info);
+                }
+            }
+            element.ManifestInfo.Segments.Add(segmentInfo);
+            element.CurrentSegmentIndex = 0;
+            OnManifestReady();
+            OpenMedia();
+        }
+
+        /// <summary>
+        /// Asks for the fragments starting in [from, to): of each selected stream, and of the video at its first
+        /// selected track.
+        /// </summary>
+        private void RequestFragments(TimeSpan from, TimeSpan to)
+        {
+            var plugin = ActiveAdaptiveMediaPlugin as SmoothStreamingMediaPlugin;
+            var element = plugin == null ? null : (SmoothStreamingMediaElement)plugin.VisualElement;
+            if (element == null || element.CurrentSegmentIndex == null) return;
+            var track = element.ManifestInfo.Segments[element.CurrentSegmentIndex.Value].AvailableStreams.SelectMany(info => info.SelectedTracks).FirstOrDefault();
+            var requests = plugin.CurrentSegment.SelectedStreams.Cast<ManifestStream>().Select(stream => new { stream, bitrate = stream.Bitrates.First() }).ToList();
+            if (track != null)
+            {
+                requests.Add(new { stream = plugin.CurrentSegment.AvailableStreams.Cast<ManifestStream>().First(stream => stream.Type == StreamType.Video), bitrate = track.Bitrate });
+            }
+            long start = (long)(from.TotalSeconds * timeScale), end = (long)(to.TotalSeconds * timeScale);
+            foreach (var request in requests)
+            {
+                foreach (var time in request.stream.StartTimes.Where(time => time >= start && time < end))
+                {
+                    var path = request.stream.Url.Replace("{bitrate}", request.bitrate.ToString()).Replace("{start time}", time.ToString());
+                    // Nothing is decoded, so the answer is not read.
+                    _ = Retrieve(element.SmoothStreamingCache, new Uri(CurrentPlaylistItem.MediaSource, path));
+                }
+            }
+        }
+
+        /// <summary>The cache's answer for the uri, else the media host's (off the UI thread: the cache blocks).</summary>
+        private static async Task<Stream> Retrieve(ISmoothStreamingCache cache, Uri uri)
+        {
+            var response = cache == null ? null : await Task.Run(() => cache.EndRetrieve(cache.BeginRetrieve(new CacheRequest(uri), null, null)));
+            return response != null ? response.Response : await Http.GetStreamAsync(uri);
         }
 
         public void SeekToPosition(TimeSpan position)
@@ -204,6 +309,24 @@ namespace Microsoft.SilverlightMediaFramework.Plugins
 
 namespace Microsoft.SilverlightMediaFramework.Plugins.SmoothStreaming
 {
+    /// <summary>A stream of a smooth manifest: its bitrates, fragment start times and fragment URL pattern.</summary>
+    internal class ManifestStream : IMediaStream
+    {
+        public StreamType Type { get; set; }
+
+        public string SubType { get; set; }
+
+        public string Language { get; set; }
+
+        public string Name { get; set; }
+
+        public string Url { get; set; }
+
+        public List<ulong> Bitrates { get; set; }
+
+        public List<long> StartTimes { get; } = new List<long>();
+    }
+
     public class MediaSegment
     {
         public List<IMediaStream> AvailableStreams { get; } = new List<IMediaStream>();

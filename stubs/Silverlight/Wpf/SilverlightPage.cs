@@ -1,6 +1,6 @@
 // Stand-in for Silverlight's Page (System.Windows.Controls.Navigation), whose frame calls OnNavigatedTo when the
 // page becomes its content and OnNavigatedFrom when it is left; WPF's Page has neither. The page follows the
-// application's Navigated events to call them.
+// application's Navigated events to call them, for as long as it can be shown again.
 using System.Windows.Navigation;
 
 namespace System.Windows.Controls
@@ -32,7 +32,8 @@ namespace System.Windows.Controls
             else if (navigator != null && e.Navigator == navigator)
             {
                 navigator = null;
-                Application.Current.Navigated -= OnApplicationNavigated;
+                // A page the journal keeps alive is navigated to again.
+                if (!KeepAlive) Application.Current.Navigated -= OnApplicationNavigated;
                 OnNavigatedFrom(e);
             }
         }

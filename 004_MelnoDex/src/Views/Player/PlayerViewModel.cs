@@ -105,7 +105,11 @@ namespace MelnoDex.Views.Player
             player.IsStreamed = parameters.IsStreamed;
             player.VolumeLevel = userInfo.VolumeLevel;
             player.Playlist.Add(item);
+            // The languages and captions are known once the player has read the manifest.
+            var opened = new TaskCompletionSource<bool>();
+            player.MediaOpened += (s, e) => opened.TrySetResult(true);
             player.GoToPlaylistItem(item);
+            await opened.Task;
             var languages = player.AvailableLanguages ?? new Dictionary<string, string>();
             var captions = player.AvailableCaptions ?? new Dictionary<string, string>();
             if (userInfo.AskForLanguageEachTime && (languages.Any() || captions.Any()))
