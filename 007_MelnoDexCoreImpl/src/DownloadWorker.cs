@@ -351,7 +351,8 @@ namespace MelnoDex.Core.Impl
         
         private void OnProgressChanged()
         {
-            bool isCompleted = this.ProgressValue >= 100;
+            // A background download (a poster, under its movie's id) is no video to play.
+            bool isCompleted = this.ProgressValue >= 100 && this.Type != DownloadType.DownloadInBackground;
             IoC.Get<IMessenger>().Send<DownloadProgressChanged>(new DownloadProgressChanged(this.ProgressValue, this.Id, isCompleted));
         }
 

@@ -51,11 +51,13 @@ namespace MelnoDex.Tests
             var service = IoC.Get<IDownloadService>();
             var path = Path.Combine(NewFolder(), "1003.mp4");
             var progress = new List<int>();
+            var ready = false;
             var token = new object();
             Messenger.Default.Register<DownloadProgressChanged>(token, m =>
             {
                 if (m.Id != "plain-1") return;
                 progress.Add(m.ProgressValue);
+                ready = m.IsReadyToPlay;
                 if (progress.Count == 1) service.PauseDownload("plain-1", PlainFile);
             });
             WaitFor("plain-1", DownloadState.Paused, () => service.AddDownload("plain-1", PlainFile, path, DownloadType.DownloadFull), () => progress.Count > 0);
@@ -69,6 +71,25 @@ namespace MelnoDex.Tests
             Assert.Equal(expected, File.ReadAllBytes(path));
             Assert.False(File.Exists(path + ".lock"));
             Assert.Equal(100, progress.Last());
+            Assert.True(ready);
+        }
+
+        // The poster of a recorded movie is downloaded under the movie's id (no favourite shares its uri): it does not make the movie ready to play.
+        [Fact]
+        public void PosterDownloadDoesNotMakeItsMovieReadyToPlay()
+        {
+            TestApp.Start();
+            var records = IoC.Get<IRecordedVideosManager>();
+            var video = new VideoItem { Id = "poster-1", Title = "Affiche", SmallPosterUrl = new Uri("http://localhost/media/posters/1003-small.png") };
+            var ready = new List<bool>();
+            var token = new object();
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "poster-1") ready.Add(m.IsReadyToPlay); });
+            WaitFor("poster-1", DownloadState.Completed, () => records.AddRecord(video));
+            Messenger.Default.Unregister(token);
+
+            Assert.True(File.Exists(records.GetImageFilePath(video)));
+            Assert.NotEmpty(ready);
+            Assert.DoesNotContain(true, ready);
         }
     
         [Fact]

@@ -29,7 +29,9 @@ namespace MelnoDex.Tests
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
-            // The user's videos folder, where the video store lies (GetFolderPath gives "" for a missing one).
+            // The local application data (settings.dat) and the user's videos folder, where the video store lies
+            // (GetFolderPath gives "" for a missing one).
+            Directory.CreateDirectory(Path.Combine(home, ".local", "share"));
             Directory.CreateDirectory(Path.Combine(home, "Videos"));
         }
 

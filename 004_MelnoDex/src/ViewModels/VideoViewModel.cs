@@ -42,6 +42,7 @@ namespace MelnoDex.ViewModels
         private readonly Listener messageListener;
         private bool hasValidLicense;
         private bool isReadyToPlayNotified;
+        private DownloadState knownState;
         private VideoItem video;
 
         public VideoViewModel()
@@ -62,6 +63,7 @@ namespace MelnoDex.ViewModels
                 if (video != value)
                 {
                     video = value;
+                    knownState = video == null ? DownloadState.Undefined : video.State;
                     this.RaisePropertyChanged(o => o.Video);
                     // The licences are read again and come back with LicenseStateChangedMessage.
                     if (video != null && video.KID.HasValue)
@@ -126,7 +128,7 @@ namespace MelnoDex.ViewModels
             if (!await new ConfirmationControl().Show(strings.DetailsView_Delete_Button, strings.VideoViewModel_ConfirmDelete_Description1, strings.VideoViewModel_ConfirmDelete_Description2, strings.VideoViewModel_ConfirmDelete_DeleteButton, false))
                 return;
             IoC.Get<IRecordedVideosManager>().RemoveRecord(Video);
-            Video.State = DownloadState.NotStarted;
+            Video.State = knownState = DownloadState.NotStarted;
             this.RaisePropertyChanged(o => o.DownloadState);
             IoC.Get<IMessenger>().Send(new VideoDeleted { Video = Video, LocalDelete = true });
         }
@@ -206,7 +208,10 @@ namespace MelnoDex.ViewModels
             // The poster is downloaded under the same id, so the uri tells the movie's download.
             if (Video != null && mess.Id == Video.Id && mess.DownloadUri == Video.DownloadUri)
             {
-                var wasCompleted = Video.State == DownloadState.Completed;
+                // The records may have set the state of the same item already, so the state this view model
+                // last knew tells whether the download was completed before.
+                var wasCompleted = knownState == DownloadState.Completed;
+                knownState = mess.State;
                 Video.State = mess.State;
                 this.RaisePropertyChanged(o => o.DownloadState);
                 if (mess.State == DownloadState.Completed && !wasCompleted)
