@@ -86,8 +86,8 @@ namespace MelnoDex.Core
     }
 
     /// <summary>
-    /// SmoothStreaming is listed apart from File and Movie, which suggests it is handled
-    /// differently.
+    /// DownloadSmoothVideo is listed apart from DownloadInBackground and DownloadFull, which
+    /// suggests it is handled differently.
     /// </summary>
     public enum DownloadType
     {

@@ -314,8 +314,8 @@ namespace MelnoDex.Core.Impl
             }
             catch
             {
-                // Also reached after CancelAsync from Pause, MarkWaiting, PauseNoConnection or
-                // Cancel, because the read then fails.
+                // Also reached after Pause, MarkWaiting, PauseNoConnection or Cancel, whose new
+                // state ends the read loop above with a throw.
                 if (this.cancelRequested)
                 {
                     StorageManager.DeleteFileIfExists(this.FinalFilePath);

@@ -120,12 +120,6 @@ namespace System.Windows
             e.handlers.Add(handler);
             return e;
         }
-
-        public static UnhandledExceptionEvent operator -(UnhandledExceptionEvent e, EventHandler<ApplicationUnhandledExceptionEventArgs> handler)
-        {
-            e.handlers.Remove(handler);
-            return e;
-        }
     }
 }
 

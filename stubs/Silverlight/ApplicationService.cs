@@ -3,12 +3,5 @@ namespace System.Windows
 {
     public interface IApplicationService
     {
-        void StartService(ApplicationServiceContext context);
-
-        void StopService();
-    }
-
-    public class ApplicationServiceContext
-    {
     }
 }

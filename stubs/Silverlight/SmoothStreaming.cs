@@ -48,7 +48,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
             StatusCode = statusCode;
             StatusDescription = statusDescription;
             Timestamp = timestamp;
-            IsSuccess = isSuccess;
         }
 
         public CacheResponse(Stream storedResponse, bool isSuccess)
@@ -65,7 +64,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
             StatusDescription = reader.ReadString();
             Timestamp = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
             Response = new MemoryStream(reader.ReadBytes((int)ContentLength));
-            IsSuccess = isSuccess;
         }
 
         public long ContentLength { get; set; }
@@ -81,8 +79,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public string StatusDescription { get; private set; }
 
         public DateTime Timestamp { get; private set; }
-
-        public bool IsSuccess { get; private set; }
 
         public void WriteTo(Stream stream)
         {
@@ -152,8 +148,6 @@ namespace System.Windows.Media
 {
     public enum MediaStreamType
     {
-        Audio,
-        Video,
-        Script
+        Video
     }
 }

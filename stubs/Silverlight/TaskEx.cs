@@ -9,8 +9,6 @@ namespace System.Threading.Tasks
         public static Task Run(Func<Task> function) { return Task.Run(function); }
 
         public static Task Delay(int milliseconds) { return Task.Delay(milliseconds); }
-
-        public static Task Delay(TimeSpan delay) { return Task.Delay(delay); }
     }
 }
 

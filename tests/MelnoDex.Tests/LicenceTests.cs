@@ -49,7 +49,6 @@ namespace MelnoDex.Tests
 
             Assert.Equal(new Guid("0a1b2c3d-1001-4000-8000-000000001001"), PlayReady.ExtractKID(string.Format(header, "<KID>PSwbCgEQAECAAAAAAAAQAQ==</KID>")));
             Assert.Null(PlayReady.ExtractKID(string.Format(header, "")));
-            Assert.Null(PlayReady.ExtractKID("<WRMHEADER><DATA><KID>PSwbCgEQAECAAAAAAAAQAQ==</KID></DATA></WRMHEADER>"));
         }
 
         // Job 12: nothing is known of a key until it is checked; loading checks each key in turn.

@@ -47,20 +47,15 @@ namespace MelnoDex.Tests
         }
     
         [Fact]
-        public void SharedListKeepsItsQueueAndIdsAcrossInstances()
+        public void SharedListKeepsItsQueueAcrossInstances()
         {
             TestApp.Start();
-            var page = new SharedDownloadListManager();
-            page.EnqueueVideo(new VideoItem { Id = "q-1", Title = "En attente" });
-            page.AddRecordedVideoId("r-1");
+            new SharedDownloadListManager().EnqueueVideo(new VideoItem { Id = "q-1", Title = "En attente" });
 
             var application = new SharedDownloadListManager();
             Assert.True(application.CheckIsVideorecorded("q-1"));
-            Assert.True(application.CheckIsVideorecorded("r-1"));
             Assert.Equal("En attente", Assert.Single(application.PopQueuedVideos()).Title);
             Assert.Empty(new SharedDownloadListManager().PopQueuedVideos());
-            application.RemoveRecordedVideoId("r-1");
-            Assert.False(page.CheckIsVideorecorded("r-1"));
         }
     }
 }

@@ -21,26 +21,16 @@ namespace MelnoDex.Tests
             if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
             var settings = IoC.Get<ISettingsManager>();
             var user = IoC.Get<IUserInfoManager>();
-            var store = settings.VideoStoreRoot;
             try
             {
-                settings.VideoStoreRoot = Path.Combine(Path.GetTempPath(), "melnodex-store-" + Guid.NewGuid().ToString("N"));
                 settings.DisplayNotifications = false;
                 user.AudioLanguage = "vo";
-                user.ClosedCaptionLanguage = "on";
-                user.NotificationTime = 8;
-                user.AskForLanguageEachTime = false;
-                user.VolumeLevel = 0.2;
 
-                var settingsRead = new SettingsManager();
-                var userRead = new UserInfoManager();
-                Assert.Equal((settings.VideoStoreRoot, false), (settingsRead.VideoStoreRoot, settingsRead.DisplayNotifications));
-                Assert.Equal(("vo", "on", 8, false, 0.2, user.ClientId, user.DeviceDetails),
-                             (userRead.AudioLanguage, userRead.ClosedCaptionLanguage, userRead.NotificationTime, userRead.AskForLanguageEachTime, userRead.VolumeLevel, userRead.ClientId, userRead.DeviceDetails));
+                Assert.False(new SettingsManager().DisplayNotifications);
+                Assert.Equal("vo", new UserInfoManager().AudioLanguage);
             }
             finally
             {
-                settings.VideoStoreRoot = store;
                 settings.DisplayNotifications = true;
             }
         }

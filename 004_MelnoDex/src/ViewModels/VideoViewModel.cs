@@ -116,10 +116,14 @@ namespace MelnoDex.ViewModels
 
         public Command ViewDetailCommand { get; private set; }
 
-        /// <summary>Deletes the copy downloaded on this machine.</summary>
+        /// <summary>
+        /// Deletes the copy downloaded on this machine.
+        /// </summary>
         public Command DeleteCommand { get; private set; }
 
-        /// <summary>Removes the video from the user's account.</summary>
+        /// <summary>
+        /// Removes the video from the user's account.
+        /// </summary>
         public Command RemoveCommand { get; private set; }
 
         private async void DoDelete()
@@ -194,7 +198,9 @@ namespace MelnoDex.ViewModels
             Notify(NotificationType.DownloadStarted);
         }
 
-        /// <summary>Shows the toast of the download when the settings allow it.</summary>
+        /// <summary>
+        /// Shows the toast of the download when the settings allow it.
+        /// </summary>
         private void Notify(NotificationType type)
         {
             if (IoC.Get<ISettingsManager>().DisplayNotifications)
@@ -235,7 +241,9 @@ namespace MelnoDex.ViewModels
             }
         }
 
-        /// <summary>A downloaded video's manifest names its key when the video had none.</summary>
+        /// <summary>
+        /// A downloaded video's manifest names its key when the video had none.
+        /// </summary>
         private void HandlePlayReadyHeader(PlayReadyHeaderMessage mess)
         {
             if (Video != null && mess.Id == Video.Id && !Video.KID.HasValue)

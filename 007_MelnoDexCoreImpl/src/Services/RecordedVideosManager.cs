@@ -41,7 +41,9 @@ namespace MelnoDex.Core.Impl.Services
             return Path.Combine(StoreRoot, identifier + ".xml");
         }
 
-        /// <summary>Adds the video whose description is already in the store.</summary>
+        /// <summary>
+        /// Adds the video whose description is already in the store.
+        /// </summary>
         public void AddRecord(string identifier)
         {
             var path = GetDescriptionFilePath(identifier);
@@ -155,7 +157,9 @@ namespace MelnoDex.Core.Impl.Services
             }
         }
 
-        /// <summary>Writes the video's description, replacing the one in the store.</summary>
+        /// <summary>
+        /// Writes the video's description, replacing the one in the store.
+        /// </summary>
         public void SaveVideo(VideoItem video)
         {
             storageManager.CreateDirectory(StoreRoot);

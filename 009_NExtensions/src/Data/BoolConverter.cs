@@ -39,7 +39,7 @@ namespace NExtensions.Data
 
         public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Convert(value, targetType, parameter, culture);
+            return value;
         }
     }
 }

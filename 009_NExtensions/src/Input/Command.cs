@@ -25,9 +25,5 @@ namespace NExtensions.Input
         public Command(Action<T> execute) : base(execute)
         {
         }
-
-        public Command(Action<T> execute, Func<T, bool> canExecute) : base(execute, canExecute)
-        {
-        }
     }
 }

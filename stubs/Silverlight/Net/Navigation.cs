@@ -6,8 +6,7 @@ namespace System.Windows.Navigation
     {
         New,
         Back,
-        Forward,
-        Refresh
+        Forward
     }
 
     public class NavigationEventArgs : EventArgs

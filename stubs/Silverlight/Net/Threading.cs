@@ -105,7 +105,6 @@ namespace System.Windows.Threading
         public bool IsEnabled
         {
             get { return timer != null; }
-            set { if (value) Start(); else Stop(); }
         }
 
         public event EventHandler Tick;

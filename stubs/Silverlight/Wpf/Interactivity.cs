@@ -5,18 +5,6 @@ namespace System.Windows.Interactivity
     {
         public T AssociatedObject { get; private set; }
 
-        public void Attach(T associatedObject)
-        {
-            AssociatedObject = associatedObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
         protected virtual void OnAttached()
         {
         }

@@ -23,7 +23,6 @@ namespace Microsoft.SilverlightMediaFramework.Core
 {
     public enum FeatureVisibility
     {
-        Visible,
         Hidden,
         Disabled
     }

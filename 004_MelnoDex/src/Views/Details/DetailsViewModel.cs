@@ -1,8 +1,11 @@
 using System;
 using MelnoDex.Core.Model;
 using MelnoDex.Core.Services;
+using MelnoDex.Helpers;
 using MelnoDex.ViewModels;
 using MelnoDex.Views.Recommendations;
+using NExtensions;
+using NExtensions.Connectivity;
 using NExtensions.Input;
 using NExtensions.InversionOfControl;
 using NExtensions.Navigation;
@@ -70,14 +73,18 @@ namespace MelnoDex.Views.Details
             if (item == null)
                 return;
             Video = new VideoViewModel { Video = item };
+            if (!IoC.Get<INetworkConnectivity>().HasInternetAccess)
+            {
+                return;
+            }
             try
             {
                 var movies = await IoC.Get<IMelnoDexService>().GetRecommendationsForMovieAsync(item.Id);
                 Recommendations = new RecommendationsViewModel(movies) { IsVisible = movies.Count > 0 };
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Offline or refused, the page goes without recommendations.
+                ExceptionManager.ShowError(ex).DoNotWait();
             }
         }
     }

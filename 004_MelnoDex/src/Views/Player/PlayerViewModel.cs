@@ -61,14 +61,27 @@ namespace MelnoDex.Views.Player
         {
             parameters = context as PlayerParameters;
             var video = parameters == null ? null : parameters.Video;
-            var uri = video == null ? null : parameters.VideoType switch
+            if (video == null)
+                return;
+            Uri uri;
+            switch (parameters.VideoType)
             {
-                VideoType.TrailerType => video.TrailerUrl,
-                VideoType.OneMinuteBeforeType => video.OneMinuteBeforeUrl,
-                VideoType.TwoMinutesAfterType => video.TwoMinutesAfterUrl,
-                VideoType.BonusType => parameters.BonusUri,
-                _ => parameters.IsStreamed ? video.StreamingUri : video.DownloadUri
-            };
+                case VideoType.TrailerType:
+                    uri = video.TrailerUrl;
+                    break;
+                case VideoType.OneMinuteBeforeType:
+                    uri = video.OneMinuteBeforeUrl;
+                    break;
+                case VideoType.TwoMinutesAfterType:
+                    uri = video.TwoMinutesAfterUrl;
+                    break;
+                case VideoType.BonusType:
+                    uri = parameters.BonusUri;
+                    break;
+                default:
+                    uri = parameters.IsStreamed ? video.StreamingUri : video.DownloadUri;
+                    break;
+            }
             if (uri == null)
                 return;
             var userInfo = IoC.Get<IUserInfoManager>();
@@ -160,7 +173,9 @@ namespace MelnoDex.Views.Player
             base.OnNavigatedFrom(e);
         }
 
-        /// <summary>The key of the manifest's PlayReady header, or null when it has none.</summary>
+        /// <summary>
+        /// The key of the manifest's PlayReady header, or null when it has none.
+        /// </summary>
         private async Task<Guid?> GetKeyId(Uri uri, string filePath)
         {
             string manifest;
@@ -203,7 +218,9 @@ namespace MelnoDex.Views.Player
                 throw new LicenseException(acquirer.LicenseResponse, video);
         }
 
-        /// <summary>The PlayReady header of a smooth manifest, read as SmoothDownloadWorker reads it, or null.</summary>
+        /// <summary>
+        /// The PlayReady header of a smooth manifest, read as SmoothDownloadWorker reads it, or null.
+        /// </summary>
         private static string GetProtectionHeader(string manifest)
         {
             var reader = XmlReader.Create(new StringReader(manifest));
@@ -228,21 +245,43 @@ namespace MelnoDex.Views.Player
                 window.Show();
                 return;
             }
-            MessageBox.Show(status switch
+            string message;
+            switch (status)
             {
-                LicenseStatus.ALREADY_IN_USE_STATUS => strings.DownloadView_LicenseError_AlreadyInUse,
-                LicenseStatus.NO_FRENCH_IP_STATUS => strings.DownloadView_LicenseError_NoFrenchIP,
-                LicenseStatus.NO_PORN_STATUS => strings.DownloadView_LicenseError_NoPornAccess,
-                LicenseStatus.NO_DEVICE_ID_STATUS => strings.DownloadView_LicenseError_NoDeviceID,
-                LicenseStatus.NO_PROXY_STATUS => strings.DownloadView_LicenseError_NoProxy,
-                LicenseStatus.UNKNOWN_MOVIE_STATUS => strings.DownloadView_LicenseError_UnknownMovie,
-                LicenseStatus.UNKNOWN_DEVICE_STATUS => strings.DownloadView_LicenseError_UnknownDevice,
-                LicenseStatus.NOT_A_SUBSCRIBER_STATUS => strings.DownloadView_LicenseError_NotSubscriber,
-                _ => strings.DownloadView_LicenseError_Echec
-            }, strings.DownloadView_LicenseError);
+                case LicenseStatus.ALREADY_IN_USE_STATUS:
+                    message = strings.DownloadView_LicenseError_AlreadyInUse;
+                    break;
+                case LicenseStatus.NO_FRENCH_IP_STATUS:
+                    message = strings.DownloadView_LicenseError_NoFrenchIP;
+                    break;
+                case LicenseStatus.NO_PORN_STATUS:
+                    message = strings.DownloadView_LicenseError_NoPornAccess;
+                    break;
+                case LicenseStatus.NO_DEVICE_ID_STATUS:
+                    message = strings.DownloadView_LicenseError_NoDeviceID;
+                    break;
+                case LicenseStatus.NO_PROXY_STATUS:
+                    message = strings.DownloadView_LicenseError_NoProxy;
+                    break;
+                case LicenseStatus.UNKNOWN_MOVIE_STATUS:
+                    message = strings.DownloadView_LicenseError_UnknownMovie;
+                    break;
+                case LicenseStatus.UNKNOWN_DEVICE_STATUS:
+                    message = strings.DownloadView_LicenseError_UnknownDevice;
+                    break;
+                case LicenseStatus.NOT_A_SUBSCRIBER_STATUS:
+                    message = strings.DownloadView_LicenseError_NotSubscriber;
+                    break;
+                default:
+                    message = strings.DownloadView_LicenseError_Echec;
+                    break;
+            }
+            MessageBox.Show(message, strings.DownloadView_LicenseError);
         }
 
-        /// <summary>The question a session answer asks back in the next beat, or null.</summary>
+        /// <summary>
+        /// The question a session answer asks back in the next beat, or null.
+        /// </summary>
         private static string Question(IEnumerable<KeyValuePair<string, string>> answer)
         {
             return answer == null ? null : answer.Where(p => p.Key == "question").Select(p => p.Value).FirstOrDefault();

@@ -265,7 +265,7 @@ namespace MelnoDex.Core
                     await Deployment.Current.Dispatcher.InvokeAsync(() =>
                         {
                             ProgressValue = (int)DownloadManager.AssetLog.TotalProgress;
-                            // A Start issued while initialisation was running keeps its Started
+                            // A Start issued while initialisation was running keeps its Downloading
                             // state; every other state becomes Waiting.
                             if (this.State != DownloadState.Downloading)
                                 State = DownloadState.Waiting;
