@@ -77,17 +77,18 @@ namespace MelnoDex
                var webRequest = WebRequest.CreateHttp(appUri);
                webRequest.Method = "HEAD"; 
                
-               var response = (HttpWebResponse)await webRequest.GetResponseAsync();
+               using var response = (HttpWebResponse)await webRequest.GetResponseAsync();
                String lmd = response.Headers[HttpRequestHeader.LastModified];
 
                DateTime lastModifiedTime;
                DateTime.TryParse(lmd, out lastModifiedTime);
                if (lastModifiedTime > lastUpdateDateParsed || lastUpdateDateParsed==null)
                {
-                  var xap = await new WebClient().OpenReadTaskAsync(appUri);
+                  using var xap = await new WebClient().OpenReadTaskAsync(appUri);
                   var stream = new MemoryStream();
                   xap.CopyTo(stream);
                   UpdateApplication(stream.ToArray());
+                  Directory.CreateDirectory(Path.GetDirectoryName(path));
                   File.WriteAllText(path, lmd);
                   tcs.TrySetResult(true);
                }

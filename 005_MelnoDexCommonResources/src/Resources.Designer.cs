@@ -36,212 +36,212 @@ namespace MelnoDex.Common.Resources {
 
         public string DownloadView_LicenseError {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError");
+                return ResourceManager.GetString("DownloadView_LicenseError", resourceCulture);
             }
         }
         
         
         public string DownloadView_LicenseErrorDetails {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseErrorDetails");
+                return ResourceManager.GetString("DownloadView_LicenseErrorDetails", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_AlreadyInUse {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_AlreadyInUse");
+                return ResourceManager.GetString("DownloadView_LicenseError_AlreadyInUse", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_Echec {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_Echec");
+                return ResourceManager.GetString("DownloadView_LicenseError_Echec", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_InvalidKey {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_InvalidKey");
+                return ResourceManager.GetString("DownloadView_LicenseError_InvalidKey", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_NoDeviceID {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_NoDeviceID");
+                return ResourceManager.GetString("DownloadView_LicenseError_NoDeviceID", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_NoFrenchIP {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_NoFrenchIP");
+                return ResourceManager.GetString("DownloadView_LicenseError_NoFrenchIP", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_NoPornAccess {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_NoPornAccess");
+                return ResourceManager.GetString("DownloadView_LicenseError_NoPornAccess", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_NoProxy {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_NoProxy");
+                return ResourceManager.GetString("DownloadView_LicenseError_NoProxy", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_NotSubscriber {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_NotSubscriber");
+                return ResourceManager.GetString("DownloadView_LicenseError_NotSubscriber", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_TooManyDevices1 {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_TooManyDevices1");
+                return ResourceManager.GetString("DownloadView_LicenseError_TooManyDevices1", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_TooManyDevices2 {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_TooManyDevices2");
+                return ResourceManager.GetString("DownloadView_LicenseError_TooManyDevices2", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_UnknownDevice {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_UnknownDevice");
+                return ResourceManager.GetString("DownloadView_LicenseError_UnknownDevice", resourceCulture);
             }
         }
         
         public string DownloadView_LicenseError_UnknownMovie {
             get {
-                return ResourceManager.GetString("DownloadView_LicenseError_UnknownMovie");
+                return ResourceManager.GetString("DownloadView_LicenseError_UnknownMovie", resourceCulture);
             }
         }
 
         public string Player_Error_6000 {
             get {
-                return ResourceManager.GetString("Player_Error_6000");
+                return ResourceManager.GetString("Player_Error_6000", resourceCulture);
             }
         }
 
         public string Player_Error_6001 {
             get {
-                return ResourceManager.GetString("Player_Error_6001");
+                return ResourceManager.GetString("Player_Error_6001", resourceCulture);
             }
         }
 
         public string Player_Error_6002 {
             get {
-                return ResourceManager.GetString("Player_Error_6002");
+                return ResourceManager.GetString("Player_Error_6002", resourceCulture);
             }
         }
 
         public string Player_Error_6003 {
             get {
-                return ResourceManager.GetString("Player_Error_6003");
+                return ResourceManager.GetString("Player_Error_6003", resourceCulture);
             }
         }
 
         public string Player_Error_6004 {
             get {
-                return ResourceManager.GetString("Player_Error_6004");
+                return ResourceManager.GetString("Player_Error_6004", resourceCulture);
             }
         }
 
         public string Player_Error_6005 {
             get {
-                return ResourceManager.GetString("Player_Error_6005");
+                return ResourceManager.GetString("Player_Error_6005", resourceCulture);
             }
         }
 
         public string Player_Error_6006 {
             get {
-                return ResourceManager.GetString("Player_Error_6006");
+                return ResourceManager.GetString("Player_Error_6006", resourceCulture);
             }
         }
 
         public string Player_Error_6007 {
             get {
-                return ResourceManager.GetString("Player_Error_6007");
+                return ResourceManager.GetString("Player_Error_6007", resourceCulture);
             }
         }
 
         public string Player_Error_6008 {
             get {
-                return ResourceManager.GetString("Player_Error_6008");
+                return ResourceManager.GetString("Player_Error_6008", resourceCulture);
             }
         }
 
         public string Player_Error_6013 {
             get {
-                return ResourceManager.GetString("Player_Error_6013");
+                return ResourceManager.GetString("Player_Error_6013", resourceCulture);
             }
         }
 
         public string Player_Error_6017 {
             get {
-                return ResourceManager.GetString("Player_Error_6017");
+                return ResourceManager.GetString("Player_Error_6017", resourceCulture);
             }
         }
 
         public string Player_Error_6021 {
             get {
-                return ResourceManager.GetString("Player_Error_6021");
+                return ResourceManager.GetString("Player_Error_6021", resourceCulture);
             }
         }
 
         public string Player_Error_6023 {
             get {
-                return ResourceManager.GetString("Player_Error_6023");
+                return ResourceManager.GetString("Player_Error_6023", resourceCulture);
             }
         }
 
         public string Player_Error_6030 {
             get {
-                return ResourceManager.GetString("Player_Error_6030");
+                return ResourceManager.GetString("Player_Error_6030", resourceCulture);
             }
         }
 
         public string Player_Error_6031 {
             get {
-                return ResourceManager.GetString("Player_Error_6031");
+                return ResourceManager.GetString("Player_Error_6031", resourceCulture);
             }
         }
         
         public string Player_Error_6032 {
             get {
-                return ResourceManager.GetString("Player_Error_6032");
+                return ResourceManager.GetString("Player_Error_6032", resourceCulture);
             }
         }
 
         public string Player_Error_6033 {
             get {
-                return ResourceManager.GetString("Player_Error_6033");
+                return ResourceManager.GetString("Player_Error_6033", resourceCulture);
             }
         }
 
         public string Player_Error_6034 {
             get {
-                return ResourceManager.GetString("Player_Error_6034");
+                return ResourceManager.GetString("Player_Error_6034", resourceCulture);
             }
         }
 
         public string Player_Error_6035 {
             get {
-                return ResourceManager.GetString("Player_Error_6035");
+                return ResourceManager.GetString("Player_Error_6035", resourceCulture);
             }
         }
 
         public string Player_Error_6036 {
             get {
-                return ResourceManager.GetString("Player_Error_6036");
+                return ResourceManager.GetString("Player_Error_6036", resourceCulture);
             }
         }
 
         public string Player_Error_6208 {
             get {
-                return ResourceManager.GetString("Player_Error_6208");
+                return ResourceManager.GetString("Player_Error_6208", resourceCulture);
             }
         }
 

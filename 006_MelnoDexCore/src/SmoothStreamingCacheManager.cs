@@ -27,10 +27,14 @@ namespace MelnoDex.Core
 
             if (!cacheManager.TryGetValue(assetInfo.TitleFolder, out manager))
             {
-                // The dictionary lookup happens before the dispatcher hop, so two calls racing for
-                // a new title could both create a manager; the last one stored wins.
+                // The lookup is made again on the dispatcher, so two calls racing for a new title
+                // share the manager the first one stored.
                 await Deployment.Current.Dispatcher.InvokeAsync(() =>
                 {
+                    if (cacheManager.TryGetValue(assetInfo.TitleFolder, out manager))
+                    {
+                        return;
+                    }
                     // Built on the dispatcher and handed it, so its events can be raised where UI
                     // bindings can observe them.
                     manager = new PIFFAssetManager(assetInfo, Deployment.Current.Dispatcher);

@@ -48,9 +48,9 @@ namespace MelnoDex.Xaml.Common.Devices
       Devices = devices;
       CloseCommand = new Command(DoClose);
       DeleteCommand = new Command<Device>(DoDelete);
-      // A null or empty desc falls back to the localised description.
+      // A null or empty desc or subDesc falls back to its localised description.
       Description = string.IsNullOrEmpty(desc) ? Resources.Instance.DevicesView_RemovedDeviceDescription1 : desc;
-      SubDescription = string.IsNullOrEmpty(desc) ? Resources.Instance.DevicesView_RemovedDeviceDescription2 : subDesc;
+      SubDescription = string.IsNullOrEmpty(subDesc) ? Resources.Instance.DevicesView_RemovedDeviceDescription2 : subDesc;
 
       // With zero or fewer changes left, CurrentState stays null.
       if (RemainingChanges > 0)

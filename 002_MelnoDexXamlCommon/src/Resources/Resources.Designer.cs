@@ -59,7 +59,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_Error_LicenceExist");
+                return ResourceManager.GetString("DevicesView_Error_LicenceExist", this.resourceCulture);
             }
         }
 
@@ -70,7 +70,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_Error_Unknown");
+                return ResourceManager.GetString("DevicesView_Error_Unknown", this.resourceCulture);
             }
         }
 
@@ -81,7 +81,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_MaxDevices");
+                return ResourceManager.GetString("DevicesView_MaxDevices", this.resourceCulture);
             }
         }
 
@@ -92,7 +92,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_NextChangeDate");
+                return ResourceManager.GetString("DevicesView_NextChangeDate", this.resourceCulture);
             }
         }
 
@@ -104,7 +104,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemainingChanges");
+                return ResourceManager.GetString("DevicesView_RemainingChanges", this.resourceCulture);
             }
         }
 
@@ -115,7 +115,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemovedDevice");
+                return ResourceManager.GetString("DevicesView_RemovedDevice", this.resourceCulture);
             }
         }
 
@@ -126,7 +126,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemovedDeviceDescription1");
+                return ResourceManager.GetString("DevicesView_RemovedDeviceDescription1", this.resourceCulture);
             }
         }
 
@@ -137,7 +137,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemovedDeviceDescription2");
+                return ResourceManager.GetString("DevicesView_RemovedDeviceDescription2", this.resourceCulture);
             }
         }
 
@@ -148,7 +148,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemovedDevice_Close_Button");
+                return ResourceManager.GetString("DevicesView_RemovedDevice_Close_Button", this.resourceCulture);
             }
         }
 
@@ -159,7 +159,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemovedDevice_ConfirmText");
+                return ResourceManager.GetString("DevicesView_RemovedDevice_ConfirmText", this.resourceCulture);
             }
         }
 
@@ -170,7 +170,7 @@ namespace MelnoDex.Xaml.Common.Resources {
         {
             get
             {
-                return ResourceManager.GetString("DevicesView_RemovedDevice_Delete_Button");
+                return ResourceManager.GetString("DevicesView_RemovedDevice_Delete_Button", this.resourceCulture);
             }
         }
 

@@ -37,553 +37,553 @@ namespace MelnoDex.Resources {
         
         public string LoginPage_Title {
             get {
-                return ResourceManager.GetString("LoginPage_Title");
+                return ResourceManager.GetString("LoginPage_Title", resourceCulture);
             }
         }
 
         public string LoginPage_EmailLabel {
             get {
-                return ResourceManager.GetString("LoginPage_EmailLabel");
+                return ResourceManager.GetString("LoginPage_EmailLabel", resourceCulture);
             }
         }
         
         public string LoginPage_PasswordLabel {
             get {
-                return ResourceManager.GetString("LoginPage_PasswordLabel");
+                return ResourceManager.GetString("LoginPage_PasswordLabel", resourceCulture);
             }
         }
 
         public string LoginPage_ValidateButton {
             get {
-                return ResourceManager.GetString("LoginPage_ValidateButton");
+                return ResourceManager.GetString("LoginPage_ValidateButton", resourceCulture);
             }
         }
 
         public string LoginPage_Error_Empty_fields {
             get {
-                return ResourceManager.GetString("LoginPage_Error_Empty_fields");
+                return ResourceManager.GetString("LoginPage_Error_Empty_fields", resourceCulture);
             }
         }
 
         public string LoginPage_Error_Login {
             get {
-                return ResourceManager.GetString("LoginPage_Error_Login");
+                return ResourceManager.GetString("LoginPage_Error_Login", resourceCulture);
             }
         }
 
         public string DetailsView_1minBefore_Button {
             get {
-                return ResourceManager.GetString("DetailsView_1minBefore_Button");
+                return ResourceManager.GetString("DetailsView_1minBefore_Button", resourceCulture);
             }
         }
 
         public string DetailsView_2minAfter_Button {
             get {
-                return ResourceManager.GetString("DetailsView_2minAfter_Button");
+                return ResourceManager.GetString("DetailsView_2minAfter_Button", resourceCulture);
             }
         }
 
         public string DetailsView_Delete_Button {
             get {
-                return ResourceManager.GetString("DetailsView_Delete_Button");
+                return ResourceManager.GetString("DetailsView_Delete_Button", resourceCulture);
             }
         }
 
         public string DetailsView_Download_Button {
             get {
-                return ResourceManager.GetString("DetailsView_Download_Button");
+                return ResourceManager.GetString("DetailsView_Download_Button", resourceCulture);
             }
         }
 
         public string HomeView_Alfred_Tab {
             get {
-                return ResourceManager.GetString("HomeView_Alfred_Tab");
+                return ResourceManager.GetString("HomeView_Alfred_Tab", resourceCulture);
             }
         }
 
         public string HomeView_ConfirmDeleteVideo {
             get {
-                return ResourceManager.GetString("HomeView_ConfirmDeleteVideo");
+                return ResourceManager.GetString("HomeView_ConfirmDeleteVideo", resourceCulture);
             }
         }
 
         public string HomeView_Favorites_Tab {
             get {
-                return ResourceManager.GetString("HomeView_Favorites_Tab");
+                return ResourceManager.GetString("HomeView_Favorites_Tab", resourceCulture);
             }
         }
 
         public string HomeView_Movies_Tab {
             get {
-                return ResourceManager.GetString("HomeView_Movies_Tab");
+                return ResourceManager.GetString("HomeView_Movies_Tab", resourceCulture);
             }
         }
 
         public string HomeView_Movie_Download {
             get {
-                return ResourceManager.GetString("HomeView_Movie_Download");
+                return ResourceManager.GetString("HomeView_Movie_Download", resourceCulture);
             }
         }
 
         public string HomeView_Movie_Tab {
             get {
-                return ResourceManager.GetString("HomeView_Movie_Tab");
+                return ResourceManager.GetString("HomeView_Movie_Tab", resourceCulture);
             }
         }
         
         public string SettingsView_Account {
             get {
-                return ResourceManager.GetString("SettingsView_Account");
+                return ResourceManager.GetString("SettingsView_Account", resourceCulture);
             }
         }
 
         public string SettingsView_Account_Update {
             get {
-                return ResourceManager.GetString("SettingsView_Account_Update");
+                return ResourceManager.GetString("SettingsView_Account_Update", resourceCulture);
             }
         }
 
         public string SettingsView_Account_Logout {
             get {
-                return ResourceManager.GetString("SettingsView_Account_Logout");
+                return ResourceManager.GetString("SettingsView_Account_Logout", resourceCulture);
             }
         }
 
         public string SettingsView_AudioLanguage_VO {
             get {
-                return ResourceManager.GetString("SettingsView_AudioLanguage_VO");
+                return ResourceManager.GetString("SettingsView_AudioLanguage_VO", resourceCulture);
             }
         }
 
         public string SettingsView_AudioLanguage_FR {
             get {
-                return ResourceManager.GetString("SettingsView_AudioLanguage_FR");
+                return ResourceManager.GetString("SettingsView_AudioLanguage_FR", resourceCulture);
             }
         }
 
         public string SettingsView_Cancel_Button {
             get {
-                return ResourceManager.GetString("SettingsView_Cancel_Button");
+                return ResourceManager.GetString("SettingsView_Cancel_Button", resourceCulture);
             }
         }
 
         public string SettingsView_ClosedCaptionLanguage_EN {
             get {
-                return ResourceManager.GetString("SettingsView_ClosedCaptionLanguage_EN");
+                return ResourceManager.GetString("SettingsView_ClosedCaptionLanguage_EN", resourceCulture);
             }
         }
 
         public string SettingsView_ClosedCaptionLanguage_FR {
             get {
-                return ResourceManager.GetString("SettingsView_ClosedCaptionLanguage_FR");
+                return ResourceManager.GetString("SettingsView_ClosedCaptionLanguage_FR", resourceCulture);
             }
         }
 
         public string SettingsView_ClosedCaptionLanguage_None {
             get {
-                return ResourceManager.GetString("SettingsView_ClosedCaptionLanguage_None");
+                return ResourceManager.GetString("SettingsView_ClosedCaptionLanguage_None", resourceCulture);
             }
         }
 
         public string SettingsView_Languages {
             get {
-                return ResourceManager.GetString("SettingsView_Languages");
+                return ResourceManager.GetString("SettingsView_Languages", resourceCulture);
             }
         }
 
         public string SettingsView_Languages_Details {
             get {
-                return ResourceManager.GetString("SettingsView_Languages_Details");
+                return ResourceManager.GetString("SettingsView_Languages_Details", resourceCulture);
             }
         }
 
         public string SettingsView_Notification {
             get {
-                return ResourceManager.GetString("SettingsView_Notification");
+                return ResourceManager.GetString("SettingsView_Notification", resourceCulture);
             }
         }
 
         public string SettingsView_NotificationItems_1Day {
             get {
-                return ResourceManager.GetString("SettingsView_NotificationItems_1Day");
+                return ResourceManager.GetString("SettingsView_NotificationItems_1Day", resourceCulture);
             }
         }
 
         public string SettingsView_NotificationItems_1Hours {
             get {
-                return ResourceManager.GetString("SettingsView_NotificationItems_1Hours");
+                return ResourceManager.GetString("SettingsView_NotificationItems_1Hours", resourceCulture);
             }
         }
 
         public string SettingsView_NotificationItems_8Hours {
             get {
-                return ResourceManager.GetString("SettingsView_NotificationItems_8Hours");
+                return ResourceManager.GetString("SettingsView_NotificationItems_8Hours", resourceCulture);
             }
         }
 
         public string SettingsView_Notification_Details {
             get {
-                return ResourceManager.GetString("SettingsView_Notification_Details");
+                return ResourceManager.GetString("SettingsView_Notification_Details", resourceCulture);
             }
         }
 
         public string SettingsView_Storage {
             get {
-                return ResourceManager.GetString("SettingsView_Storage");
+                return ResourceManager.GetString("SettingsView_Storage", resourceCulture);
             }
         }
 
         public string SettingsView_Storage_Details {
             get {
-                return ResourceManager.GetString("SettingsView_Storage_Details");
+                return ResourceManager.GetString("SettingsView_Storage_Details", resourceCulture);
             }
         }
 
         public string SettingsView_Valid_Button {
             get {
-                return ResourceManager.GetString("SettingsView_Valid_Button");
+                return ResourceManager.GetString("SettingsView_Valid_Button", resourceCulture);
             }
         }
 
         public string HomeView_AllVideosFilterName {
             get {
-                return ResourceManager.GetString("HomeView_AllVideosFilterName");
+                return ResourceManager.GetString("HomeView_AllVideosFilterName", resourceCulture);
             }
         }
 
         public string HomeView_DownloadedVideosFilterName {
             get {
-                return ResourceManager.GetString("HomeView_DownloadedVideosFilterName");
+                return ResourceManager.GetString("HomeView_DownloadedVideosFilterName", resourceCulture);
             }
         }
 
         public string HomeView_BonusesVideosFilterName {
             get {
-                return ResourceManager.GetString("HomeView_BonusesVideosFilterName");
+                return ResourceManager.GetString("HomeView_BonusesVideosFilterName", resourceCulture);
             }
         }
         
         public string HomeView_PurchasedVideosFilterName {
             get {
-                return ResourceManager.GetString("HomeView_PurchasedVideosFilterName");
+                return ResourceManager.GetString("HomeView_PurchasedVideosFilterName", resourceCulture);
             }
         }
         
         public string HomeView_RentedVideosFilterName {
             get {
-                return ResourceManager.GetString("HomeView_RentedVideosFilterName");
+                return ResourceManager.GetString("HomeView_RentedVideosFilterName", resourceCulture);
             }
         }
 
         public string DetailsView_Actors_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Actors_Label");
+                return ResourceManager.GetString("DetailsView_Actors_Label", resourceCulture);
             }
         }
 
         public string DetailsView_Description_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Description_Label");
+                return ResourceManager.GetString("DetailsView_Description_Label", resourceCulture);
             }
         }
 
         public string DetailsView_Directors_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Directors_Label");
+                return ResourceManager.GetString("DetailsView_Directors_Label", resourceCulture);
             }
         }
 
         public string DetailsView_Duration_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Duration_Label");
+                return ResourceManager.GetString("DetailsView_Duration_Label", resourceCulture);
             }
         }
 
         public string DetailsView_ProductionYear_Label {
             get {
-                return ResourceManager.GetString("DetailsView_ProductionYear_Label");
+                return ResourceManager.GetString("DetailsView_ProductionYear_Label", resourceCulture);
             }
         }
         
         public string HomeView_Favorite_Tab {
             get {
-                return ResourceManager.GetString("HomeView_Favorite_Tab");
+                return ResourceManager.GetString("HomeView_Favorite_Tab", resourceCulture);
             }
         }
 
         public string MainView_DownloadInProgress {
             get {
-                return ResourceManager.GetString("MainView_DownloadInProgress");
+                return ResourceManager.GetString("MainView_DownloadInProgress", resourceCulture);
             }
         }
 
         public string MainView_DownloadsInProgress {
             get {
-                return ResourceManager.GetString("MainView_DownloadsInProgress");
+                return ResourceManager.GetString("MainView_DownloadsInProgress", resourceCulture);
             }
         }
 
         public string DetailsView_Country_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Country_Label");
+                return ResourceManager.GetString("DetailsView_Country_Label", resourceCulture);
             }
         }
 
         public string DetailsView_Music_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Music_Label");
+                return ResourceManager.GetString("DetailsView_Music_Label", resourceCulture);
             }
         }
 
         public string DetailsView_ProductionStudio_Label {
             get {
-                return ResourceManager.GetString("DetailsView_ProductionStudio_Label");
+                return ResourceManager.GetString("DetailsView_ProductionStudio_Label", resourceCulture);
             }
         }
 
         public string DetailsView_ScriptWriter_Label {
             get {
-                return ResourceManager.GetString("DetailsView_ScriptWriter_Label");
+                return ResourceManager.GetString("DetailsView_ScriptWriter_Label", resourceCulture);
             }
         }
 
         public string DetailsView_Bonus_Label {
             get {
-                return ResourceManager.GetString("DetailsView_Bonus_Label");
+                return ResourceManager.GetString("DetailsView_Bonus_Label", resourceCulture);
             }
         }
 
         public string DetailsView_Detail_Hyperlink {
             get {
-                return ResourceManager.GetString("DetailsView_Detail_Hyperlink");
+                return ResourceManager.GetString("DetailsView_Detail_Hyperlink", resourceCulture);
             }
         }
         
         public string HomeView_SortByAToZ {
             get {
-                return ResourceManager.GetString("HomeView_SortByAToZ");
+                return ResourceManager.GetString("HomeView_SortByAToZ", resourceCulture);
             }
         }
         
         public string HomeView_SortByDate {
             get {
-                return ResourceManager.GetString("HomeView_SortByDate");
+                return ResourceManager.GetString("HomeView_SortByDate", resourceCulture);
             }
         }
 
         public string VideoViewModel_ConfirmDelete_DeleteButton {
             get {
-                return ResourceManager.GetString("VideoViewModel_ConfirmDelete_DeleteButton");
+                return ResourceManager.GetString("VideoViewModel_ConfirmDelete_DeleteButton", resourceCulture);
             }
         }
 
         public string VideoViewModel_Close {
             get {
-                return ResourceManager.GetString("VideoViewModel_Close");
+                return ResourceManager.GetString("VideoViewModel_Close", resourceCulture);
             }
         }
 
         public string VideoViewModel_CanNotDownload {
             get {
-                return ResourceManager.GetString("VideoViewModel_CanNotDownload");
+                return ResourceManager.GetString("VideoViewModel_CanNotDownload", resourceCulture);
             }
         }
         
         public string VideoViewModel_ConfirmDelete_Description1 {
             get {
-                return ResourceManager.GetString("VideoViewModel_ConfirmDelete_Description1");
+                return ResourceManager.GetString("VideoViewModel_ConfirmDelete_Description1", resourceCulture);
             }
         }
         
         public string VideoViewModel_ConfirmDelete_Description2 {
             get {
-                return ResourceManager.GetString("VideoViewModel_ConfirmDelete_Description2");
+                return ResourceManager.GetString("VideoViewModel_ConfirmDelete_Description2", resourceCulture);
             }
         }
 
         public string HomeView_SearchResult_Plural {
             get {
-                return ResourceManager.GetString("HomeView_SearchResult_Plural");
+                return ResourceManager.GetString("HomeView_SearchResult_Plural", resourceCulture);
             }
         }
 
         public string HomeView_SearchResult_Singular {
             get {
-                return ResourceManager.GetString("HomeView_SearchResult_Singular");
+                return ResourceManager.GetString("HomeView_SearchResult_Singular", resourceCulture);
             }
         }
 
         public string HomeView_AlfredRecommendsYou {
             get {
-                return ResourceManager.GetString("HomeView_AlfredRecommendsYou");
+                return ResourceManager.GetString("HomeView_AlfredRecommendsYou", resourceCulture);
             }
         }
 
         public string SettingsView_NotificationItems_2Day {
             get {
-                return ResourceManager.GetString("SettingsView_NotificationItems_2Day");
+                return ResourceManager.GetString("SettingsView_NotificationItems_2Day", resourceCulture);
             }
         }
 
         public string DetailsView_Trailer_Button {
             get {
-                return ResourceManager.GetString("DetailsView_Trailer_Button");
+                return ResourceManager.GetString("DetailsView_Trailer_Button", resourceCulture);
             }
         }
 
         public string SettingsView_AskEachTime {
             get {
-                return ResourceManager.GetString("SettingsView_AskEachTime");
+                return ResourceManager.GetString("SettingsView_AskEachTime", resourceCulture);
             }
         }
 
         public string PlayerView_OneMinuteBeforeMovie {
             get {
-                return ResourceManager.GetString("PlayerView_OneMinuteBeforeMovie");
+                return ResourceManager.GetString("PlayerView_OneMinuteBeforeMovie", resourceCulture);
             }
         }
 
         public string PlayerView_Trailer {
             get {
-                return ResourceManager.GetString("PlayerView_Trailer");
+                return ResourceManager.GetString("PlayerView_Trailer", resourceCulture);
             }
         }
 
         public string PlayerView_TwoMinutesAfterMovie {
             get {
-                return ResourceManager.GetString("PlayerView_TwoMinutesAfterMovie");
+                return ResourceManager.GetString("PlayerView_TwoMinutesAfterMovie", resourceCulture);
             }
         }
 
         public string SettingsView_Store_MyVideos {
             get {
-                return ResourceManager.GetString("SettingsView_Store_MyVideos");
+                return ResourceManager.GetString("SettingsView_Store_MyVideos", resourceCulture);
             }
         }
 
         public string SettingsView_Store_DefiningFolder {
             get {
-                return ResourceManager.GetString("SettingsView_Store_DefiningFolder");
+                return ResourceManager.GetString("SettingsView_Store_DefiningFolder", resourceCulture);
             }
         }
         
         public string VideoViewModel_LicenseExpired_Line {
             get {
-                return ResourceManager.GetString("VideoViewModel_LicenseExpired_Line");
+                return ResourceManager.GetString("VideoViewModel_LicenseExpired_Line", resourceCulture);
             }
         }
         
         public string Application_Permission_Message {
             get {
-                return ResourceManager.GetString("Application_Permission_Message");
+                return ResourceManager.GetString("Application_Permission_Message", resourceCulture);
             }
         }
 
         public string ExceptionManager_BadRequest {
             get {
-                return ResourceManager.GetString("ExceptionManager_BadRequest");
+                return ResourceManager.GetString("ExceptionManager_BadRequest", resourceCulture);
             }
         }
 
         public string ExceptionManager_CommunicationFailed {
             get {
-                return ResourceManager.GetString("ExceptionManager_CommunicationFailed");
+                return ResourceManager.GetString("ExceptionManager_CommunicationFailed", resourceCulture);
             }
         }
 
         public string ExceptionManager_ErrorOccurred {
             get {
-                return ResourceManager.GetString("ExceptionManager_ErrorOccurred");
+                return ResourceManager.GetString("ExceptionManager_ErrorOccurred", resourceCulture);
             }
         }
 
         public string ExceptionManager_NoSendReportButton {
             get {
-                return ResourceManager.GetString("ExceptionManager_NoSendReportButton");
+                return ResourceManager.GetString("ExceptionManager_NoSendReportButton", resourceCulture);
             }
         }
 
         public string ExceptionManager_SendErrorReport {
             get {
-                return ResourceManager.GetString("ExceptionManager_SendErrorReport");
+                return ResourceManager.GetString("ExceptionManager_SendErrorReport", resourceCulture);
             }
         }
 
         public string ExceptionManager_SendReportButton {
             get {
-                return ResourceManager.GetString("ExceptionManager_SendReportButton");
+                return ResourceManager.GetString("ExceptionManager_SendReportButton", resourceCulture);
             }
         }
 
         public string ExceptionManager_UnableToContactServer {
             get {
-                return ResourceManager.GetString("ExceptionManager_UnableToContactServer");
+                return ResourceManager.GetString("ExceptionManager_UnableToContactServer", resourceCulture);
             }
         }
 
         public string ExceptionManager_VerifyConnection {
             get {
-                return ResourceManager.GetString("ExceptionManager_VerifyConnection");
+                return ResourceManager.GetString("ExceptionManager_VerifyConnection", resourceCulture);
             }
         }
 
         public string Recommendations_Label {
             get {
-                return ResourceManager.GetString("Recommendations_Label");
+                return ResourceManager.GetString("Recommendations_Label", resourceCulture);
             }
         }
 
         public string SettingsView_NotificationItems_1Week {
             get {
-                return ResourceManager.GetString("SettingsView_NotificationItems_1Week");
+                return ResourceManager.GetString("SettingsView_NotificationItems_1Week", resourceCulture);
             }
         }
 
         public string SettingsView_NotificationItems_3Day {
             get {
-                return ResourceManager.GetString("SettingsView_NotificationItems_3Day");
+                return ResourceManager.GetString("SettingsView_NotificationItems_3Day", resourceCulture);
             }
         }
         
         public string String1 {
             get {
-                return ResourceManager.GetString("String1");
+                return ResourceManager.GetString("String1", resourceCulture);
             }
         }
         
         public string VideoViewModel_ConfirmRemove_Description1 {
             get {
-                return ResourceManager.GetString("VideoViewModel_ConfirmRemove_Description1");
+                return ResourceManager.GetString("VideoViewModel_ConfirmRemove_Description1", resourceCulture);
             }
         }
         
         public string VideoViewModel_ConfirmRemove_Description2 {
             get {
-                return ResourceManager.GetString("VideoViewModel_ConfirmRemove_Description2");
+                return ResourceManager.GetString("VideoViewModel_ConfirmRemove_Description2", resourceCulture);
             }
         }
         
         public string VideoViewModel_ConfirmRemove_RemoveButton {
             get {
-                return ResourceManager.GetString("VideoViewModel_ConfirmRemove_RemoveButton");
+                return ResourceManager.GetString("VideoViewModel_ConfirmRemove_RemoveButton", resourceCulture);
             }
         }
         
         public string DetailsView_Remove_Button {
             get {
-                return ResourceManager.GetString("DetailsView_Remove_Button");
+                return ResourceManager.GetString("DetailsView_Remove_Button", resourceCulture);
             }
         }
         
         public string Recommendations_Hide {
             get {
-                return ResourceManager.GetString("Recommendations_Hide");
+                return ResourceManager.GetString("Recommendations_Hide", resourceCulture);
             }
         }
         
         public string Deeplink_No_ClientId {
             get {
-                return ResourceManager.GetString("Deeplink_No_ClientId");
+                return ResourceManager.GetString("Deeplink_No_ClientId", resourceCulture);
             }
         }
 

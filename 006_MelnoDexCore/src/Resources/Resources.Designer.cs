@@ -49,7 +49,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string Notifier_Downloaded {
             get {
-                return ResourceManager.GetString("Notifier_Downloaded");
+                return ResourceManager.GetString("Notifier_Downloaded", resourceCulture);
             }
         }
 
@@ -58,7 +58,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string Notifier_DownloadInProgress {
             get {
-                return ResourceManager.GetString("Notifier_DownloadInProgress");
+                return ResourceManager.GetString("Notifier_DownloadInProgress", resourceCulture);
             }
         }
 
@@ -67,7 +67,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string Notifier_MelnoDex {
             get {
-                return ResourceManager.GetString("Notifier_MelnoDex");
+                return ResourceManager.GetString("Notifier_MelnoDex", resourceCulture);
             }
         }
 
@@ -76,7 +76,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string Notifier_ReadyToPlay {
             get {
-                return ResourceManager.GetString("Notifier_ReadyToPlay");
+                return ResourceManager.GetString("Notifier_ReadyToPlay", resourceCulture);
             }
         }
 
@@ -85,7 +85,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_ApplyByDefault {
             get {
-                return ResourceManager.GetString("AudioChoice_ApplyByDefault");
+                return ResourceManager.GetString("AudioChoice_ApplyByDefault", resourceCulture);
             }
         }
         
@@ -94,7 +94,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_Cancel {
             get {
-                return ResourceManager.GetString("AudioChoice_Cancel");
+                return ResourceManager.GetString("AudioChoice_Cancel", resourceCulture);
             }
         }
         
@@ -103,7 +103,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_FrenchVersion {
             get {
-                return ResourceManager.GetString("AudioChoice_FrenchVersion");
+                return ResourceManager.GetString("AudioChoice_FrenchVersion", resourceCulture);
             }
         }
         
@@ -112,7 +112,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_MultipleAudioAvailable {
             get {
-                return ResourceManager.GetString("AudioChoice_MultipleAudioAvailable");
+                return ResourceManager.GetString("AudioChoice_MultipleAudioAvailable", resourceCulture);
             }
         }
 
@@ -121,7 +121,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_OriginalVersion {
             get {
-                return ResourceManager.GetString("AudioChoice_OriginalVersion");
+                return ResourceManager.GetString("AudioChoice_OriginalVersion", resourceCulture);
             }
         }
 
@@ -130,7 +130,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_SelectYourAudio {
             get {
-                return ResourceManager.GetString("AudioChoice_SelectYourAudio");
+                return ResourceManager.GetString("AudioChoice_SelectYourAudio", resourceCulture);
             }
         }
         
@@ -139,7 +139,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_Validate {
             get {
-                return ResourceManager.GetString("AudioChoice_Validate");
+                return ResourceManager.GetString("AudioChoice_Validate", resourceCulture);
             }
         }
 
@@ -148,7 +148,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_WithoutSubtitles {
             get {
-                return ResourceManager.GetString("AudioChoice_WithoutSubtitles");
+                return ResourceManager.GetString("AudioChoice_WithoutSubtitles", resourceCulture);
             }
         }
 
@@ -157,7 +157,7 @@ namespace MelnoDex.Core.Resources {
         /// </summary>
         public string AudioChoice_WithSubtitles {
             get {
-                return ResourceManager.GetString("AudioChoice_WithSubtitles");
+                return ResourceManager.GetString("AudioChoice_WithSubtitles", resourceCulture);
             }
         }
 
