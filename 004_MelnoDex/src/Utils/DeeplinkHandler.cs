@@ -234,8 +234,9 @@ namespace MelnoDex.Utils
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = true });
             IsSkipeHomeView = true;
 
-            // The user copy is preferred because it's the one shown. The catalogue copy only fills
-            // in preview, replay and trailer URLs that the user copy lacks.
+            // The user copy is preferred because it's the one shown. The catalogue copy fills in
+            // preview, replay and trailer URLs that the user copy lacks, and is shown when the user
+            // does not own the movie.
             var videoFromGsp = await GetUserVideo(contentId);
             var videoFromCatalogue = await GetVideoFromCatalogue(contentId);
 
@@ -246,7 +247,7 @@ namespace MelnoDex.Utils
                 videoFromGsp.TwoMinutesAfterUrl = videoFromGsp.TwoMinutesAfterUrl ?? videoFromCatalogue.TwoMinutesAfterUrl;
                 videoFromGsp.TrailerUrl = videoFromGsp.TrailerUrl ?? videoFromCatalogue.TrailerUrl;
             }
-            LaunchMovieDetail(videoFromGsp);
+            LaunchMovieDetail(videoFromGsp ?? videoFromCatalogue);
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage {IsLoading = false });
         }
 
@@ -276,11 +277,11 @@ namespace MelnoDex.Utils
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = true });
             IsSkipeHomeView = true;
 
-            // The loading message has already been sent, and this early return never sends
-            // IsLoading = false.
+            // The loading message has already been sent, so this early return ends it.
             if (string.IsNullOrEmpty(contentId))
             {
                 HandleDeeplinkErrors("=>>>>> Error: null contentId");
+                IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = false });
                 return;
             }
 
@@ -350,11 +351,11 @@ namespace MelnoDex.Utils
             }
 
             // Keys are lowercased, so "Token" matches TokenQueryKey. Values stay as they are, and
-            // anything after a second '=' is dropped. A repeated key makes ToDictionary throw, and
-            // inside this async void method that exception is not caught here.
+            // anything after a second '=' is dropped. A repeated key keeps its first value.
             return parametersStr.Split('&')
                                 .Select(s => s.Split('=')).Where(a => a != null && a.Length > 1)
-                                .ToDictionary(a => a[0].ToLower(), a => a[1]);
+                                .GroupBy(a => a[0].ToLower(), a => a[1])
+                                .ToDictionary(g => g.Key, g => g.First());
         }
 
         private static void InputParameterCheckerInputParameterDetected(object sender, InputParameterEventArgs e)

@@ -74,8 +74,8 @@ namespace MelnoDex.Views.Home
                 () =>
                     {
                         // The flag stops the SearchText setter from running Search while the text
-                        // is cleared. The 150 ms delayed task below fills SearchedVideos with
-                        // every video in the current sort order.
+                        // is cleared. The 150 ms delayed task below has the UI thread fill
+                        // SearchedVideos with every video in the current sort order.
                         this.isInitializingSearch = true;
                         this.SearchText = null;
                         this.isInitializingSearch = false;
@@ -84,21 +84,25 @@ namespace MelnoDex.Views.Home
                             async () =>
                                 {
                                     await TaskEx.Delay(150);
-                                    switch (this.CurrentSort)
-                                    {
-                                        case VideosSorters.AToZ:
-                                            this.SearchedVideos =
-                                                new ObservableCollection<VideoViewModel>(
-                                                    this.MyVideos.OrderBy(a => a.Title));
-                                            break;
-                                        case VideosSorters.Date:
-                                            this.SearchedVideos =
-                                                new ObservableCollection<VideoViewModel>(
-                                                    this.MyVideos.OrderByDescending(
-                                                        a => a.Video.LicenseDetails.PurchasedDate).ThenBy(
-                                                            a => a.Title));
-                                            break;
-                                    }
+                                    Deployment.Current.Dispatcher.BeginInvoke(
+                                        () =>
+                                            {
+                                                switch (this.CurrentSort)
+                                                {
+                                                    case VideosSorters.AToZ:
+                                                        this.SearchedVideos =
+                                                            new ObservableCollection<VideoViewModel>(
+                                                                this.MyVideos.OrderBy(a => a.Title));
+                                                        break;
+                                                    case VideosSorters.Date:
+                                                        this.SearchedVideos =
+                                                            new ObservableCollection<VideoViewModel>(
+                                                                this.MyVideos.OrderByDescending(
+                                                                    a => a.Video.LicenseDetails != null ? a.Video.LicenseDetails.PurchasedDate : null).ThenBy(
+                                                                        a => a.Title));
+                                                        break;
+                                                }
+                                            });
                                 });
                     });
 
@@ -621,12 +625,12 @@ namespace MelnoDex.Views.Home
                     break;
 
                 case VideosFilters.Purchased:
-                    filter = video => video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Def;
+                    filter = video => video.Video.LicenseDetails != null && video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Def;
                     break;
 
                 case VideosFilters.Rented:
                     filter = video =>
-                             video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Vod;
+                             video.Video.LicenseDetails != null && video.Video.LicenseDetails.LicenseType == Core.Model.LicenseTypes.Vod;
                     break;
 
                 case VideosFilters.Downloaded:
@@ -662,10 +666,10 @@ namespace MelnoDex.Views.Home
                     break;
 
                 // Newest PurchasedDate first, then by title. Two films bought on the same date
-                // come out A to Z.
+                // come out A to Z; a film with no licence details comes last.
                 case VideosSorters.Date:
                     this.FilteredVideos = new ObservableCollection<VideoViewModel>(
-                        this.FilteredVideos.OrderByDescending(a => a.Video.LicenseDetails.PurchasedDate).ThenBy(a => a.Title));
+                        this.FilteredVideos.OrderByDescending(a => a.Video.LicenseDetails != null ? a.Video.LicenseDetails.PurchasedDate : null).ThenBy(a => a.Title));
                     break;
             }
         }
