@@ -74,7 +74,7 @@ namespace NExtensions
 		
 		/// <summary>
 		/// Breadth-first per level: all direct children come before any grandchildren. A Popup
-		/// contributes its Child, which the visual tree does not list, and that child may be null.
+		/// contributes its Child, which the visual tree does not list, unless that child is null.
 		/// </summary>
 		public static IEnumerable<DependencyObject> Descendants(this DependencyObject parent)
 		{
@@ -83,8 +83,11 @@ namespace NExtensions
 			if (popup != null)
 			{
 				var child = popup.Child;
-				children.Add(child);
-				yield return child;
+				if (child != null)
+				{
+					children.Add(child);
+					yield return child;
+				}
 			}
 			else
 			{

@@ -19,6 +19,12 @@ namespace MelnoDex.Tests
 
     public class SecondImplementor : ITwiceImplemented { }
 
+    public interface INamedService { }
+
+    public class NamedService : INamedService { }
+
+    public class OtherNamedService : INamedService { }
+
     public interface ISingletonService { }
 
     [Singleton]
@@ -35,6 +41,26 @@ namespace MelnoDex.Tests
             Assert.NotSame(IoC.Get<ISingleImplemented>(), IoC.Get<ISingleImplemented>());
             Assert.False(IoC.IsRegistered<ITwiceImplemented>());
             Assert.Same(IoC.Get<ISingletonService>(), IoC.Get<ISingletonService>());
+        }
+
+        [Fact]
+        public void ForgetsTheNameOfAnUnregisteredType()
+        {
+            IoC.Register(typeof(INamedService), typeof(NamedService));
+            IoC.Unregister(typeof(INamedService));
+
+            Assert.False(IoC.IsRegistered(nameof(INamedService)));
+            Assert.Null(IoC.Get(nameof(INamedService)));
+        }
+
+        [Fact]
+        public void FindsAnInstanceRegisteredUnderItsInterfaceByItsClassName()
+        {
+            var instance = new OtherNamedService();
+            IoC.Register<INamedService>(instance);
+
+            Assert.Same(instance, IoC.Get(nameof(OtherNamedService)));
+            IoC.Unregister(typeof(INamedService));
         }
 
         [Fact]

@@ -323,6 +323,12 @@ namespace NExtensions.Controls
 			// entry per item, in the same order.
 			this.itemsList = this.ItemsCollection.Cast<Object>().ToList();
 
+			// A Reset carries no old or new items, so the widths start over for the whole list.
+			if (e.Action == NotifyCollectionChangedAction.Reset)
+			{
+				this.itemsWidths = this.itemsList.Select(_ => this.actualItemWidth.HasValue ? this.actualItemWidth.Value : 0).ToList();
+			}
+
 			if (e.NewItems != null)
 			{
 				foreach (var item in e.NewItems)
@@ -477,7 +483,7 @@ namespace NExtensions.Controls
 		{
 			this.animateTranslationsOnCreation = this.AnimateOnLoad;
 			this.visibleItems.Clear();
-			this.itemsList = newValue.Cast<Object>().ToList();
+			this.itemsList = newValue == null ? new List<Object>() : newValue.Cast<Object>().ToList();
 			// Widths start from the measured item width if one is already known, and otherwise
 			// from 0.
 			this.itemsWidths = this.itemsList.Select(_ => this.actualItemWidth.HasValue ? this.actualItemWidth.Value : 0).ToList();
@@ -537,9 +543,9 @@ namespace NExtensions.Controls
 			// so posIndex is 0. tmpWidth then holds the running total of the counted items plus
 			// the width of the one that stopped the count.
 			var posIndex = Math.Max(0, this.itemsWidths.TakeWhile(a => (tmpWidth += a) < this.scrollbar.Value).Count() - 1);
-			// The next line takes the width of item posIndex off tmpWidth, and the second scan
-			// adds it back as it walks the items in view.
-			tmpWidth -= this.itemsWidths[posIndex];
+			// The next line sets tmpWidth to where item posIndex starts, and the second scan adds
+			// each width as it walks the items in view.
+			tmpWidth = this.itemsWidths.Take(posIndex).Sum();
 			// Count spans the items from posIndex until one starts at or past the right edge of
 			// the viewport, plus two spare ones, capped at the items left in the list. The "- a"
 			// tests where each item starts, not where it ends.

@@ -7,7 +7,7 @@ namespace NExtensions.Data
     /// <summary>
     /// Turns a value into a bool: a bool stays itself, a string is parsed, a number is true when
     /// not zero, anything else is true when not null. A parameter other than "!" is what gets
-    /// converted (VisibilityConverter compares it with the source value); "!" negates the result.
+    /// converted; "!" negates the result.
     /// </summary>
     public class BoolConverter : IValueConverter
     {

@@ -30,7 +30,7 @@ namespace NExtensions.Data
             // condition flips this.
             if (advconv != null)
             {
-                var converted = (bool)base.Convert(value, targetType, advconv.Value, culture);
+                var converted = (bool)base.Convert(advconv.Value, targetType, null, culture);
                 var itrue = advconv.Condition == VisibilityCondition.IfTrue ? Visibility.Visible : Visibility.Collapsed;
                 var ifalse = advconv.Condition == VisibilityCondition.IfTrue ? Visibility.Collapsed : Visibility.Visible;
                 return Equals(value, converted)

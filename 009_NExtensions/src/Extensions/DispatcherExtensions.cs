@@ -30,7 +30,7 @@ namespace NExtensions.Extensions
             });
             // Waiting on the thread pool keeps a UI-thread caller from blocking the very thread
             // the action is queued on.
-            return TaskEx.Run(() => resetEvent.WaitOne());
+            return TaskEx.Run(() => { using (resetEvent) return resetEvent.WaitOne(); });
         }
     }
 }

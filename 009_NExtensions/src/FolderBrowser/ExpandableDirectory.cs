@@ -78,7 +78,8 @@ namespace NExtensions.FolderBrowser
 
         public override int GetHashCode()
         {
-            return dirInfo.GetHashCode();
+            // Name, as Equals compares, so equal nodes give the same hash code.
+            return Name.GetHashCode();
         }
     }
 }

@@ -146,6 +146,9 @@ namespace NExtensions.FolderBrowser
                 currentWindow.Content = this;
                 currentWindow.Show();
                 currentWindow.Closing += parentClosed;
+                var mainContent = Application.Current.MainWindow == null ? null : Application.Current.MainWindow.Content as UIElement;
+                if (mainContent != null)
+                    mainContent.GotFocus += MainWindowGotFocus;
             }
             else
             {
@@ -160,12 +163,13 @@ namespace NExtensions.FolderBrowser
 
 
             // parentClosed sets this event, and that is what completes the task returned by Show.
-            resetEvent = new ManualResetEvent(false);
+            var wait = resetEvent = new ManualResetEvent(false);
             return TaskEx.Run(() =>
             {
                 // Blocks a thread-pool thread, not the UI thread, which must stay free to process
-                // the clicks that end the wait.
-                resetEvent.WaitOne();
+                // the clicks that end the wait. The event is disposed once it has ended it.
+                using (wait)
+                    wait.WaitOne();
                 return selectedFolder;
             });
         }
@@ -202,7 +206,9 @@ namespace NExtensions.FolderBrowser
                 currentPopup.Child = null;
                 currentPopup = null;
             }
-            ((UIElement)Application.Current.MainWindow.Content).GotFocus -= MainWindowGotFocus;
+            var mainContent = Application.Current.MainWindow == null ? null : Application.Current.MainWindow.Content as UIElement;
+            if (mainContent != null)
+                mainContent.GotFocus -= MainWindowGotFocus;
         }
 
 

@@ -29,7 +29,8 @@ namespace NExtensions.InversionOfControl
         public static void Clear()
         {
             // registeredAssemblies survives Clear, so name lookups still search assemblies
-            // registered before it.
+            // registered before it. The old kernel is disposed with its singletons.
+            container.Dispose();
             container = new StandardKernel();
             registeredTypes = new List<Type>();
         }
@@ -110,10 +111,12 @@ namespace NExtensions.InversionOfControl
 
         public static void Register<T>(T instance)
         {
-            // Tracks the runtime type but binds T, so the name lookup and the binding can refer to
-            // different types.
+            // Tracks the runtime type but binds T, so the runtime type is bound to the same
+            // instance for the name lookup to find it.
             registeredTypes.Add(instance.GetType());
             container.Bind<T>().ToConstant(instance);
+            if (instance.GetType() != typeof(T))
+                container.Bind(instance.GetType()).ToConstant(instance);
         }
 
         public static void RegisterSingleton(Type from, Type to)
@@ -128,7 +131,8 @@ namespace NExtensions.InversionOfControl
         /// <param name="interfaceType">type of interface</param>
         public static void Unregister(Type interfaceType)
         {
-            // Removes only bindings on the container; the type stays in registeredTypes.
+            // Removes the bindings on the container and the type from registeredTypes.
+            registeredTypes.RemoveAll(a => a == interfaceType);
             foreach (var binding in container.GetBindings(interfaceType).ToList())
                 container.RemoveBinding(binding);
         }

@@ -264,15 +264,28 @@ namespace NExtensions.Navigation
         {
             // One-shot handler that detaches itself, so the action runs only for the next
             // Navigated event. That event may also belong to a different navigation completing
-            // first.
+            // first. A navigation cancelled or stopped raises none, so the handler goes with it.
             NavigatedEventHandler h = null;
+            NavigationStoppedEventHandler s = null;
             h = (o, e) => 
                 { 
                     BaseNavigationService.Navigated -= h;
+                    BaseNavigationService.NavigationStopped -= s;
+                    h = null;
                     action(e.Content);
                 };
+            s = (o, e) =>
+                {
+                    BaseNavigationService.Navigated -= h;
+                    BaseNavigationService.NavigationStopped -= s;
+                };
             BaseNavigationService.Navigated += h;
-            BaseNavigationService.Navigate(UriMapper != null ? UriMapper(uri) : uri);
+            // The stop of a navigation this one replaces is raised within Navigate, so s is
+            // attached after it, unless this navigation has already completed.
+            if (!BaseNavigationService.Navigate(UriMapper != null ? UriMapper(uri) : uri))
+                s(this, null);
+            else if (h != null)
+                BaseNavigationService.NavigationStopped += s;
         }
         public Command<string> NavigateTo { get; private set; }
     }

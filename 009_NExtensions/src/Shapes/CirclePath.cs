@@ -16,6 +16,8 @@ namespace NExtensions.Shapes
 
         PathFigure figure;
 
+        Size arrangedSize = Size.Empty;
+
         #region public double EndAngle
 
         public static readonly DependencyProperty EndAngleProperty =
@@ -71,13 +73,9 @@ namespace NExtensions.Shapes
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            // Without an explicit size the arc takes the arranged size, so Draw has real
-            // dimensions to work with.
-            if (double.IsNaN(Width) || double.IsNaN(Height))
-            {
-                Width = finalSize.Width;
-                Height = finalSize.Height;
-            }
+            // The arc takes the arranged size, which holds an explicit Width or Height, so Draw
+            // has real dimensions to work with on every layout.
+            arrangedSize = finalSize;
             Draw();
 
             return base.ArrangeOverride(finalSize);
@@ -94,13 +92,13 @@ namespace NExtensions.Shapes
         {
             // Draw can be triggered by property callbacks before a size is known. Until then it
             // does nothing.
-            if (figure == null || arc == null || double.IsNaN(Width) || double.IsNaN(Height))
+            if (figure == null || arc == null || arrangedSize.IsEmpty)
             {
                 return;
             }
 
-            var radiusX = (Width - StrokeThickness) / 2;
-            var radiusY = (Height - StrokeThickness) / 2;
+            var radiusX = (arrangedSize.Width - StrokeThickness) / 2;
+            var radiusY = (arrangedSize.Height - StrokeThickness) / 2;
 
             // A stroke wider than the control would give a negative radius, so nothing is drawn.
             if (radiusX < 0 || radiusY < 0)
