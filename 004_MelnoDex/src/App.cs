@@ -28,6 +28,7 @@ namespace MelnoDex
    {
    private const string LastWindowConfigurationKey = "OOB_WINDOW_PROPERTIES";
    private const string LastWindowStateKey = "OOB_WINDOW_STATE";
+   private LocalMessageReceiver singleInstanceReceiver;
    
    public App()
    {
@@ -155,7 +156,7 @@ namespace MelnoDex
          if (this.IsRunningOutOfBrowser && Environment.OSVersion.Platform != PlatformID.MacOSX)
             try
             {
-               new LocalMessageReceiver("MelnoDexV2SingleInstance").Listen();
+               (this.singleInstanceReceiver = new LocalMessageReceiver("MelnoDexV2SingleInstance")).Listen();
             }
             catch (ListenFailedException)
             {
