@@ -36,18 +36,16 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
         } // End StreamNameFromFragmentRequestURL
 
         /// <summary>
-        /// Reads the number between "trackid=" and the first ")" in the fragment. With
-        /// "QualityLevels(300000)/Fragments(video=1000)" and track "video" it reads from after
-        /// "video=" but stops at the first ")", which closes the quality level and comes earlier,
-        /// so Substring throws.
+        /// Reads the number between "trackid=" and the next ")" in the fragment. With
+        /// "QualityLevels(300000)/Fragments(video=1000)" and track "video" it reads 1000.
         /// </summary>
         public static long DetermineChunkStartTime(string ChunkURLFragment, string TrackUniqueId)
         {
             string match = string.Format("{0}=", TrackUniqueId.ToLowerInvariant());
             int length = ChunkURLFragment.ToLowerInvariant().IndexOf(match) + match.Length;
-            // The first ")" must come after the match; if it comes earlier the length is negative
-            // and Substring throws.
-            int chunkTimeOfsetLength = ChunkURLFragment.IndexOf(")") - length;
+            // The ")" is searched from the match on, so the one closing the quality level, which
+            // comes earlier, is skipped.
+            int chunkTimeOfsetLength = ChunkURLFragment.IndexOf(")", length) - length;
 
             // Convert.ToInt64 throws FormatException when the text between the markers is not a
             // whole number.

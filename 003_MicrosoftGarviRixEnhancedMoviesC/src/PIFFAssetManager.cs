@@ -10,6 +10,7 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Runtime.Serialization.Json;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Net.Browser;
@@ -216,14 +217,15 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
                 TrackMap.Any(t =>
                 {
                     if (!TrackDownloadCancelFlag.ContainsKey(t.Key))
-                        TrackDownloadCancelFlag.Add(t.Key, false);
+                        TrackDownloadCancelFlag.Add(t.Key, t.Value.All(c => c.Done));
 
                     return false;
                 });
 
                 // Closing and disposing every open group stops further writes, because
                 // ProcessChunkDownload skips a group whose metadata is disposed. Cancel flags are
-                // only added for tracks that do not have one yet, starting as false.
+                // only added for tracks that do not have one yet, starting as false, or as true
+                // for a track already finished, which no longer reaches DetermineNextDownloadStep.
                 foreach (var a in GroupFileMetadataMap.Values.SelectMany(a => a).Where(a => a != null).ToArray())
                 {
                     a.CloseStreams();
@@ -386,9 +388,16 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
             foreach (var manifestUri in assetInfo.PresentationUriCollection)
             {
                 var s = new FileStream(assetInfo.ManifestPath(manifestUri), FileMode.Open, FileAccess.Read, FileShare.Read);
-                var SavedCacheResp = new CacheResponse(s, true);
+                CacheResponse SavedCacheResp;
+                try
+                {
+                    SavedCacheResp = new CacheResponse(s, true);
+                }
+                finally
+                {
+                    s.Close();
+                }
                 var sm = SavedCacheResp.Response;
-                s.Close();
                 sm.Seek(0, SeekOrigin.Begin);
                 var p = System.Xml.Linq.XDocument.Load(sm);
 
@@ -536,9 +545,14 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
                 {
                     WriteChunkGroupFileMetadata(chunkGroupFileMetadata);
 
-                    if (!GroupFileMetadataMap.ContainsKey(TrackId))
-                        GroupFileMetadataMap.Add(TrackId, new List<ChunkGroupFileMetadata>());
-                    GroupFileMetadataMap[TrackId].Add(chunkGroupFileMetadata);
+                    // The map is changed under the lock that CancelDownloadAsync holds while it
+                    // empties it.
+                    lock (CancelFlagLock)
+                    {
+                        if (!GroupFileMetadataMap.ContainsKey(TrackId))
+                            GroupFileMetadataMap.Add(TrackId, new List<ChunkGroupFileMetadata>());
+                        GroupFileMetadataMap[TrackId].Add(chunkGroupFileMetadata);
+                    }
                 }
 
                 return null;
@@ -636,10 +650,12 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
             }
             catch (WebException)
             {
-                // Ignore Web Exceptions like 'Server down', will reload later
+                // Ignore Web Exceptions like 'Server down', will reload later: while the network
+                // is up the same chunk is asked again after a minute, as a plain download waits
+                // after a transfer error.
                 if (NetworkInterface.GetIsNetworkAvailable())
                 {
-                    MakeChunkDownloadRequest(Track, GroupIdx, ChunkIdx, uiDispatcher, TrackId, chnkgrpHdr);
+                    TaskEx.Delay(60000).ContinueWith(t => MakeChunkDownloadRequest(Track, GroupIdx, ChunkIdx, uiDispatcher, TrackId, chnkgrpHdr));
                 }
             }
             catch (Exception ex)
@@ -670,12 +686,13 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
 
         private bool CheckTrackDone(ref int GroupIdx, ref int ChunkIdx, string TrackId, Dispatcher uiDispatcher)
         {
-            // The first branch reads AssetLog.TrackDownloadStates[TrackId] without checking the
-            // key, so a fully done track must already have an entry in the log.
+            // A fully done track reports the position in the log. A fresh track with fewer chunks
+            // than the reporting interval has no log entry yet, and reports the chunk just stored.
             var DonesCountTotal = TrackMap[TrackId].Count(cmd => cmd.Done);
             if (DonesCountTotal == TrackMap[TrackId].Count)
             {
-                ReportDownloadProgress(TrackMap[TrackId], AssetLog.TrackDownloadStates[TrackId].LastGroupIndex, AssetLog.TrackDownloadStates[TrackId].LastChunkIndex, uiDispatcher, TrackId);
+                var logged = AssetLog.TrackDownloadStates.ContainsKey(TrackId);
+                ReportDownloadProgress(TrackMap[TrackId], logged ? AssetLog.TrackDownloadStates[TrackId].LastGroupIndex : GroupIdx, logged ? AssetLog.TrackDownloadStates[TrackId].LastChunkIndex : ChunkIdx, uiDispatcher, TrackId);
                 return true;
             }
             else if (DonesCountTotal > 0 && GroupIdx == 0 && ChunkIdx == 0 && AssetLog.TrackDownloadStates.ContainsKey(TrackId))
@@ -827,9 +844,12 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache
             {
                 existingCache = newHeader;
             }
-            if (!GroupFileMetadataMap.ContainsKey(TrackId))
-                GroupFileMetadataMap.Add(TrackId, new List<ChunkGroupFileMetadata>());
-            GroupFileMetadataMap[TrackId].Add(existingCache);
+            lock (CancelFlagLock)
+            {
+                if (!GroupFileMetadataMap.ContainsKey(TrackId))
+                    GroupFileMetadataMap.Add(TrackId, new List<ChunkGroupFileMetadata>());
+                GroupFileMetadataMap[TrackId].Add(existingCache);
+            }
             return existingCache;
         }
 

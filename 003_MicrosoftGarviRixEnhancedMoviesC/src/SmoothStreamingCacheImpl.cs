@@ -31,7 +31,7 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache {
         private object writeLock = new object();
         /// <summary>
         /// Holds at most one request waiting for a group that is still being written. A second
-        /// blocked request replaces the first. EndRetrieve clears it.
+        /// blocked request replaces the first. Its own EndRetrieve clears it.
         /// </summary>
         private CacheRequestAsyncResult blockedOnRequest;
         private bool StreamAndPersist;
@@ -278,14 +278,16 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache {
         }
         public CacheResponse EndRetrieve(IAsyncResult ar) {
             var crar = ar as CacheRequestAsyncResult;
-            if (crar.AsyncWaitHandle != null)
-                crar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10));
+            // A handle that was set is released here; one that timed out may still be set later.
+            if (crar.AsyncWaitHandle != null && crar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)))
+                crar.AsyncWaitHandle.Dispose();
             CacheResponse cresp = null;
             if (crar.IsCompleted)
                 cresp = new CacheResponse(new MemoryStream(crar.Response), true);
-            // Clears the blocked slot even when this result was not the blocked one, dropping any
-            // other pending wait.
-            blockedOnRequest = crar = null;
+            // Clears the blocked slot only when this result is the blocked one, so another
+            // pending wait stays for OnGroupFileCompleted.
+            if (blockedOnRequest == crar)
+                blockedOnRequest = null;
             return cresp;
         }
         void OnGroupFileCompleted(ChunkGroupFileMetadata cgfm) {
@@ -317,18 +319,18 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache {
             try {
                 var chunkGroupFileMetadata = (e.Argument as object[])[3] as ChunkGroupFileMetadata;var individualChunkMetadata = (e.Argument as object[])[4] as IndividualChunkMetadata;
                 GroupedCacheChunkRequest(crar, chunkGroupFileMetadata, individualChunkMetadata);
-                if (callback != null)
-                    callback(crar);
-                return;
             }
             catch (Exception) {
                 return;
             }
             finally {
-                // Set in finally so EndRetrieve is released even when reading the chunk throws.
+                // Set in finally so EndRetrieve is released even when reading the chunk throws,
+                // and before the callback, which may call EndRetrieve.
                 if (crar.AsyncWaitHandle != null)
                     (crar.AsyncWaitHandle as AutoResetEvent).Set();
             }
+            if (callback != null)
+                callback(crar);
         }
 
         void GroupedCacheChunkRequest(CacheRequestAsyncResult crar, ChunkGroupFileMetadata chunkGroupFileMetadata, IndividualChunkMetadata individualChunkMetadata) {
@@ -353,12 +355,12 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache {
             var callback = (e.Argument as object[])[2] as AsyncCallback;
             var TargetFile = (e.Argument as object[])[3] as string;
             GroupedCacheFileRequest(crar, TargetFile);
-            if (callback != null)
-                callback(crar);
-            // The callback runs before the handle is set. A callback that calls EndRetrieve still
-            // waits, up to the timeout.
+            // The handle is set before the callback, so a callback that calls EndRetrieve does
+            // not wait.
             if (crar.AsyncWaitHandle != null)
                 (crar.AsyncWaitHandle as AutoResetEvent).Set();
+            if (callback != null)
+                callback(crar);
         }
         void GroupedCacheFileRequest(CacheRequestAsyncResult crar, string TargetFile) {
             // Async IO
@@ -451,6 +453,12 @@ namespace Microsoft.GarviRix.EnhancedMovies.Cache {
         void Dispose(bool disposing) {
             if (!_disposed) {
                 if (disposing) {
+                    // The media element and a running asset manager outlive the cache, so its
+                    // listeners on them are removed.
+                    if (_ssmeMaster != null)
+                        _ssmeMaster.MediaOpened -= SSME_MediaOpened;
+                    if (_AssetManager != null)
+                        _AssetManager.GroupFileCompleted -= OnGroupFileCompleted;
                     if (GroupFileMetadataMap != null) {
                         // Disposing each group's metadata closes its streams. Any() with a
                         // predicate that always returns false is only a way to visit every item.

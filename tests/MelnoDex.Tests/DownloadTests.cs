@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using MelnoDex.Core;
@@ -121,6 +126,119 @@ namespace MelnoDex.Tests
             var stored = new MemoryStream();
             response.Response.CopyTo(stored);
             Assert.Equal(new HttpClient().GetByteArrayAsync(fragment).Result, stored.ToArray());
+
+            // Asked with a callback that calls EndRetrieve, a stored fragment and the manifest come at once.
+            foreach (var uri in new[] { fragment, manifest })
+            {
+                var watch = Stopwatch.StartNew();
+                var answer = new TaskCompletionSource<CacheResponse>();
+                cache.BeginRetrieve(new CacheRequest(uri), ar => answer.SetResult(cache.EndRetrieve(ar)), null);
+                Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(20)));
+                Assert.NotNull(answer.Task.Result);
+                Assert.InRange(watch.Elapsed, TimeSpan.Zero, TimeSpan.FromSeconds(5));
+            }
+        }
+
+        [Fact]
+        public void ChunkStartTimeIsReadFromAFragmentUrl()
+        {
+            Assert.Equal(20000000, AssetConstants.DetermineChunkStartTime("QualityLevels(2200000)/Fragments(video=20000000)", "video"));
+        }
+
+        /// <summary>
+        /// A new store holding, as a download keeps it, the manifest of the presentation with the given streams
+        /// (fragments of 2 s), and the asset manager of that store.
+        /// </summary>
+        private static PIFFAssetManager StoredManifest(Uri manifest, params (string Type, string Name, long Bitrate, int Fragments)[] streams)
+        {
+            var assetInfo = new AssetInfo(Guid.NewGuid().ToString("N"), NewFolder(), new[] { manifest }, 0, null, 50);
+            var xml = "<SmoothStreamingMedia MajorVersion=\"2\" MinorVersion=\"0\" TimeScale=\"10000000\">"
+                + string.Concat(streams.Select(s => $"<StreamIndex Type=\"{s.Type}\" Name=\"{s.Name}\" Url=\"QualityLevels({{bitrate}})/Fragments({s.Name}={{start time}})\"><QualityLevel Index=\"0\" Bitrate=\"{s.Bitrate}\"/>"
+                    + string.Concat(Enumerable.Repeat("<c d=\"20000000\"/>", s.Fragments)) + "</StreamIndex>"))
+                + "</SmoothStreamingMedia>";
+            Directory.CreateDirectory(assetInfo.ManifestFolder);
+            using (var file = File.Create(assetInfo.ManifestPath(manifest)))
+            {
+                new CacheResponse(0, "text/xml", null, new MemoryStream(Encoding.UTF8.GetBytes(xml)), HttpStatusCode.OK, "OK", DateTime.UtcNow, true).WriteTo(file);
+            }
+            return SmoothStreamingCacheManager.GetAssetManagerAsync(assetInfo).Result;
+        }
+
+        // A track with fewer fragments than the progress interval (5) completes, its group stored whole.
+        [Fact]
+        public void SmoothDownloadOfAShortTrackCompletes()
+        {
+            TestApp.Start();
+            var manager = StoredManifest(new Uri("http://localhost/media/dl/1001.ism/manifest"), ("text", "text_fra", 1000, 2));
+            var errors = new List<Exception>();
+            using (var done = new ManualResetEventSlim())
+            {
+                manager.DownloadError += errors.Add;
+                manager.DownloadProgress += (sender, e) => { if (e.TotalPercentDownloaded == 100) done.Set(); };
+                Deployment.Current.Dispatcher.InvokeAsync(() => manager.StartDownloadAsync()).Wait();
+                Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "no 100% " + string.Join(", ", errors));
+            }
+            // The track's last group is stored once its chain ends.
+            Assert.True(SpinWait.SpinUntil(() => !manager.IsStarted, TimeSpan.FromSeconds(10)));
+            Assert.Empty(errors);
+            ChunkGroupFileMetadata group;
+            Assert.True(ChunkGroupFileMetadata.TryLoad(Directory.GetFiles(Path.Combine(manager.AssetInfo.TitleFolder, "text_fra"), "*.metadata").Single(), out group));
+            Assert.True(group.CompleteInStorage);
+            Assert.Equal(2, group.ChunkHeaders.Count);
+        }
+
+        // Cancelled once its text track has finished while its video still runs, a download reports the cancel and
+        // deletes its store.
+        [Fact]
+        public void SmoothDownloadCancelledAfterOneTrackFinished()
+        {
+            TestApp.Start();
+            var manager = StoredManifest(new Uri("http://localhost/media/dl/1001.ism/manifest"), ("text", "text_fra", 1000, 2), ("video", "video", 350000, 60));
+            using (var cancelled = new ManualResetEventSlim())
+            {
+                manager.CancelCompleted += (sender, e) => cancelled.Set();
+                manager.DownloadProgress += (sender, e) => { if (e.TrackID == "text_fra" && e.TrackPercentDownloaded == 100) manager.CancelDownloadAsync(true); };
+                Deployment.Current.Dispatcher.InvokeAsync(() => manager.StartDownloadAsync()).Wait();
+                Assert.True(cancelled.Wait(TimeSpan.FromSeconds(20)));
+            }
+            Assert.False(Directory.Exists(manager.AssetInfo.RootFolder));
+        }
+
+        // A fragment its host keeps refusing is asked again after a wait, not at once over and over.
+        [Fact]
+        public void RefusedSmoothFragmentIsNotAskedAgainAtOnce()
+        {
+            TestApp.Start();
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var host = new HttpListener();
+            host.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            host.Start();
+            var requests = 0;
+            Task.Run(() =>
+            {
+                while (host.IsListening)
+                {
+                    try
+                    {
+                        var context = host.GetContext();
+                        Interlocked.Increment(ref requests);
+                        context.Response.StatusCode = 503;
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                }
+            });
+            var manager = StoredManifest(new Uri("http://127.0.0.1:" + port + "/media/busy.ism/manifest"), ("video", "video", 350000, 3));
+            Deployment.Current.Dispatcher.InvokeAsync(() => manager.StartDownloadAsync()).Wait();
+            Thread.Sleep(3000);
+            host.Stop();
+            Assert.Equal(1, requests);
         }
     
         [Fact]

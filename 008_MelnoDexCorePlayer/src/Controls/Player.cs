@@ -36,7 +36,7 @@ namespace MelnoDex.Core.Player.Controls
             DependencyProperty.Register("CanChooseAudio", typeof (bool), typeof (Player), null);
 
         public static readonly DependencyProperty IsStreamedProperty =
-            DependencyProperty.Register("IsStreamedProperty", typeof (bool), typeof (Player), null);
+            DependencyProperty.Register("IsStreamed", typeof (bool), typeof (Player), null);
 
         /// <summary>
         ///     The AvailableCaptions property.
@@ -204,7 +204,7 @@ namespace MelnoDex.Core.Player.Controls
             AudioSelectionVisibility = Visibility.Collapsed;
 
             // Registered on the root visual, so the space bar toggles play and pause anywhere on
-            // the page. Events already marked handled are not received.
+            // the page. Events already marked handled are not received. Dispose removes it.
             Application.Current.RootVisual.AddHandler(KeyDownEvent, new KeyEventHandler(OnKeyDown), false);
         }
 
@@ -262,6 +262,9 @@ namespace MelnoDex.Core.Player.Controls
                     currentDownloader = null;
                 }
 
+                // The root visual outlives the player, so its key handler is removed.
+                Application.Current.RootVisual.RemoveHandler(KeyDownEvent, new KeyEventHandler(OnKeyDown));
+
                 seekBlocker = null;
                 downloadSlider = null;
             }
@@ -293,11 +296,16 @@ namespace MelnoDex.Core.Player.Controls
             if (showCaptions)
             {
                 // sélectionne la première idoine avec le bon SubType
-                streams.Add(
+                var captionStream =
                     smoothPlugin.CurrentSegment.AvailableStreams
                         .FirstOrDefault(
                             mediaStream => mediaStream.Type == StreamType.CC && allowedCaptionStreamSubTypes.Any(
-                                                 i => string.Equals(i, mediaStream.SubType, StringComparison.CurrentCultureIgnoreCase))));
+                                                 i => string.Equals(i, mediaStream.SubType, StringComparison.CurrentCultureIgnoreCase)));
+                // No caption stream of an allowed subtype: nothing is added.
+                if (captionStream != null)
+                {
+                    streams.Add(captionStream);
+                }
                 // Captions stream selected but the built-in caption display is hidden. Without
                 // captions the feature is disabled.
                 CaptionsVisibility = FeatureVisibility.Hidden;
@@ -312,8 +320,12 @@ namespace MelnoDex.Core.Player.Controls
                                               .FirstOrDefault(
                                                   d => d.Type == StreamType.Audio && frenchAudio == IsFrenchStream(d))) ??
                                               smoothPlugin.CurrentSegment.AvailableStreams
-                                                  .First(d => d.Type == StreamType.Audio);
-            streams.Add(currentAudioStream);
+                                                  .FirstOrDefault(d => d.Type == StreamType.Audio);
+            // An item without audio stream adds none.
+            if (currentAudioStream != null)
+            {
+                streams.Add(currentAudioStream);
+            }
            
             // Only the difference with the current selection is applied. Text streams are never
             // unselected, and nothing is changed when both lists are empty.
@@ -530,7 +542,8 @@ namespace MelnoDex.Core.Player.Controls
             }
 
             // affichage des sous-titres activés/désactivés
-            IsClosedCaptionsEnabled = newValue.Key == FRENCH_AUDIO;
+            // An empty key counts as French, as in SelectAudioStreams.
+            IsClosedCaptionsEnabled = String.IsNullOrEmpty(newValue.Key) || newValue.Key == FRENCH_AUDIO;
 
             // hors version française, les sous-titres sont imposés
             if (!IsClosedCaptionsEnabled)
