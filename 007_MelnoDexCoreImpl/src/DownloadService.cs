@@ -184,12 +184,12 @@ namespace MelnoDex.Core.Impl
                 return;
             }
 
-            // Only one full or smooth video download runs at a time. The first one found
+            // Only one full or smooth video download runs at a time. The first other one found
             // Downloading or Paused is set to Waiting before this one starts.
             if (worker.Type == DownloadType.DownloadFull || worker.Type == DownloadType.DownloadSmoothVideo)
             {
                 var curentlyActive = DownloadWorkers.FirstOrDefault(
-                    c => (c.Type == DownloadType.DownloadFull || c.Type == DownloadType.DownloadSmoothVideo) && (c.State == DownloadState.Downloading || c.State == DownloadState.Paused));
+                    c => c != worker && (c.Type == DownloadType.DownloadFull || c.Type == DownloadType.DownloadSmoothVideo) && (c.State == DownloadState.Downloading || c.State == DownloadState.Paused));
                 if (curentlyActive != null)
                 {
                     curentlyActive.MarkWaiting();

@@ -205,6 +205,7 @@ namespace MelnoDex.Core.Impl
 
         public async void Start()
         {
+            this.cancelRequested = false;
             if (!IoC.Get<INetworkConnectivity>().HasInternetAccess)
             {
                 this.State = DownloadState.NoInternet;
@@ -225,7 +226,7 @@ namespace MelnoDex.Core.Impl
                     var request = WebRequest.CreateHttp(this.FileUri);
                     request.Method = "HEAD";
                     var responseTask = await Task.Factory.FromAsync<WebResponse>(request.BeginGetResponse, request.EndGetResponse, null);
-                    var response = responseTask;
+                    using var response = responseTask;
                     if (response.Headers[HttpRequestHeader.ContentType] == "text/html")
                     {
                         this.State = DownloadState.Failed;
@@ -270,6 +271,7 @@ namespace MelnoDex.Core.Impl
             else
             {
                 StorageManager.OpenFileAndDo(this.FinalFilePath, FileMode.Create, stream => { });
+                this.position = 0;
             }
 
             if (this.position != 0)
@@ -284,7 +286,7 @@ namespace MelnoDex.Core.Impl
                 // Asks only for the remaining bytes, e.g. "bytes=65536-131072" after one chunk.
                 this.client.Headers[HttpRequestHeader.Range] = string.Format(BYTES_RANGE, this.position, this.totalFileSize);
                 this.State = DownloadState.Downloading;
-                var stream = await this.client.OpenReadTaskAsync(this.FileUri);
+                using var stream = await this.client.OpenReadTaskAsync(this.FileUri);
                 var buffer = new byte[PACKET_SIZE];
                 var length = 0;
                 while ((length = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
@@ -321,17 +323,17 @@ namespace MelnoDex.Core.Impl
                     StorageManager.DeleteFileIfExists(this.FinalFilePath);
                     return;
                 }
-                // Paused or offline downloads keep their state. The service resumes them when
-                // connectivity returns.
-                if (this.State == DownloadState.Paused || !IoC.Get<INetworkConnectivity>().HasInternetAccess)
+                // Paused, waiting or offline downloads keep their state. The service resumes the
+                // offline ones when connectivity returns.
+                if (this.State == DownloadState.Paused || this.State == DownloadState.Waiting || !IoC.Get<INetworkConnectivity>().HasInternetAccess)
                 {
                     return;
                 }
                 if (IoC.Get<INetworkConnectivity>().HasInternetAccess && this.State == DownloadState.Downloading)
                 {
                     // Still online and still Downloading means a transfer error, so it retries in
-                    // one minute from the current position.
-                    ActionExtensions.Delay(this.Start, TimeSpan.FromMinutes(1));
+                    // one minute from the current position, unless it was stopped meanwhile.
+                    ActionExtensions.Delay(() => { if (this.State == DownloadState.Downloading) this.Start(); }, TimeSpan.FromMinutes(1));
                 }
                 else
                 {
@@ -368,7 +370,7 @@ namespace MelnoDex.Core.Impl
                     file.Read(buffer, 0, (int)file.Length);
                     foreach (var targetFilePath in this.targetFilePathsToCopy)
                     {
-                        using (var innerStream = File.Open(targetFilePath, FileMode.OpenOrCreate))
+                        using (var innerStream = File.Open(targetFilePath, FileMode.Create))
                         {
                             innerStream.Write(buffer, 0, buffer.Length);
                         }

@@ -74,6 +74,52 @@ namespace MelnoDex.Tests
             Assert.True(ready);
         }
 
+        // Only one video download runs: starting a paused one puts the running one on wait, where it stays.
+        [Fact]
+        public void StartingAPausedDownloadPutsTheRunningOneOnWait()
+        {
+            TestApp.Start();
+            var service = IoC.Get<IDownloadService>();
+            var folder = NewFolder();
+            var first = new Uri(PlainFile + "?first");
+            var second = new Uri(PlainFile + "?second");
+            var token = new object();
+            var paused = false;
+            var switched = false;
+            var states = new List<DownloadState>();
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "first" && !paused) { paused = true; service.PauseDownload("first", first); } });
+            WaitFor("first", DownloadState.Paused, () => service.AddDownload("first", first, Path.Combine(folder, "first.mp4"), DownloadType.DownloadFull), () => paused);
+            Messenger.Default.Register<DownloadStateChanged>(token, m => { if (m.Id == "second") states.Add(m.State); });
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "second" && !switched) { switched = true; service.StartDownload("first", first); } });
+            WaitFor("first", DownloadState.Completed, () => service.AddDownload("second", second, Path.Combine(folder, "second.mp4"), DownloadType.DownloadFull));
+            Thread.Sleep(500);
+            Messenger.Default.Unregister(token);
+
+            Assert.Equal(DownloadState.Waiting, service.GetDownloadState("second", second));
+            Assert.DoesNotContain(DownloadState.Failed, states);
+        }
+
+        // A second download of one uri gets the whole file, whatever its path held before.
+        [Fact]
+        public void ExtraTargetGetsExactlyTheFile()
+        {
+            TestApp.Start();
+            var service = IoC.Get<IDownloadService>();
+            var folder = NewFolder();
+            var uri = new Uri(PlainFile + "?copy");
+            var copy = Path.Combine(folder, "copy.mp4");
+            var expected = new HttpClient().GetByteArrayAsync(PlainFile).Result;
+            File.WriteAllBytes(copy, new byte[expected.Length + 1000]);
+            var token = new object();
+            var added = false;
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "copy-1" && !added) { added = true; service.AddDownload("copy-2", uri, copy, DownloadType.DownloadFull); } });
+            WaitFor("copy-1", DownloadState.Completed, () => service.AddDownload("copy-1", uri, Path.Combine(folder, "first.mp4"), DownloadType.DownloadFull));
+            Messenger.Default.Unregister(token);
+            Thread.Sleep(500);
+
+            Assert.Equal(expected, File.ReadAllBytes(copy));
+        }
+
         // The poster of a recorded movie is downloaded under the movie's id (no favourite shares its uri): it does not make the movie ready to play.
         [Fact]
         public void PosterDownloadDoesNotMakeItsMovieReadyToPlay()
@@ -153,6 +199,59 @@ namespace MelnoDex.Tests
             Messenger.Default.Unregister(token);
             Assert.Contains(DownloadState.NoInternet, states);
             Assert.Equal(3145728, new FileInfo(offline).Length);
+        }
+
+        // A cancelled worker started again keeps its part when paused, and then completes whole.
+        [Fact]
+        public void CancelledDownloadStartedAgainKeepsItsPart()
+        {
+            TestApp.Start();
+            var service = IoC.Get<IDownloadService>();
+            var uri = new Uri(PlainFile + "?again");
+            var path = Path.Combine(NewFolder(), "again.mp4");
+            IDownloadWorker worker = null;
+            var progress = 0;
+            var token = new object();
+            Messenger.Default.Register<DownloadStateChanged>(token, m => { if (m.Id == "again") worker = m.Worker; });
+            Messenger.Default.Register<DownloadProgressChanged>(token, m =>
+            {
+                if (m.Id != "again") return;
+                if (++progress == 1) service.CancelDownload("again", uri);
+                if (progress == 2) worker.Pause();
+            });
+            WaitFor("again", DownloadState.NotStarted, () => service.AddDownload("again", uri, path, DownloadType.DownloadFull), () => progress > 0);
+            Thread.Sleep(500);
+            WaitFor("again", DownloadState.Paused, () => worker.Start());
+            Thread.Sleep(500);
+            Assert.True(File.Exists(path));
+            WaitFor("again", DownloadState.Completed, () => worker.Start());
+            Messenger.Default.Unregister(token);
+
+            Assert.Equal(new HttpClient().GetByteArrayAsync(PlainFile).Result, File.ReadAllBytes(path));
+        }
+
+        // A transfer error (here the target deleted while written) retries a minute later, unless paused meanwhile.
+        [Fact]
+        public void DownloadPausedAfterATransferErrorStaysPaused()
+        {
+            TestApp.Start();
+            var service = IoC.Get<IDownloadService>();
+            var uri = new Uri(PlainFile + "?error");
+            var path = Path.Combine(NewFolder(), "error.mp4");
+            var deleted = false;
+            var states = new List<DownloadState>();
+            var token = new object();
+            Messenger.Default.Register<DownloadProgressChanged>(token, m => { if (m.Id == "error" && !deleted) { deleted = true; File.Delete(path); } });
+            service.AddDownload("error", uri, path, DownloadType.DownloadFull);
+            Assert.True(SpinWait.SpinUntil(() => deleted, TimeSpan.FromSeconds(30)));
+            Thread.Sleep(500);
+            WaitFor("error", DownloadState.Paused, () => service.PauseDownload("error", uri));
+            Messenger.Default.Register<DownloadStateChanged>(token, m => { if (m.Id == "error") states.Add(m.State); });
+            Thread.Sleep(TimeSpan.FromSeconds(65));
+            Messenger.Default.Unregister(token);
+            service.CancelDownload("error", uri);
+
+            Assert.DoesNotContain(DownloadState.Downloading, states);
         }
     }
 }

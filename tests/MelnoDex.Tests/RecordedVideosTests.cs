@@ -22,7 +22,7 @@ namespace MelnoDex.Tests
             Messenger.Default.Register<RecordsChangedMessage>(this, changes.Add);
             Messenger.Default.Register<RecordsRefreshed>(this, m => refreshed++);
             var manager = IoC.Get<IRecordedVideosManager>();
-            var video = new VideoItem { Id = "rec-1", Title = "Le Film", Duration = 95 };
+            var video = new VideoItem { Id = "rec-1", Title = "Le Film", Duration = 95, IsDownloadOk = true, CaptionsFontSize = "18px" };
 
             manager.AddRecord(video);
 
@@ -36,6 +36,8 @@ namespace MelnoDex.Tests
             restarted.LoadRecords();
             var loaded = Assert.Single(restarted.RecordedVideos, v => v.Id == "rec-1");
             Assert.Equal("Le Film", loaded.Title);
+            Assert.True(loaded.IsDownloadOk);
+            Assert.Equal("18px", loaded.CaptionsFontSize);
             Assert.Equal(1, refreshed);
 
             restarted.RemoveRecord(loaded);

@@ -124,6 +124,31 @@ namespace MelnoDex.Tests
             }
         }
 
+        // Offline, the favourites saved under the video store are read back, also from a relative store.
+        [Fact]
+        public async Task FavoritesAreReadOfflineFromARelativeVideoStore()
+        {
+            var user = await SignIn("alice", "alice123");
+            var settings = IoC.Get<ISettingsManager>();
+            var root = settings.VideoStoreRoot;
+            var connectivity = (NetworkConnectivity)IoC.Get<INetworkConnectivity>();
+            Environment.CurrentDirectory = Path.GetTempPath();
+            settings.VideoStoreRoot = "melnodex-store-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                var repository = IoC.Get<IVideoRepositoryService>();
+                await repository.GetFavoritesAsync(user.ClientId);
+                connectivity.HasInternetAccess = false;
+                var offline = await repository.GetFavoritesAsync(user.ClientId);
+                Assert.Equal(new[] { "1002", "1004" }, offline.Select(v => v.Id).OrderBy(id => id));
+            }
+            finally
+            {
+                connectivity.HasInternetAccess = true;
+                settings.VideoStoreRoot = root;
+            }
+        }
+
         // Job 6: recommendations for one movie.
         [Fact]
         public async Task RecommendsMoviesForAMovie()
@@ -164,6 +189,23 @@ namespace MelnoDex.Tests
             Assert.Equal(30, bookmark);
             await Service.UpdateTimeCodeAsync(user.ClientId, "1003", 45);
             Assert.Equal(45, (await Service.GetUserMoviesAsync(user.ClientId, "1003")).Single().Bookmark);
+        }
+
+        // The REST helper gives the answer's text, over the scheme asked for.
+        [Fact]
+        public async Task RestRequestsGiveTheirAnswer()
+        {
+            TestApp.Start();
+            var configuration = IoC.Get<IMelnoDexConfiguration>();
+
+            using (var answer = await WebServiceHelper.ExecuteRESTRequest(configuration.HeartBeatServiceHost, "stopPlay", new[] { new KeyValuePair<string, string>("userId", "0") }, true, configuration.HeartBeatServicePortNumber))
+            {
+                Assert.Equal("UNKNOWN_USER", new StreamReader(answer).ReadToEnd());
+            }
+            using (var file = await WebServiceHelper.ExecuteRESTRequest("localhost", "media", new[] { new KeyValuePair<string, string>("files", "1003.mp4") }, false))
+            {
+                Assert.True(file.Length > 0);
+            }
         }
 
         // Job 14: devices.

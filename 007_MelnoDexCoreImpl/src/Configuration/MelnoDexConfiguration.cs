@@ -58,7 +58,11 @@ namespace MelnoDex.Core.Impl.Configuration
         public void Initialize()
         {
             var fileStream = Application.GetResourceStream(new Uri("/MelnoDex.Core.Impl;component/Configuration/Configuration.xml", UriKind.Relative));
-            XDocument document = XDocument.Load(fileStream.Stream);
+            XDocument document;
+            using (fileStream.Stream)
+            {
+                document = XDocument.Load(fileStream.Stream);
+            }
             this.MelnoDexServiceHost = (string)document.Root.Element("MelnoDexServiceHost");
             // An int cast throws if the element is missing or its text is not an integer. A string
             // cast of a missing element yields null instead.

@@ -107,7 +107,7 @@ namespace MelnoDex.Core.Impl.Services
 
             try
             {
-                await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, REMOVE_PENDINGDOWNLOAD_OP, wsParams);
+                using (await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, REMOVE_PENDINGDOWNLOAD_OP, wsParams)) { }
             }
             catch
             {
@@ -122,7 +122,7 @@ namespace MelnoDex.Core.Impl.Services
                 new KeyValuePair<string, string>(PROGRAM_ID_PARAM, programId)
             };
 
-            await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, REMOVE_USERMOVIE_OP, wsParams);
+            using (await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, REMOVE_USERMOVIE_OP, wsParams)) { }
         }
 
         public async Task<RemoveDeviceResponse> RemoveDeviceAsync(int clientId, string deviceId)
@@ -418,7 +418,7 @@ namespace MelnoDex.Core.Impl.Services
             };
             try
             {
-                await WebServiceHelper.ExecuteRESTRequest(this.MelnoDexConfiguration.HeartBeatServiceHost, HEARTBEAT_STOP_PLAY_OP, wsParams, true, this.MelnoDexConfiguration.HeartBeatServicePortNumber);
+                using (await WebServiceHelper.ExecuteRESTRequest(this.MelnoDexConfiguration.HeartBeatServiceHost, HEARTBEAT_STOP_PLAY_OP, wsParams, true, this.MelnoDexConfiguration.HeartBeatServicePortNumber)) { }
             }
             catch
             {
@@ -446,7 +446,7 @@ namespace MelnoDex.Core.Impl.Services
 
             try
             {
-                await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, VIDEO_QUALITY_TRACKING_OP, wsParams);
+                using (await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, VIDEO_QUALITY_TRACKING_OP, wsParams)) { }
             }
             catch
             {
@@ -464,7 +464,7 @@ namespace MelnoDex.Core.Impl.Services
 
             try
             {
-                await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, UPDATE_TIMECODE_OP, wsParams);
+                using (await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, UPDATE_TIMECODE_OP, wsParams)) { }
             }
             catch
             {
@@ -555,7 +555,7 @@ namespace MelnoDex.Core.Impl.Services
             var wsParams = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>(REPORT_PARAM, reportObject.ToString()) };
             try
             {
-                await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, SEND_REPORT_OP, wsParams);
+                using (await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, SEND_REPORT_OP, wsParams)) { }
             }
             catch
             {
@@ -584,7 +584,7 @@ namespace MelnoDex.Core.Impl.Services
             var wsParams = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>(REPORT_PARAM, reportObject.ToString()) };
             try
             {
-                await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, SEND_REPORT_OP, wsParams);
+                using (await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, SEND_REPORT_OP, wsParams)) { }
             }
             catch
             {

@@ -33,6 +33,7 @@ namespace MelnoDex.Core.Impl.Services
                 new XElement("CoverLinkUri", videoItem.DetailsUrl),
                 new XElement("Directors", videoItem.Directors),
                 new XElement("DownloadUri", videoItem.DownloadUri),
+                new XElement("DownloadOK", videoItem.IsDownloadOk ? 1 : 0),
                 new XElement("Duration", videoItem.Duration),
                 new XElement("IsFavorite", videoItem.IsFavorite),
                 new XElement("IsReadyToPlay", videoItem.IsReadyToPlay),
@@ -64,6 +65,9 @@ namespace MelnoDex.Core.Impl.Services
 
             if (videoItem.ProgressValue.HasValue)
                 xml.Add(new XElement("ProgressValue", videoItem.ProgressValue));
+
+            if (videoItem.CaptionsFontSize != null)
+                xml.Add(new XElement("CaptionsFontSize", videoItem.CaptionsFontSize));
 
             if (videoItem.LicenseDetails != null)
             {

@@ -124,7 +124,7 @@ namespace MelnoDex.Core.Impl.Services
 			// Returns null, not an empty list, when no favourites were ever saved.
 			if (File.Exists(mainDataFile))
 			{
-				localVideos = this.StorageManager.OpenFileAndGet(Path.Combine(favoritesPath, mainDataFile), FileMode.Open, ModelParser.ParseUserMoviesResponse);
+				localVideos = this.StorageManager.OpenFileAndGet(mainDataFile, FileMode.Open, ModelParser.ParseUserMoviesResponse);
 			}
 			return localVideos;
 		}

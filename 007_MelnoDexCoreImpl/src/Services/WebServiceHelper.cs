@@ -92,12 +92,12 @@ namespace MelnoDex.Core.Impl.Services
             // Create the request object
             var webClient = new WebClient();
             webClient.Encoding = System.Text.Encoding.UTF8;
-            string uri = GetUri(serviceHost, operationPath, true, port).ToString();
+            string uri = GetUri(serviceHost, operationPath, isSecure, port).ToString();
             uri += GetParameters(parameters, isRestCall: true);
-            await webClient.DownloadStringTaskAsync(new Uri(uri));
+            var result = await webClient.DownloadStringTaskAsync(new Uri(uri));
 
 
-            return null;
+            return new MemoryStream(Encoding.UTF8.GetBytes(result));
         }
 
         /// <summary>

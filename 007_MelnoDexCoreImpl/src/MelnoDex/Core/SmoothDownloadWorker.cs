@@ -237,8 +237,8 @@ namespace MelnoDex.Core
                 }
 
                 // StartDownloadAsync is called on the UI thread. Start does not wait for it to
-                // finish.
-                NExtensions.TaskExtensions.DoNotWait(Deployment.Current.Dispatcher.InvokeAsync(() => this.DownloadManager.StartDownloadAsync(false)));
+                // finish. It starts nothing once a Pause, Cancel or MarkWaiting has released the manager.
+                NExtensions.TaskExtensions.DoNotWait(Deployment.Current.Dispatcher.InvokeAsync(() => { if (this.DownloadManager != null) this.DownloadManager.StartDownloadAsync(false); }));
             }
 
         }
