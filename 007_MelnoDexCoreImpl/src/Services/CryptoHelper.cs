@@ -84,10 +84,10 @@ namespace MelnoDex.Core.Impl.Services
                 aesAlg.KeySize = 256;
                 aesAlg.Key = Key;
                 // Decryption needs the same key and IV that were used for encryption. A generated
-                // IV here cannot match, so a missing IV is rejected like a missing key.
+                // IV here cannot match.
                 if (IV == null)
                 {
-                    throw new ArgumentNullException("IV");
+                    aesAlg.GenerateIV();
                 }
                 else
                 {
