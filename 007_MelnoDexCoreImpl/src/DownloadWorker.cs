@@ -33,6 +33,8 @@ namespace MelnoDex.Core.Impl
         private WebClient client;
         private DownloadState oldState;
         private bool cancelRequested;
+        // Counts the starts, so a retry planned before a pause and a resume starts nothing.
+        private int starts;
         public static StorageManager StorageManager;
 
         static DownloadWorker()
@@ -206,6 +208,7 @@ namespace MelnoDex.Core.Impl
         public async void Start()
         {
             this.cancelRequested = false;
+            this.starts++;
             if (!IoC.Get<INetworkConnectivity>().HasInternetAccess)
             {
                 this.State = DownloadState.NoInternet;
@@ -332,8 +335,10 @@ namespace MelnoDex.Core.Impl
                 if (IoC.Get<INetworkConnectivity>().HasInternetAccess && this.State == DownloadState.Downloading)
                 {
                     // Still online and still Downloading means a transfer error, so it retries in
-                    // one minute from the current position, unless it was stopped meanwhile.
-                    ActionExtensions.Delay(() => { if (this.State == DownloadState.Downloading) this.Start(); }, TimeSpan.FromMinutes(1));
+                    // one minute from the current position, unless it was stopped or started again
+                    // meanwhile.
+                    var started = this.starts;
+                    ActionExtensions.Delay(() => { if (this.State == DownloadState.Downloading && this.starts == started) this.Start(); }, TimeSpan.FromMinutes(1));
                 }
                 else
                 {

@@ -132,6 +132,7 @@ namespace MelnoDex.Tests
             var settings = IoC.Get<ISettingsManager>();
             var root = settings.VideoStoreRoot;
             var connectivity = (NetworkConnectivity)IoC.Get<INetworkConnectivity>();
+            var directory = Environment.CurrentDirectory;
             Environment.CurrentDirectory = Path.GetTempPath();
             settings.VideoStoreRoot = "melnodex-store-" + Guid.NewGuid().ToString("N");
             try
@@ -146,6 +147,7 @@ namespace MelnoDex.Tests
             {
                 connectivity.HasInternetAccess = true;
                 settings.VideoStoreRoot = root;
+                Environment.CurrentDirectory = directory;
             }
         }
 
