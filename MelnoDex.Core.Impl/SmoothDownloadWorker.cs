@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using Microsoft.GarviRix.EnhancedMovies.Cache;
+using Microsoft.MediaPlatform.EnhancedMovies.Cache;
 using MelnoDex.Core.Messaging;
 using NExtensions.Connectivity;
 using NExtensions.InversionOfControl;

@@ -1,4 +1,4 @@
-using Microsoft.GarviRix.EnhancedMovies.Cache;
+using Microsoft.MediaPlatform.EnhancedMovies.Cache;
 using NExtensions.InversionOfControl;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MelnoDex.Core.Resources;
 using MelnoDex.Core.Services;
-using Microsoft.GarviRix.EnhancedMovies.Cache;
+using Microsoft.MediaPlatform.EnhancedMovies.Cache;
 using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Plugins;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;

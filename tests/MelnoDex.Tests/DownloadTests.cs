@@ -15,7 +15,7 @@ using MelnoDex.Core;
 using MelnoDex.Core.Impl.Services;
 using MelnoDex.Core.Model;
 using MelnoDex.Core.Services;
-using Microsoft.GarviRix.EnhancedMovies.Cache;
+using Microsoft.MediaPlatform.EnhancedMovies.Cache;
 using Microsoft.Web.Media.SmoothStreaming;
 using MelnoDex.Core.Messaging;
 using NExtensions.Connectivity;

@@ -18,7 +18,7 @@ using MelnoDex.Core.Player.Controls;
 using MelnoDex.Core.Services;
 using MelnoDex.Helpers;
 using MelnoDex.Xaml.Common.Devices;
-using Microsoft.GarviRix.EnhancedMovies.Cache;
+using Microsoft.MediaPlatform.EnhancedMovies.Cache;
 using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Utilities.Metadata;
 using Microsoft.Web.Media.SmoothStreaming;

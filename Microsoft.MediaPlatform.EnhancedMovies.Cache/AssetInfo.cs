@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.IO;
 
-namespace Microsoft.GarviRix.EnhancedMovies.Cache
+namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 {
     /// <summary>
     /// Shared names for stream types, storage folders and the client manifest extension. The fields

@@ -1,4 +1,4 @@
-namespace Microsoft.GarviRix.EnhancedMovies.Cache {
+namespace Microsoft.MediaPlatform.EnhancedMovies.Cache {
     using System;
     
     

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Microsoft.GarviRix.EnhancedMovies.Cache
+namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 {
     /// <summary>
     /// One chunk to fetch. It holds the full request address, where it goes, and an event to signal

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.IO;
 
-namespace Microsoft.GarviRix.EnhancedMovies.Cache
+namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 {
     /// <summary>
     /// Saved download progress for one asset: the state of each track plus totals, stored as JSON

@@ -1,6 +1,6 @@
 using System;
 
-namespace Microsoft.GarviRix.EnhancedMovies.Cache
+namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 {
     /// <summary>
     /// Progress reported for a track while it downloads: how much is done for the track and in

@@ -15,7 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Net.Browser;
 
-namespace Microsoft.GarviRix.EnhancedMovies.Cache
+namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 {
     public class PIFFAssetManager : IDisposable
     {
