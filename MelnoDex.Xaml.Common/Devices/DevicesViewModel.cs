@@ -210,18 +210,18 @@ namespace MelnoDex.Xaml.Common.Devices
       }
     }
 
-    string _remaingingText;
+    string _remainingText;
     public string RemainingText
     {
       get
       {
-        return _remaingingText;
+        return _remainingText;
       }
       set
       {
-        if (_remaingingText != value)
+        if (_remainingText != value)
         {
-          _remaingingText = value;
+          _remainingText = value;
           this.RaisePropertyChanged(_ => _.RemainingText);
         }
       }
