@@ -510,7 +510,7 @@ namespace MelnoDex.Core.Player.Controls
         protected override object SelectAdaptiveCacheProvider()
         {
             // When no local cache applies, the base provider is used.
-            return InitCachAndDownloadProgress() ?? base.SelectAdaptiveCacheProvider();
+            return InitCacheAndDownloadProgress() ?? base.SelectAdaptiveCacheProvider();
         }
 
         /// <summary>
@@ -711,7 +711,7 @@ namespace MelnoDex.Core.Player.Controls
         /// MetaData that need to be pass through AssetInfo
         /// </summary>
         /// <returns></returns>
-        private SmoothStreamingCacheImpl InitCachAndDownloadProgress()
+        private SmoothStreamingCacheImpl InitCacheAndDownloadProgress()
         {
             SmoothStreamingCacheImpl ret = null;
             var currentPlaylistItem = CurrentPlaylistItem;
