@@ -443,7 +443,7 @@ namespace MelnoDex.Core.Player.Controls
                 SelectAudioStreams();
             });
 
-            var visual = ((IMediaPlugin)ActiveAdaptiveMediaPlugin).VisualElement;
+            var visual = ActiveAdaptiveMediaPlugin.VisualElement;
 
             var smoothVisual = visual as Microsoft.Web.Media.SmoothStreaming.SmoothStreamingMediaElement;
             if (smoothVisual != null)
@@ -745,7 +745,7 @@ namespace MelnoDex.Core.Player.Controls
                     0, null,
                     50);
 
-                var visual = ((IMediaPlugin)ActiveAdaptiveMediaPlugin).VisualElement;
+                var visual = ActiveAdaptiveMediaPlugin.VisualElement;
                 var smoothVisual = visual as Microsoft.Web.Media.SmoothStreaming.SmoothStreamingMediaElement;
 
                 ret = new SmoothStreamingCacheImpl(assetInfo, smoothVisual);
