@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using NExtensions;
-using Scrollbar = System.Windows.Controls.Primitives.ScrollBar;
 
 namespace NExtensions.Controls
 {
@@ -79,7 +78,7 @@ namespace NExtensions.Controls
 			// view, so containers are made just for those.
 			this.ItemsSource = this.visibleItems;
 
-			this.scrollbar = this.GetTemplateChild("scrollbar") as Scrollbar;
+			this.scrollbar = this.GetTemplateChild("scrollbar") as ScrollBar;
 
 			if (this.scrollbar != null)
 			{
@@ -619,7 +618,7 @@ namespace NExtensions.Controls
 		private Dictionary<Object, ContentControl> objectToItemsDictionary = new Dictionary<Object, ContentControl>();
 
 		private readonly Queue<ContentControl> recyclingQueue = new Queue<ContentControl>();
-		private Scrollbar scrollbar;
+		private ScrollBar scrollbar;
 
 		private readonly ObservableCollection<Object> visibleItems = new ObservableCollection<Object>();
 
