@@ -454,9 +454,9 @@ namespace NExtensions.Controls
 				sb.Stop();
 			});
 			this.activeStoryboards.Clear();
-			foreach (var controlControl in this.objectToItemsDictionary.Values)
+			foreach (var contentControl in this.objectToItemsDictionary.Values)
 			{
-				controlControl.Opacity = 1.0;
+				contentControl.Opacity = 1.0;
 			}
 			this.canRefreshPositions = false;
 			
