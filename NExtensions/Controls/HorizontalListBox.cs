@@ -486,15 +486,15 @@ namespace NExtensions.Controls
 			// Widths start from the measured item width if one is already known, and otherwise
 			// from 0.
 			this.itemsWidths = this.itemsList.Select(_ => this.actualItemWidth.HasValue ? this.actualItemWidth.Value : 0).ToList();
-			var collection1 = oldValue as INotifyCollectionChanged;
-			if (collection1 != null)
+			var oldCollection = oldValue as INotifyCollectionChanged;
+			if (oldCollection != null)
 			{
-				collection1.CollectionChanged -= this.CollectionChanged;
+				oldCollection.CollectionChanged -= this.CollectionChanged;
 			}
-			var collection2 = newValue as INotifyCollectionChanged;
-			if (collection2 != null)
+			var newCollection = newValue as INotifyCollectionChanged;
+			if (newCollection != null)
 			{
-				collection2.CollectionChanged += this.CollectionChanged;
+				newCollection.CollectionChanged += this.CollectionChanged;
 			}
 
 			// The layout is worked out after the template and the presenter have had a chance to
