@@ -225,7 +225,7 @@ namespace NExtensions.Controls
 			this.isAnimatingQueueActive = true;
 
 			var sb = this.GenerateItemSB(this.animationQueue.Dequeue());
-			// The shown GenerateItemSB always returns a storyboard, so this branch only matters if
+			// GenerateItemSB always returns a storyboard, so this branch only matters if
 			// that method changes.
 			if (sb == null)
 			{
