@@ -202,7 +202,7 @@ namespace NExtensions.InversionOfControl
                     service = (IApplicationService)IoC.Get(serviceType);
                 }
 
-                var type = ((object)service).GetType();
+                var type = service.GetType();
 
                 // The resolved type can differ from serviceType when the interface is bound to
                 // another class, so the check uses the actual instance type.
@@ -247,7 +247,7 @@ namespace NExtensions.InversionOfControl
                     service = (IAppService)IoC.Get(serviceType);
                 }
 
-                var type = ((object)service).GetType();
+                var type = service.GetType();
 
                 if (!instantiatedTypes.Contains(type))
                 {
