@@ -136,9 +136,9 @@ namespace NExtensions.Shapes
             Draw();
         }
 
-        private double ToRadians(double degreAngle)
+        private double ToRadians(double degreeAngle)
         {
-            return (degreAngle / 180) * Math.PI;
+            return (degreeAngle / 180) * Math.PI;
         }
     }
 }
