@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using NExtensions;
-using Scrollbar = System.Windows.Controls.Primitives.ScrollBar;
 
 namespace NExtensions.Controls
 {
@@ -79,7 +78,7 @@ namespace NExtensions.Controls
 			// view, so containers are made just for those.
 			this.ItemsSource = this.visibleItems;
 
-			this.scrollbar = this.GetTemplateChild("scrollbar") as Scrollbar;
+			this.scrollbar = this.GetTemplateChild("scrollbar") as ScrollBar;
 
 			if (this.scrollbar != null)
 			{
@@ -226,7 +225,7 @@ namespace NExtensions.Controls
 			this.isAnimatingQueueActive = true;
 
 			var sb = this.GenerateItemSB(this.animationQueue.Dequeue());
-			// The shown GenerateItemSB always returns a storyboard, so this branch only matters if
+			// GenerateItemSB always returns a storyboard, so this branch only matters if
 			// that method changes.
 			if (sb == null)
 			{
@@ -455,9 +454,9 @@ namespace NExtensions.Controls
 				sb.Stop();
 			});
 			this.activeStoryboards.Clear();
-			foreach (var controlControl in this.objectToItemsDictionary.Values)
+			foreach (var contentControl in this.objectToItemsDictionary.Values)
 			{
-				controlControl.Opacity = 1.0;
+				contentControl.Opacity = 1.0;
 			}
 			this.canRefreshPositions = false;
 			
@@ -487,15 +486,15 @@ namespace NExtensions.Controls
 			// Widths start from the measured item width if one is already known, and otherwise
 			// from 0.
 			this.itemsWidths = this.itemsList.Select(_ => this.actualItemWidth.HasValue ? this.actualItemWidth.Value : 0).ToList();
-			var collection1 = oldValue as INotifyCollectionChanged;
-			if (collection1 != null)
+			var oldCollection = oldValue as INotifyCollectionChanged;
+			if (oldCollection != null)
 			{
-				collection1.CollectionChanged -= this.CollectionChanged;
+				oldCollection.CollectionChanged -= this.CollectionChanged;
 			}
-			var collection2 = newValue as INotifyCollectionChanged;
-			if (collection2 != null)
+			var newCollection = newValue as INotifyCollectionChanged;
+			if (newCollection != null)
 			{
-				collection2.CollectionChanged += this.CollectionChanged;
+				newCollection.CollectionChanged += this.CollectionChanged;
 			}
 
 			// The layout is worked out after the template and the presenter have had a chance to
@@ -619,7 +618,7 @@ namespace NExtensions.Controls
 		private Dictionary<Object, ContentControl> objectToItemsDictionary = new Dictionary<Object, ContentControl>();
 
 		private readonly Queue<ContentControl> recyclingQueue = new Queue<ContentControl>();
-		private Scrollbar scrollbar;
+		private ScrollBar scrollbar;
 
 		private readonly ObservableCollection<Object> visibleItems = new ObservableCollection<Object>();
 
