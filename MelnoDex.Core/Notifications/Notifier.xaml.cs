@@ -57,7 +57,7 @@ namespace MelnoDex.Core.Notifications
             }
         }
 
-        private static NotificationWindow currenNotification;
+        private static NotificationWindow currentNotification;
 
         private static bool hasActiveNotification;
 
@@ -85,7 +85,7 @@ namespace MelnoDex.Core.Notifications
                         {
                             // Unhooked so this closed window's handler never runs again.
                             notifWindow.Closed -= hdl;
-                            currenNotification = null;
+                            currentNotification = null;
                             // Cleared before the recursive Show so the dequeued alert opens now
                             // rather than going back into the queue.
                             hasActiveNotification = false;
@@ -98,7 +98,7 @@ namespace MelnoDex.Core.Notifications
 
                         };
                         notifWindow.Closed += hdl;
-                        currenNotification = notifWindow;
+                        currentNotification = notifWindow;
                         // Closes itself after 5000 ms; that close also raises Closed and so shows
                         // the next queued alert.
                         notifWindow.Show(notificationDuration);
@@ -119,9 +119,9 @@ namespace MelnoDex.Core.Notifications
 
         private void OnCloseButtonClick(object sender, RoutedEventArgs e)
         {
-            if (currenNotification != null)
+            if (currentNotification != null)
             {
-                currenNotification.Close();
+                currentNotification.Close();
             }
         }
 
@@ -137,9 +137,9 @@ namespace MelnoDex.Core.Notifications
             IoC.Get<NavigationService>().Navigate<VideoItem>(new Uri("/Details/DetailsView", UriKind.Relative), this.video, null, null);
 
             // Closing raises Closed, which shows the next queued alert.
-            if (currenNotification != null)
+            if (currentNotification != null)
             {
-                currenNotification.Close();
+                currentNotification.Close();
             }
         }
     }
