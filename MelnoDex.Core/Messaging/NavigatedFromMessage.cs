@@ -7,8 +7,8 @@ namespace MelnoDex.Core.Messaging
     /// </summary>
     public class NavigatedFromMessage : MessageBase
     {
-        public NavigatedFromMessage(object o)
-            : base(o)
+        public NavigatedFromMessage(object sender)
+            : base(sender)
         {
         }
     }
