@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace MelnoDex.Core
@@ -71,7 +70,7 @@ namespace MelnoDex.Core
 
             if (!cacheManager.TryGetValue(assetInfo.TitleFolder, out manager))
             {
-                manager = new PIFFAssetManager(assetInfo, (Dispatcher)null);
+                manager = new PIFFAssetManager(assetInfo, null);
                 cacheManager[assetInfo.TitleFolder] = manager;
                 manager.ManifestProcessed += (sender, args) =>
                 {
