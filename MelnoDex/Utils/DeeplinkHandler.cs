@@ -68,7 +68,7 @@ namespace MelnoDex.Utils
 
         public static bool AuthenticationInProgress { get; set; }
 
-        public static bool IsSkipeHomeView { get; set; }
+        public static bool IsSkipHomeView { get; set; }
 
         # endregion public properties
 
@@ -232,7 +232,7 @@ namespace MelnoDex.Utils
             }
 
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = true });
-            IsSkipeHomeView = true;
+            IsSkipHomeView = true;
 
             // The user copy is preferred because it's the one shown. The catalogue copy fills in
             // preview, replay and trailer URLs that the user copy lacks, and is shown when the user
@@ -275,7 +275,7 @@ namespace MelnoDex.Utils
         private static async void HandlePlayAction(LaunchType launchType, string contentId)
         {
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = true });
-            IsSkipeHomeView = true;
+            IsSkipHomeView = true;
 
             // The loading message has already been sent, so this early return ends it.
             if (string.IsNullOrEmpty(contentId))
@@ -379,9 +379,9 @@ namespace MelnoDex.Utils
             gspViewModel.Video = video;
             // The flag is set only while the command runs, then cleared. This hides the home view
             // during this navigation alone.
-            IsSkipeHomeView = true;
+            IsSkipHomeView = true;
             gspViewModel.ViewDetailCommand.Execute(null);
-            IsSkipeHomeView = false;
+            IsSkipHomeView = false;
         }
 
         private static void LaunchOneMinuteBefore(VideoItem video)

@@ -30,7 +30,7 @@ namespace MelnoDex.Views
             // The view models' navigation service, over the frame's, mapping /{path} to /Views/{path}.xaml
             IoC.Register(new NExtensions.Navigation.NavigationService(frame.NavigationService) { UriMapper = uri => new Uri("/Views" + uri.OriginalString.Split('?')[0] + ".xaml", UriKind.Relative) });
 
-            if (!DeeplinkHandler.IsSkipeHomeView)
+            if (!DeeplinkHandler.IsSkipHomeView)
             {
                 IoC.Get<NExtensions.Navigation.NavigationService>().Navigate("/Home/HomeView");
             }

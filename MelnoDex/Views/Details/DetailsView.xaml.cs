@@ -42,7 +42,7 @@ namespace MelnoDex.Views.Details
 		{
 			// The deep-link flag is cleared whenever the page is left, so later navigation shows
 			// the home view.
-			DeeplinkHandler.IsSkipeHomeView = false;
+			DeeplinkHandler.IsSkipHomeView = false;
 			base.OnNavigatedFrom(e);
 		}
 	}

@@ -33,8 +33,8 @@ namespace MelnoDex.Views.Home
             {
                 // Read the flag before clearing it; in the other order the view model would always
                 // see false.
-                homeViewModel.IsDeeplinkLoading = DeeplinkHandler.IsSkipeHomeView;
-                DeeplinkHandler.IsSkipeHomeView = false;
+                homeViewModel.IsDeeplinkLoading = DeeplinkHandler.IsSkipHomeView;
+                DeeplinkHandler.IsSkipHomeView = false;
             }
 
             base.OnNavigatedTo(e);
@@ -48,7 +48,7 @@ namespace MelnoDex.Views.Home
         {
             // The flag is also cleared when leaving the page, so a later visit never reuses a
             // stale direct-link state.
-            DeeplinkHandler.IsSkipeHomeView = false;
+            DeeplinkHandler.IsSkipHomeView = false;
             base.OnNavigatedFrom(e);
         }
 

@@ -34,7 +34,7 @@ namespace MelnoDex.Views.Player
         protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
         {
             // The flag is reset before base navigation handling runs.
-            DeeplinkHandler.IsSkipeHomeView = false;
+            DeeplinkHandler.IsSkipHomeView = false;
             base.OnNavigatedFrom(e);
         }
 
