@@ -85,11 +85,11 @@ namespace MelnoDex.Utils
 
         # region private functions
 
-        private static async void ApplyDeepLinks(string p)
+        private static async void ApplyDeepLinks(string links)
         {
             string content;
             // parse one action at a time and escape if there is an error
-            using (var paramsActionsList = new StringReader(p))
+            using (var paramsActionsList = new StringReader(links))
             {
                 // Each line of the detected content is handled as its own link. A line that fails
                 // authentication stops the whole loop, so later lines are dropped.
