@@ -49,7 +49,7 @@ namespace MelnoDex.Views.Home
         private bool isLoaded;
         private bool isOnline;
         private bool isUserMovieLoading;
-        private LoginControl loginControlTask;
+        private LoginControl loginControl;
         private Listener messageListener;
         private ObservableCollection<VideoViewModel> myVideos;
         private ObservableCollection<VideoViewModel> recommendations;
@@ -821,9 +821,9 @@ namespace MelnoDex.Views.Home
         private void HideLogin()
         {
             // The control is closed; ShowLogin drops it then, so a later sign-out shows a new one.
-            if (this.loginControlTask != null)
+            if (this.loginControl != null)
             {
-                this.loginControlTask.Hide();
+                this.loginControl.Hide();
             }
         }
 
@@ -1016,15 +1016,15 @@ namespace MelnoDex.Views.Home
         private async Task ShowLogin()
         {
             // Does nothing when offline or when a login control already exists.
-            if (IoC.Get<INetworkConnectivity>().HasInternetAccess && this.loginControlTask == null)
+            if (IoC.Get<INetworkConnectivity>().HasInternetAccess && this.loginControl == null)
             {
-                if (this.loginControlTask == null)
+                if (this.loginControl == null)
                 {
-                    this.loginControlTask = new LoginControl();
+                    this.loginControl = new LoginControl();
                 }
 
-                await this.loginControlTask.Show();
-                this.loginControlTask = null;
+                await this.loginControl.Show();
+                this.loginControl = null;
             }
         }
 
