@@ -941,10 +941,10 @@ namespace MelnoDex.Views.Home
         
         private void PausePendingDownloads()
         {
-            var downoloadManager = IoC.Get<IDownloadService>();
+            var downloadManager = IoC.Get<IDownloadService>();
 
             // Pauses every recorded video, whatever its download state.
-            IoC.Get<IRecordedVideosManager>().RecordedVideos.ForEach(v => downoloadManager.PauseDownload(v.Id, v.DownloadUri));
+            IoC.Get<IRecordedVideosManager>().RecordedVideos.ForEach(v => downloadManager.PauseDownload(v.Id, v.DownloadUri));
         }
 
         private void PlayHighlightedTrailer()
