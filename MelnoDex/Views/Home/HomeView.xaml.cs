@@ -106,15 +106,15 @@ namespace MelnoDex.Views.Home
                 return;
             }
 
-            var scrolView = VisualTreeHelper.GetChild(listBoxBorder, 0) as ScrollViewer;
-            if (scrolView == null)
+            var scrollViewer = VisualTreeHelper.GetChild(listBoxBorder, 0) as ScrollViewer;
+            if (scrollViewer == null)
             {
                 return;
             }
 
             // A positive Delta (wheel forward) moves left, by the wheel delta in pixels. Example:
             // offset 300, Delta 120 gives 180.
-            scrolView.ScrollToHorizontalOffset(scrolView.HorizontalOffset - e.Delta);
+            scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset - e.Delta);
         }
     }
 }
