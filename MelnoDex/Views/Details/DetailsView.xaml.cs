@@ -15,7 +15,7 @@ namespace MelnoDex.Views.Details
 			InitializeComponent();
 			// The constructor does not apply an initial state, so the first state change waits for
 			// a resize that crosses the threshold.
-			this.SizeChanged += OnHomeViewSizeChanged;
+			this.SizeChanged += OnDetailsViewSizeChanged;
 		}
 
 		private void ComputeSizeState()
@@ -26,7 +26,7 @@ namespace MelnoDex.Views.Details
 				VisualStateManager.GoToState(this, MinimumSize.Name, true);
 		}
 
-		private void OnHomeViewSizeChanged(object sender, SizeChangedEventArgs e)
+		private void OnDetailsViewSizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			// The visual state is only recomputed when the width crosses the threshold; a width of
 			// exactly 912 gives sign zero and counts as its own side.
