@@ -43,18 +43,18 @@ namespace MelnoDex.Views
         private void OnFrameNavigated(object sender, NavigationEventArgs e)
         {
             SettingsButton.Visibility = e.Content is PlayerView ? Visibility.Collapsed : Visibility.Visible;
-            var l = Visibility.Collapsed;
+            var fullScreenMessageVisibility = Visibility.Collapsed;
             if (e.Content is PlayerView)
             {
-                l = Visibility.Collapsed;
+                fullScreenMessageVisibility = Visibility.Collapsed;
                 VisualStateManager.GoToState(this, PlayerContentState.Name, true);
             }
             else
             {
-                l = Application.Current.Host.Content.IsFullScreen ? Visibility.Visible : Visibility.Collapsed;
+                fullScreenMessageVisibility = Application.Current.Host.Content.IsFullScreen ? Visibility.Visible : Visibility.Collapsed;
                 VisualStateManager.GoToState(this, DefaultContentState.Name, true);
             }
-            this.FullScreenMessage.Visibility = l;
+            this.FullScreenMessage.Visibility = fullScreenMessageVisibility;
         }
 
         private void Content_FullScreenChanged(object sender, EventArgs e)
