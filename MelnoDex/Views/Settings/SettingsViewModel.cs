@@ -58,7 +58,7 @@ namespace MelnoDex.Views.Settings
         /// it counts as a custom folder.
         /// </summary>
         private readonly string myVideosPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), FILMO_STORE_NAME);
-        private bool askforLanguageEachTime;
+        private bool askForLanguageEachTime;
         private string version;
         private ObservableCollection<Tuple<string, int>> folderOptions;
 
@@ -119,12 +119,12 @@ namespace MelnoDex.Views.Settings
         /// </summary>
         public bool AskForLanguageEachTime
         {
-            get { return askforLanguageEachTime; }
+            get { return askForLanguageEachTime; }
             set
             {
-                if (askforLanguageEachTime != value)
+                if (askForLanguageEachTime != value)
                 {
-                    askforLanguageEachTime = value;
+                    askForLanguageEachTime = value;
                     this.RaisePropertyChanged(n => n.AskForLanguageEachTime);
                 }
             }
