@@ -459,8 +459,7 @@ namespace MelnoDex.Views.Settings
         private async Task ShowFolderDialog()
         {
             // Starts the browser at the current path.
-            string result = await new NExtensions.FolderBrowser.FolderBrowserDialog().Show(this.selectedPath, false);
-            this.selectedPath = result;
+            this.selectedPath = await new NExtensions.FolderBrowser.FolderBrowserDialog().Show(this.selectedPath, false);
 
             // A chosen folder gets the store name appended unless it already ends with it, e.g.
             // D:\Films becomes D:\Films\MelnoDex.Player.
