@@ -68,7 +68,7 @@ namespace MelnoDex.Utils
 
         public static bool AuthenticationInProgress { get; set; }
 
-        public static bool IsSkipeHomeView { get; set; }
+        public static bool IsSkipHomeView { get; set; }
 
         # endregion public properties
 
@@ -85,11 +85,11 @@ namespace MelnoDex.Utils
 
         # region private functions
 
-        private static async void ApplyDeepLinks(string p)
+        private static async void ApplyDeepLinks(string links)
         {
             string content;
             // parse one action at a time and escape if there is an error
-            using (var paramsActionsList = new StringReader(p))
+            using (var paramsActionsList = new StringReader(links))
             {
                 // Each line of the detected content is handled as its own link. A line that fails
                 // authentication stops the whole loop, so later lines are dropped.
@@ -232,7 +232,7 @@ namespace MelnoDex.Utils
             }
 
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = true });
-            IsSkipeHomeView = true;
+            IsSkipHomeView = true;
 
             // The user copy is preferred because it's the one shown. The catalogue copy fills in
             // preview, replay and trailer URLs that the user copy lacks, and is shown when the user
@@ -275,7 +275,7 @@ namespace MelnoDex.Utils
         private static async void HandlePlayAction(LaunchType launchType, string contentId)
         {
             IoC.Get<IMessenger>().Send(new DeeplinkParamsLoadedMessage { IsLoading = true });
-            IsSkipeHomeView = true;
+            IsSkipHomeView = true;
 
             // The loading message has already been sent, so this early return ends it.
             if (string.IsNullOrEmpty(contentId))
@@ -379,9 +379,9 @@ namespace MelnoDex.Utils
             gspViewModel.Video = video;
             // The flag is set only while the command runs, then cleared. This hides the home view
             // during this navigation alone.
-            IsSkipeHomeView = true;
+            IsSkipHomeView = true;
             gspViewModel.ViewDetailCommand.Execute(null);
-            IsSkipeHomeView = false;
+            IsSkipHomeView = false;
         }
 
         private static void LaunchOneMinuteBefore(VideoItem video)

@@ -33,8 +33,8 @@ namespace MelnoDex.Views.Home
             {
                 // Read the flag before clearing it; in the other order the view model would always
                 // see false.
-                homeViewModel.IsDeeplinkLoading = DeeplinkHandler.IsSkipeHomeView;
-                DeeplinkHandler.IsSkipeHomeView = false;
+                homeViewModel.IsDeeplinkLoading = DeeplinkHandler.IsSkipHomeView;
+                DeeplinkHandler.IsSkipHomeView = false;
             }
 
             base.OnNavigatedTo(e);
@@ -48,7 +48,7 @@ namespace MelnoDex.Views.Home
         {
             // The flag is also cleared when leaving the page, so a later visit never reuses a
             // stale direct-link state.
-            DeeplinkHandler.IsSkipeHomeView = false;
+            DeeplinkHandler.IsSkipHomeView = false;
             base.OnNavigatedFrom(e);
         }
 
@@ -106,15 +106,15 @@ namespace MelnoDex.Views.Home
                 return;
             }
 
-            var scrolView = VisualTreeHelper.GetChild(listBoxBorder, 0) as ScrollViewer;
-            if (scrolView == null)
+            var scrollViewer = VisualTreeHelper.GetChild(listBoxBorder, 0) as ScrollViewer;
+            if (scrollViewer == null)
             {
                 return;
             }
 
             // A positive Delta (wheel forward) moves left, by the wheel delta in pixels. Example:
             // offset 300, Delta 120 gives 180.
-            scrolView.ScrollToHorizontalOffset(scrolView.HorizontalOffset - e.Delta);
+            scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset - e.Delta);
         }
     }
 }
