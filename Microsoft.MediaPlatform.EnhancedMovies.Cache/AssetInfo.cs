@@ -30,9 +30,9 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
         {
             // If "fragments(" is missing, IndexOf returns -1 and the start becomes 9, so the
             // result is cut from the wrong place rather than failing.
-            int length = ChunkURLFragment.ToLowerInvariant().IndexOf("fragments(") + "Fragments(".Length;
-            int length2 = ChunkURLFragment.LastIndexOf("=") - length;
-            return ChunkURLFragment.Substring(length, length2);
+            int startIndex = ChunkURLFragment.ToLowerInvariant().IndexOf("fragments(") + "Fragments(".Length;
+            int length = ChunkURLFragment.LastIndexOf("=") - startIndex;
+            return ChunkURLFragment.Substring(startIndex, length);
         } // End StreamNameFromFragmentRequestURL
 
         /// <summary>
@@ -42,14 +42,14 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
         public static long DetermineChunkStartTime(string ChunkURLFragment, string TrackUniqueId)
         {
             string match = string.Format("{0}=", TrackUniqueId.ToLowerInvariant());
-            int length = ChunkURLFragment.ToLowerInvariant().IndexOf(match) + match.Length;
+            int startIndex = ChunkURLFragment.ToLowerInvariant().IndexOf(match) + match.Length;
             // The ")" is searched from the match on, so the one closing the quality level, which
             // comes earlier, is skipped.
-            int chunkTimeOfsetLength = ChunkURLFragment.IndexOf(")", length) - length;
+            int chunkTimeOffsetLength = ChunkURLFragment.IndexOf(")", startIndex) - startIndex;
 
             // Convert.ToInt64 throws FormatException when the text between the markers is not a
             // whole number.
-            return Convert.ToInt64(ChunkURLFragment.Substring(length, chunkTimeOfsetLength).Trim());
+            return Convert.ToInt64(ChunkURLFragment.Substring(startIndex, chunkTimeOffsetLength).Trim());
         } // End DetermineChunkStartTime
 
         /// <summary>
@@ -58,10 +58,10 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
         /// </summary>
         public static long DetermineQualityLevel(string ChunkURLFragment, string TrackUniqueId)
         {
-            int length = ChunkURLFragment.ToLowerInvariant().IndexOf("qualitylevels(") + "qualitylevels(".Length;
-            int length2 = ChunkURLFragment.ToLowerInvariant().IndexOf(")/fragments") - length;
+            int startIndex = ChunkURLFragment.ToLowerInvariant().IndexOf("qualitylevels(") + "qualitylevels(".Length;
+            int length = ChunkURLFragment.ToLowerInvariant().IndexOf(")/fragments") - startIndex;
 
-            return Convert.ToInt64(ChunkURLFragment.Substring(length, length2).Trim());
+            return Convert.ToInt64(ChunkURLFragment.Substring(startIndex, length).Trim());
         } // End DetermineQualityLevel
     } // End AssetConstants
 
@@ -236,9 +236,9 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
         internal string ManifestName(int idx)
         {
             string serverManifestUri = ServerManifestUri(idx);
-            int startLength = serverManifestUri.LastIndexOf("/");
-            int endLength = serverManifestUri.Length - serverManifestUri.LastIndexOf("/") - 1;
-            return Path.GetFileNameWithoutExtension(serverManifestUri.Substring(startLength + 1, endLength));
+            int slashIndex = serverManifestUri.LastIndexOf("/");
+            int nameLength = serverManifestUri.Length - serverManifestUri.LastIndexOf("/") - 1;
+            return Path.GetFileNameWithoutExtension(serverManifestUri.Substring(slashIndex + 1, nameLength));
         } // End ManifestName
 
         internal string ManifestName(Uri PresentationUri)
