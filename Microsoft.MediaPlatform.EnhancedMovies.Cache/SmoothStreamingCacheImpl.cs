@@ -399,10 +399,10 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache {
                      select cgh).FirstOrDefault() : null;
 
                 // if not found, get from disk..
-                var TitleFolder = Path.Combine(this.AssetInfo.TitleFolder, TrackId);
-                if (chunkGroupFileMetadata == null && _GroupFilePaths.ContainsKey(TitleFolder)) {
+                var TrackFolder = Path.Combine(this.AssetInfo.TitleFolder, TrackId);
+                if (chunkGroupFileMetadata == null && _GroupFilePaths.ContainsKey(TrackFolder)) {
 
-                    var FilePath = (from fn in _GroupFilePaths[TitleFolder]
+                    var FilePath = (from fn in _GroupFilePaths[TrackFolder]
                                     where Path.GetExtension(fn) == ".metadata"
                                     let Times = Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(fn)).Split(new[] { '_' }).Select(tm => Convert.ToInt64(tm)).ToArray()
                                     where ((Times[0] <= lStartTime) && (Times[1] > lStartTime))
