@@ -102,7 +102,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
         /// Falls back to the root visual's dispatcher, so this must be read after the application's
         /// visual tree exists.
         /// </summary>
-        Dispatcher UIDispatcher { get { return _UIDispatcher ?? ((DependencyObject)Application.Current.RootVisual).Dispatcher; } }
+        Dispatcher UIDispatcher { get { return _UIDispatcher ?? Application.Current.RootVisual.Dispatcher; } }
 
         internal Dictionary<string, List<ChunkGroupFileMetadata>> GroupFileMetadataMap { get { return _GroupFileMetadataMap; } }
 
