@@ -873,14 +873,14 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                         if (Path.GetExtension(header) != ".metadata")
                             continue;
 
-                        ChunkGroupFileMetadata groupFileMetadta = null;
+                        ChunkGroupFileMetadata groupFileMetadata = null;
 
                         FileStream fsHdr = null;
                         try
                         {
                             using (fsHdr = new FileStream(header, FileMode.Open, FileAccess.Read, FileShare.Read))
                             {
-                                groupFileMetadta = new DataContractJsonSerializer(typeof(ChunkGroupFileMetadata)).ReadObject(fsHdr) as ChunkGroupFileMetadata;
+                                groupFileMetadata = new DataContractJsonSerializer(typeof(ChunkGroupFileMetadata)).ReadObject(fsHdr) as ChunkGroupFileMetadata;
                                 fsHdr.Close();
                             }
                         }
@@ -893,7 +893,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 
                         if (!GroupFileMetadataMap.ContainsKey(TrackId))
                             GroupFileMetadataMap.Add(TrackId, new List<ChunkGroupFileMetadata>());
-                        GroupFileMetadataMap[TrackId].Add(groupFileMetadta);
+                        GroupFileMetadataMap[TrackId].Add(groupFileMetadata);
                     }
                 }
             }
