@@ -430,11 +430,11 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                             StringComparison.OrdinalIgnoreCase) && assetInfo.VideoQuality > 0)
                     {
                         xQualityLevel =
-                            (from b in qualities
-                             select new { b, bitrate = Convert.ToInt64(b.Attribute("Bitrate").Value) } into a
-                             select new { a, diff = Math.Abs(assetInfo.VideoQuality - a.bitrate) } into a
-                             orderby a.diff
-                             select a.a.b).FirstOrDefault();
+                            (from level in qualities
+                             select new { level, bitrate = Convert.ToInt64(level.Attribute("Bitrate").Value) } into rated
+                             select new { rated, diff = Math.Abs(assetInfo.VideoQuality - rated.bitrate) } into ranked
+                             orderby ranked.diff
+                             select ranked.rated.level).FirstOrDefault();
                     }
                     if (xQualityLevel == null)
                     {
