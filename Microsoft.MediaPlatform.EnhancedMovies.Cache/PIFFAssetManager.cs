@@ -226,10 +226,10 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 // ProcessChunkDownload skips a group whose metadata is disposed. Cancel flags are
                 // only added for tracks that do not have one yet, starting as false, or as true
                 // for a track already finished, which no longer reaches DetermineNextDownloadStep.
-                foreach (var a in GroupFileMetadataMap.Values.SelectMany(a => a).Where(a => a != null).ToArray())
+                foreach (var groupFileMetadata in GroupFileMetadataMap.Values.SelectMany(a => a).Where(a => a != null).ToArray())
                 {
-                    a.CloseStreams();
-                    a.Dispose();
+                    groupFileMetadata.CloseStreams();
+                    groupFileMetadata.Dispose();
                 }
                 GroupFileMetadataMap.Clear();
                 _DeleteStoreOnCancel = ForceDeleteStorage;
@@ -399,10 +399,10 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 }
                 var sm = SavedCacheResp.Response;
                 sm.Seek(0, SeekOrigin.Begin);
-                var p = System.Xml.Linq.XDocument.Load(sm);
+                var manifest = System.Xml.Linq.XDocument.Load(sm);
 
                 // Prepare Track Request Templates
-                var StreamIndexes = p.Root.Descendants("StreamIndex").Where(xe => xe.HasAttributes && xe.Attribute("Type") != null).ToList();
+                var StreamIndexes = manifest.Root.Descendants("StreamIndex").Where(xe => xe.HasAttributes && xe.Attribute("Type") != null).ToList();
 
                 foreach (var xeStreamIndex in StreamIndexes)
                 {
@@ -483,7 +483,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 // The parsed manifest is written back to its cache file.
                 MemoryStream ms = new MemoryStream();
                 StreamWriter sw = new StreamWriter(ms);
-                sw.Write(p.ToString());
+                sw.Write(manifest.ToString());
                 sw.Flush();
                 ms.Seek(0, SeekOrigin.Begin);
                 SavedCacheResp.ContentLength = ms.Length;
@@ -907,7 +907,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 
         private void LogProgress(Dispatcher uiDispatcher, string TrackId, int GroupIdx, int ChunkIdx, double trackPercentDownloaded, long trackDurationDownloadedInTicks, double totalProgress)
         {
-            Action a = () =>
+            Action logAction = () =>
             {
                 if (AssetLog != null)
                 {
@@ -937,9 +937,9 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 }
             };
             if (uiDispatcher == null)
-                a();
+                logAction();
             else
-                uiDispatcher.BeginInvoke(a);
+                uiDispatcher.BeginInvoke(logAction);
         }
 
         #endregion
