@@ -102,7 +102,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
         /// Falls back to the root visual's dispatcher, so this must be read after the application's
         /// visual tree exists.
         /// </summary>
-        Dispatcher UIDispatcher { get { return _UIDispatcher ?? ((DependencyObject)Application.Current.RootVisual).Dispatcher; } }
+        Dispatcher UIDispatcher { get { return _UIDispatcher ?? Application.Current.RootVisual.Dispatcher; } }
 
         internal Dictionary<string, List<ChunkGroupFileMetadata>> GroupFileMetadataMap { get { return _GroupFileMetadataMap; } }
 
@@ -226,10 +226,10 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 // ProcessChunkDownload skips a group whose metadata is disposed. Cancel flags are
                 // only added for tracks that do not have one yet, starting as false, or as true
                 // for a track already finished, which no longer reaches DetermineNextDownloadStep.
-                foreach (var a in GroupFileMetadataMap.Values.SelectMany(a => a).Where(a => a != null).ToArray())
+                foreach (var groupFileMetadata in GroupFileMetadataMap.Values.SelectMany(a => a).Where(a => a != null).ToArray())
                 {
-                    a.CloseStreams();
-                    a.Dispose();
+                    groupFileMetadata.CloseStreams();
+                    groupFileMetadata.Dispose();
                 }
                 GroupFileMetadataMap.Clear();
                 _DeleteStoreOnCancel = ForceDeleteStorage;
@@ -399,10 +399,10 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 }
                 var sm = SavedCacheResp.Response;
                 sm.Seek(0, SeekOrigin.Begin);
-                var p = System.Xml.Linq.XDocument.Load(sm);
+                var manifest = System.Xml.Linq.XDocument.Load(sm);
 
                 // Prepare Track Request Templates
-                var StreamIndexes = p.Root.Descendants("StreamIndex").Where(xe => xe.HasAttributes && xe.Attribute("Type") != null).ToList();
+                var StreamIndexes = manifest.Root.Descendants("StreamIndex").Where(xe => xe.HasAttributes && xe.Attribute("Type") != null).ToList();
 
                 foreach (var xeStreamIndex in StreamIndexes)
                 {
@@ -430,11 +430,11 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                             StringComparison.OrdinalIgnoreCase) && assetInfo.VideoQuality > 0)
                     {
                         xQualityLevel =
-                            (from b in qualities
-                             select new { b, bitrate = Convert.ToInt64(b.Attribute("Bitrate").Value) } into a
-                             select new { a, diff = Math.Abs(assetInfo.VideoQuality - a.bitrate) } into a
-                             orderby a.diff
-                             select a.a.b).FirstOrDefault();
+                            (from level in qualities
+                             select new { level, bitrate = Convert.ToInt64(level.Attribute("Bitrate").Value) } into rated
+                             select new { rated, diff = Math.Abs(assetInfo.VideoQuality - rated.bitrate) } into ranked
+                             orderby ranked.diff
+                             select ranked.rated.level).FirstOrDefault();
                     }
                     if (xQualityLevel == null)
                     {
@@ -483,7 +483,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 // The parsed manifest is written back to its cache file.
                 MemoryStream ms = new MemoryStream();
                 StreamWriter sw = new StreamWriter(ms);
-                sw.Write(p.ToString());
+                sw.Write(manifest.ToString());
                 sw.Flush();
                 ms.Seek(0, SeekOrigin.Begin);
                 SavedCacheResp.ContentLength = ms.Length;
@@ -873,14 +873,14 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                         if (Path.GetExtension(header) != ".metadata")
                             continue;
 
-                        ChunkGroupFileMetadata groupFileMetadta = null;
+                        ChunkGroupFileMetadata groupFileMetadata = null;
 
                         FileStream fsHdr = null;
                         try
                         {
                             using (fsHdr = new FileStream(header, FileMode.Open, FileAccess.Read, FileShare.Read))
                             {
-                                groupFileMetadta = new DataContractJsonSerializer(typeof(ChunkGroupFileMetadata)).ReadObject(fsHdr) as ChunkGroupFileMetadata;
+                                groupFileMetadata = new DataContractJsonSerializer(typeof(ChunkGroupFileMetadata)).ReadObject(fsHdr) as ChunkGroupFileMetadata;
                                 fsHdr.Close();
                             }
                         }
@@ -893,7 +893,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 
                         if (!GroupFileMetadataMap.ContainsKey(TrackId))
                             GroupFileMetadataMap.Add(TrackId, new List<ChunkGroupFileMetadata>());
-                        GroupFileMetadataMap[TrackId].Add(groupFileMetadta);
+                        GroupFileMetadataMap[TrackId].Add(groupFileMetadata);
                     }
                 }
             }
@@ -907,7 +907,7 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
 
         private void LogProgress(Dispatcher uiDispatcher, string TrackId, int GroupIdx, int ChunkIdx, double trackPercentDownloaded, long trackDurationDownloadedInTicks, double totalProgress)
         {
-            Action a = () =>
+            Action logAction = () =>
             {
                 if (AssetLog != null)
                 {
@@ -937,9 +937,9 @@ namespace Microsoft.MediaPlatform.EnhancedMovies.Cache
                 }
             };
             if (uiDispatcher == null)
-                a();
+                logAction();
             else
-                uiDispatcher.BeginInvoke(a);
+                uiDispatcher.BeginInvoke(logAction);
         }
 
         #endregion
