@@ -25,7 +25,7 @@ namespace MelnoDex.Core.Impl
             DownloadWorkers = new List<IDownloadWorker>();
             // Seeded from the current connectivity, so the setter only reacts to a real change and
             // not to the first message.
-            this.isNetWorkAvailable = IoC.Get<INetworkConnectivity>().HasInternetAccess;
+            this.isNetworkAvailable = IoC.Get<INetworkConnectivity>().HasInternetAccess;
             IoC.Get<IMessenger>().Register<InternetConnectivityChanged>(
                 this,
                 mess => this.OnInternetConnectivityChanged());
@@ -33,16 +33,16 @@ namespace MelnoDex.Core.Impl
 
         internal IList<IDownloadWorker> DownloadWorkers { get; private set; }
 
-        public bool IsNetWorkAvailable
+        public bool IsNetworkAvailable
         {
-            get { return this.isNetWorkAvailable; }
+            get { return this.isNetworkAvailable; }
             set
             {
                 // Repeated messages with the same value are ignored, so workers are not paused or
                 // resumed twice.
-                if (this.isNetWorkAvailable != value)
+                if (this.isNetworkAvailable != value)
                 {
-                    this.isNetWorkAvailable = value;
+                    this.isNetworkAvailable = value;
                     this.SetDownloadStates();   
                 }
             }
@@ -55,7 +55,7 @@ namespace MelnoDex.Core.Impl
 
         public void AddDownload(string id, Uri downloadUri, string filePath, DownloadType type, bool requireUserToStart = false, long videoQuality = 0)
         {
-            IDownloadWorker downloadWoker = null;
+            IDownloadWorker downloadWorker = null;
             // Non-smooth downloads are shared per Uri. A second request for the same file adds one
             // more copy target and restarts the worker if needed, instead of creating a second
             // worker.
@@ -75,18 +75,18 @@ namespace MelnoDex.Core.Impl
                 // Only DownloadInBackground starts inside the constructor and DownloadFull is
                 // started just below. Every other type stays Paused until StartDownload or
                 // ResumeDownload.
-                downloadWoker = new DownloadWorker(id, downloadUri, filePath, requireUserToStart, type, type == DownloadType.DownloadInBackground);
-                DownloadWorkers.Add(downloadWoker);
+                downloadWorker = new DownloadWorker(id, downloadUri, filePath, requireUserToStart, type, type == DownloadType.DownloadInBackground);
+                DownloadWorkers.Add(downloadWorker);
                 if (type == DownloadType.DownloadFull)
                 {
-                    downloadWoker.Start();
+                    downloadWorker.Start();
                 }
             }
             else
             {
-                downloadWoker = new SmoothDownloadWorker(id, downloadUri, filePath, requireUserToStart, videoQuality, type);
-                DownloadWorkers.Add(downloadWoker);
-                downloadWoker.Start();
+                downloadWorker = new SmoothDownloadWorker(id, downloadUri, filePath, requireUserToStart, videoQuality, type);
+                DownloadWorkers.Add(downloadWorker);
+                downloadWorker.Start();
             }
         }
        
@@ -188,11 +188,11 @@ namespace MelnoDex.Core.Impl
             // Downloading or Paused is set to Waiting before this one starts.
             if (worker.Type == DownloadType.DownloadFull || worker.Type == DownloadType.DownloadSmoothVideo)
             {
-                var curentlyActive = DownloadWorkers.FirstOrDefault(
+                var currentlyActive = DownloadWorkers.FirstOrDefault(
                     c => c != worker && (c.Type == DownloadType.DownloadFull || c.Type == DownloadType.DownloadSmoothVideo) && (c.State == DownloadState.Downloading || c.State == DownloadState.Paused));
-                if (curentlyActive != null)
+                if (currentlyActive != null)
                 {
-                    curentlyActive.MarkWaiting();
+                    currentlyActive.MarkWaiting();
                 }
             }
 
@@ -224,12 +224,12 @@ namespace MelnoDex.Core.Impl
 
         private void OnInternetConnectivityChanged()
         {
-            this.IsNetWorkAvailable = IoC.Get<INetworkConnectivity>().HasInternetAccess;
+            this.IsNetworkAvailable = IoC.Get<INetworkConnectivity>().HasInternetAccess;
         }
 
         private void SetDownloadStates()
         {
-            if (!IsNetWorkAvailable)
+            if (!IsNetworkAvailable)
             {
                 PauseNoNetwork();
                 return;
@@ -259,6 +259,6 @@ namespace MelnoDex.Core.Impl
             }
         }
 
-        private bool isNetWorkAvailable;
+        private bool isNetworkAvailable;
     }
 }
