@@ -28,7 +28,7 @@ namespace MelnoDex.Core.Impl.Services
             SaveRecords(records);
         }
 
-        public bool CheckIsVideorecorded(string id)
+        public bool CheckIsVideoRecorded(string id)
         {
             var videos = LoadQueue();
             var records = LoadRecords();

@@ -14,7 +14,7 @@ namespace MelnoDex.Core.Services
 
         void AddRecordedVideoId(string id);
 
-        bool CheckIsVideorecorded(string id);
+        bool CheckIsVideoRecorded(string id);
 
         void EnqueueVideo(VideoItem video);
 

@@ -30,7 +30,7 @@ namespace MelnoDex.Tests
             Assert.Same(video, changes[0].AddedVideo);
             Assert.True(File.Exists(Path.Combine(store, "rec-1.xml")));
             Assert.Equal(Path.Combine(store, "rec-1"), manager.GetMovieFilePath(video));
-            Assert.True(IoC.Get<ISharedDownloadListManager>().CheckIsVideorecorded("rec-1"));
+            Assert.True(IoC.Get<ISharedDownloadListManager>().CheckIsVideoRecorded("rec-1"));
 
             var restarted = new RecordedVideosManager();
             restarted.LoadRecords();
@@ -44,7 +44,7 @@ namespace MelnoDex.Tests
             Assert.False(restarted.IsRecorded(video));
             Assert.False(File.Exists(Path.Combine(store, "rec-1.xml")));
             Assert.Equal("rec-1", changes[1].RemovedVideo.Id);
-            Assert.False(IoC.Get<ISharedDownloadListManager>().CheckIsVideorecorded("rec-1"));
+            Assert.False(IoC.Get<ISharedDownloadListManager>().CheckIsVideoRecorded("rec-1"));
             Messenger.Default.Unregister(this);
         }
     
@@ -55,7 +55,7 @@ namespace MelnoDex.Tests
             new SharedDownloadListManager().EnqueueVideo(new VideoItem { Id = "q-1", Title = "En attente" });
 
             var application = new SharedDownloadListManager();
-            Assert.True(application.CheckIsVideorecorded("q-1"));
+            Assert.True(application.CheckIsVideoRecorded("q-1"));
             Assert.Equal("En attente", Assert.Single(application.PopQueuedVideos()).Title);
             Assert.Empty(new SharedDownloadListManager().PopQueuedVideos());
         }
