@@ -142,8 +142,7 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task<IList<VideoItem>> GetVideoMetadata(params string[] programIds)
         {
-            var result = await this.GetVideoMetadata(false, programIds);
-            return result;
+            return await this.GetVideoMetadata(false, programIds);
         }
 
         public async Task<IList<VideoItem>> GetFavoritesAsync(int clientId)
@@ -158,8 +157,7 @@ namespace MelnoDex.Core.Impl.Services
                 var favoritesProgramIds = ModelParser.ParseFavoritesResponse(operationResult);
                 if (favoritesProgramIds != null && favoritesProgramIds.Any())
                 {
-                    var favorites = await GetVideoMetadata(true, favoritesProgramIds.ToArray());
-                    return favorites;
+                    return await GetVideoMetadata(true, favoritesProgramIds.ToArray());
                 }
 
                 return new List<VideoItem>();
@@ -180,8 +178,7 @@ namespace MelnoDex.Core.Impl.Services
                     var recommendationsIds = ModelParser.ParseRecommendationsResponse(operationResult);
                     if (recommendationsIds != null)
                     {
-                        var recommendations = await GetVideoMetadata(false,recommendationsIds.ToArray());
-                        return recommendations;
+                        return await GetVideoMetadata(false,recommendationsIds.ToArray());
                     }
 
                     return null;
@@ -204,9 +201,7 @@ namespace MelnoDex.Core.Impl.Services
             {
                 var movieRecommendationsIds = ModelParser.ParseRecommendationsResponse(operationResult);
 
-                var movieRecommendations = await GetVideoMetadata(false, movieRecommendationsIds.ToArray());
-
-                return movieRecommendations;
+                return await GetVideoMetadata(false, movieRecommendationsIds.ToArray());
             }
         }
 
@@ -220,8 +215,7 @@ namespace MelnoDex.Core.Impl.Services
 
             using (Stream operationResult = await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, GET_CATALOG_OP, wsParams, false))
             {
-                var catalog = ModelParser.ParseCatalog(operationResult, isFavorite);
-                return catalog;
+                return ModelParser.ParseCatalog(operationResult, isFavorite);
             }
         }
 
@@ -484,8 +478,7 @@ namespace MelnoDex.Core.Impl.Services
             };
             using (Stream operationResult = await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, GET_PLAYERACTIONS_OP, wsParams))
             {
-                var playerActions = ModelParser.ParsePlayerActionsResponse(operationResult);
-                return playerActions;
+                return ModelParser.ParsePlayerActionsResponse(operationResult);
             }
         }
 
