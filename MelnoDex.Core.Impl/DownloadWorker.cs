@@ -228,8 +228,7 @@ namespace MelnoDex.Core.Impl
                 {
                     var request = WebRequest.CreateHttp(this.FileUri);
                     request.Method = "HEAD";
-                    var responseTask = await Task.Factory.FromAsync<WebResponse>(request.BeginGetResponse, request.EndGetResponse, null);
-                    using var response = responseTask;
+                    using var response = await Task.Factory.FromAsync<WebResponse>(request.BeginGetResponse, request.EndGetResponse, null);
                     if (response.Headers[HttpRequestHeader.ContentType] == "text/html")
                     {
                         this.State = DownloadState.Failed;

@@ -231,9 +231,7 @@ namespace MelnoDex.Core
                 State = DownloadState.Downloading;
                 if (DownloadManager == null)
                 {
-                    var t = await SmoothStreamingCacheManager.GetAssetManagerAsync(this.assetInfo);
-
-                    DownloadManager = t;
+                    DownloadManager = await SmoothStreamingCacheManager.GetAssetManagerAsync(this.assetInfo);
                 }
 
                 // StartDownloadAsync is called on the UI thread. Start does not wait for it to
@@ -256,9 +254,7 @@ namespace MelnoDex.Core
                     RetrieveManifestInfo();
                     if (DownloadManager == null)
                     {
-                        var t = await SmoothStreamingCacheManager.GetAssetManagerAsync(this.assetInfo);
-
-                        DownloadManager = t;
+                        DownloadManager = await SmoothStreamingCacheManager.GetAssetManagerAsync(this.assetInfo);
                     }
                     // The progress and state assignments go through the dispatcher because State
                     // sends a message that UI listeners may act on.
