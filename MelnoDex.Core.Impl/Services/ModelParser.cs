@@ -160,8 +160,8 @@ namespace MelnoDex.Core.Impl.Services
                     continue;
                 // Only the first item with a matching Id is updated. Any duplicates in the list
                 // keep their old values.
-                var t = videos.FirstOrDefault(c => c.Id == id);
-                if (t != null)
+                var video = videos.FirstOrDefault(c => c.Id == id);
+                if (video != null)
                 {
                     // URL fields are overwritten only when the feed has a non-empty value, so an
                     // existing link survives an empty element. Text fields below are always
@@ -171,51 +171,51 @@ namespace MelnoDex.Core.Impl.Services
                     {
                         // new Uri throws on a malformed value, which aborts the merge part way
                         // through, leaving earlier films already updated.
-                        t.DetailsUrl = new Uri(url_filmo);
+                        video.DetailsUrl = new Uri(url_filmo);
                     }
-                    t.Title = (string)film.Element("titre");
-                    t.Description = (string)film.Element("resume");
-                    t.Synopsis = (string)film.Element("synopsis");
+                    video.Title = (string)film.Element("titre");
+                    video.Description = (string)film.Element("resume");
+                    video.Synopsis = (string)film.Element("synopsis");
                     // A missing "duree" element throws, because the explicit double conversion
                     // does not accept null.
-                    t.Duration = (double)film.Element("duree");
-                    t.ProductionYear = (string)film.Element("annee_production");
-                    t.Scriptwriter = (string)film.Element("scenaristes");
-                    t.Actors = (string)film.Element("acteurs");
+                    video.Duration = (double)film.Element("duree");
+                    video.ProductionYear = (string)film.Element("annee_production");
+                    video.Scriptwriter = (string)film.Element("scenaristes");
+                    video.Actors = (string)film.Element("acteurs");
                     var url_affiche_big = (string)film.Element("url_affiche_big");
                     if (!string.IsNullOrEmpty(url_affiche_big))
                     {
-                        t.LargePosterUrl = new Uri(url_affiche_big);
+                        video.LargePosterUrl = new Uri(url_affiche_big);
                     }
                     var url_affiche_small = (string)film.Element("url_affiche_small");
                     if (!string.IsNullOrEmpty(url_affiche_small))
                     {
-                        t.SmallPosterUrl = new Uri(url_affiche_small);
+                        video.SmallPosterUrl = new Uri(url_affiche_small);
                     }
                     var url_ba = (string)film.Element("url_ba");
                     if (!string.IsNullOrEmpty(url_ba))
                     {
-                        t.TrailerUrl = new Uri(url_ba);
+                        video.TrailerUrl = new Uri(url_ba);
                     }
                     var url_1minavant = (string)film.Element("url_1minavant");
                     if (!string.IsNullOrEmpty(url_1minavant))
                     {
-                        t.OneMinuteBeforeUrl = new Uri(url_1minavant);
+                        video.OneMinuteBeforeUrl = new Uri(url_1minavant);
                     }
                     var url_2minapres = (string)film.Element("url_2minapres");
                     if (!string.IsNullOrEmpty(url_2minapres))
                     {
-                        t.TwoMinutesAfterUrl = new Uri(url_2minapres);
+                        video.TwoMinutesAfterUrl = new Uri(url_2minapres);
                     }
                     var photo_fiche = (string)film.Element("photo_fiche");
                     if (!string.IsNullOrEmpty(photo_fiche))
                     {
-                        t.PictureUrl = new Uri(photo_fiche);
+                        video.PictureUrl = new Uri(photo_fiche);
                     }
-                    t.Country = (string)film.Element("pays");
-                    t.Directors = (string)film.Element("realisateurs");
-                    t.Kind = (string)film.Element("genre");
-                    t.Music = (string)film.Element("musiques");
+                    video.Country = (string)film.Element("pays");
+                    video.Directors = (string)film.Element("realisateurs");
+                    video.Kind = (string)film.Element("genre");
+                    video.Music = (string)film.Element("musiques");
                 }
             }
         }
@@ -534,13 +534,13 @@ namespace MelnoDex.Core.Impl.Services
             videoItem.KID = (Guid?)videoElement.Element("KID");
 
             var state = (string)videoElement.Element("State");
-            DownloadState downlaudState;
+            DownloadState downloadState;
             if (!string.IsNullOrEmpty(state))
             {
                 // An unknown State text is ignored, leaving the default. The match is
                 // case-sensitive because the overload without ignoreCase is used.
-                if (Enum.TryParse(state, out downlaudState))
-                    videoItem.State = downlaudState;
+                if (Enum.TryParse(state, out downloadState))
+                    videoItem.State = downloadState;
             }
 
             var dateDownloaded = (string)videoElement.Element("DateDownloaded");
@@ -803,16 +803,16 @@ namespace MelnoDex.Core.Impl.Services
             XDocument document = XDocument.Load(resultStream);
 
             var items = new List<PlayerAction>();
-            foreach (var x in document.Root.Descendants("action"))
+            foreach (var actionElement in document.Root.Descendants("action"))
             {
                 var playerAction = new PlayerAction
                     {
-                        Id = ((int?)x.Element("id")).GetValueOrDefault(),
-                        ProgramId = ((int?)x.Element("p_id")).GetValueOrDefault(),
+                        Id = ((int?)actionElement.Element("id")).GetValueOrDefault(),
+                        ProgramId = ((int?)actionElement.Element("p_id")).GetValueOrDefault(),
                     };
 
                 PlayerActionType type = PlayerActionType.Play;
-                switch (x.Element("type").Value)
+                switch (actionElement.Element("type").Value)
                 {
                     case "DOWNLOAD":
                         type = PlayerActionType.Download;
