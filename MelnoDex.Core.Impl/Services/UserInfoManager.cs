@@ -132,7 +132,7 @@ namespace MelnoDex.Core.Impl.Services
         private string GetDeviceDetails()
         {
             var type = Environment.OSVersion.Platform;
-            string plaform = "Other";
+            string platform = "Other";
             switch(type)
             {
                 //WIndows
@@ -140,30 +140,30 @@ namespace MelnoDex.Core.Impl.Services
                 case PlatformID.WinCE:
                 case PlatformID.Win32Windows:
                 case PlatformID.Win32S:
-                    plaform = "Windows";
+                    platform = "Windows";
                     break;
                 case PlatformID.Unix:
-                    plaform = "Linux";
+                    platform = "Linux";
                     break;
                 case PlatformID.MacOSX:
-                    plaform = "MacOS";
+                    platform = "MacOS";
                     break;
             }
 
             // Produces the platform name, a space, and today's date as eight digits (yyyyMMdd).
             // Platforms not listed give "Other".
-            return string.Format("{0} {1}", plaform, DateTime.Today.ToString("yyyyMMdd"));
+            return string.Format("{0} {1}", platform, DateTime.Today.ToString("yyyyMMdd"));
         }
         private void LoadUserInfo()
         {
-            var appFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            var userInfoFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                                              appFolder, userInfoFileName);
-            if(!File.Exists(appFolderPath))
+            if(!File.Exists(userInfoFilePath))
             {
                 userAppInfo = GenerateDefaultUserInfo();
                 return;
             }
-            using(Stream file = File.Open(appFolderPath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+            using(Stream file = File.Open(userInfoFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
             {
                 try
                 {
