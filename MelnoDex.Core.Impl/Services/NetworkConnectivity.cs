@@ -44,7 +44,7 @@ namespace MelnoDex.Core.Impl.Services
 			pingTimer.Start();
 		}
 
-		private async void PingNcsi(object state, EventArgs e)
+		private async void PingNcsi(object sender, EventArgs e)
 		{
 			// The timer is stopped while a probe is pending so slow requests cannot overlap; the
 			// finally block always restarts it, giving a gap of four seconds after each probe
