@@ -57,11 +57,11 @@ namespace MelnoDex.Core.Impl.Configuration
         /// </summary>
         public void Initialize()
         {
-            var fileStream = Application.GetResourceStream(new Uri("/MelnoDex.Core.Impl;component/Configuration/Configuration.xml", UriKind.Relative));
+            var resourceInfo = Application.GetResourceStream(new Uri("/MelnoDex.Core.Impl;component/Configuration/Configuration.xml", UriKind.Relative));
             XDocument document;
-            using (fileStream.Stream)
+            using (resourceInfo.Stream)
             {
-                document = XDocument.Load(fileStream.Stream);
+                document = XDocument.Load(resourceInfo.Stream);
             }
             this.MelnoDexServiceHost = (string)document.Root.Element("MelnoDexServiceHost");
             // An int cast throws if the element is missing or its text is not an integer. A string
