@@ -427,11 +427,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task TrackVideoQuality(string programId, int quality, int timecode, string sessionId)
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var wsParams = new List<KeyValuePair<string, string>>
             {
-                new KeyValuePair<string, string>(CLIENT_ID_PARAM, ioManager.ClientId.ToString(CultureInfo.InvariantCulture)),
+                new KeyValuePair<string, string>(CLIENT_ID_PARAM, userInfoManager.ClientId.ToString(CultureInfo.InvariantCulture)),
                 new KeyValuePair<string, string>(PROGRAM_ID_PARAM, programId),
                 new KeyValuePair<string, string>(TIMECODE_PARAM, timecode.ToString(CultureInfo.InvariantCulture)),
                 new KeyValuePair<string, string>(QUALITY_PARAM, quality.ToString(CultureInfo.InvariantCulture)),
@@ -470,11 +470,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task<IList<PlayerAction>> GetPlayerActions()
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var wsParams = new List<KeyValuePair<string, string>>
             {
-                new KeyValuePair<string, string>(CLIENT_ID_PARAM, ioManager.ClientId.ToString(CultureInfo.InvariantCulture))
+                new KeyValuePair<string, string>(CLIENT_ID_PARAM, userInfoManager.ClientId.ToString(CultureInfo.InvariantCulture))
             };
             using (Stream operationResult = await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, GET_PLAYERACTIONS_OP, wsParams))
             {
@@ -497,11 +497,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task SendReport(Exception ex, string movieName = null, int? timecode = null)
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var reportObject = new JsonObject(new List<KeyValuePair<string, JsonValue>>
                                                 {
-                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(ioManager.ClientId)),
+                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(userInfoManager.ClientId)),
                                                     new KeyValuePair<string, JsonValue>("platform", new JsonPrimitive(Environment.OSVersion.Platform.ToString())),
                                                     new KeyValuePair<string, JsonValue>("osVersion", new JsonPrimitive(Environment.OSVersion.Version.ToString())),
                                                     new KeyValuePair<string, JsonValue>("runtimeVersion", new JsonPrimitive(Deployment.Current.RuntimeVersion)),
@@ -533,14 +533,14 @@ namespace MelnoDex.Core.Impl.Services
             }
             if (ex is WebException)
             {
-                var webException = (ex as WebException).Response as HttpWebResponse;
-                if (webException != null)
+                var webResponse = (ex as WebException).Response as HttpWebResponse;
+                if (webResponse != null)
                 {
                     reportObject.Add("webException", new JsonObject(new List<KeyValuePair<string, JsonValue>>
                                                                         {
-                                                                            new KeyValuePair<string, JsonValue>("uri", new JsonPrimitive(webException.ResponseUri.OriginalString)),
-                                                                            new KeyValuePair<string, JsonValue>("method", new JsonPrimitive(webException.Method)),
-                                                                            new KeyValuePair<string, JsonValue>("statusCode", new JsonPrimitive(webException.StatusCode.ToString())),
+                                                                            new KeyValuePair<string, JsonValue>("uri", new JsonPrimitive(webResponse.ResponseUri.OriginalString)),
+                                                                            new KeyValuePair<string, JsonValue>("method", new JsonPrimitive(webResponse.Method)),
+                                                                            new KeyValuePair<string, JsonValue>("statusCode", new JsonPrimitive(webResponse.StatusCode.ToString())),
                                                                         }));
                 }
             }
@@ -557,11 +557,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task SendReport(string reason)
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var reportObject = new JsonObject(new List<KeyValuePair<string, JsonValue>>
                                                 {
-                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(ioManager.ClientId)),
+                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(userInfoManager.ClientId)),
                                                     new KeyValuePair<string, JsonValue>("platform", new JsonPrimitive(Environment.OSVersion.Platform.ToString())),
                                                     new KeyValuePair<string, JsonValue>("osVersion", new JsonPrimitive(Environment.OSVersion.Version.ToString())),
                                                     new KeyValuePair<string, JsonValue>("runtimeVersion", new JsonPrimitive(Deployment.Current.RuntimeVersion)),
