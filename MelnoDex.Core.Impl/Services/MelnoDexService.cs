@@ -142,8 +142,7 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task<IList<VideoItem>> GetVideoMetadata(params string[] programIds)
         {
-            var result = await this.GetVideoMetadata(false, programIds);
-            return result;
+            return await this.GetVideoMetadata(false, programIds);
         }
 
         public async Task<IList<VideoItem>> GetFavoritesAsync(int clientId)
@@ -158,8 +157,7 @@ namespace MelnoDex.Core.Impl.Services
                 var favoritesProgramIds = ModelParser.ParseFavoritesResponse(operationResult);
                 if (favoritesProgramIds != null && favoritesProgramIds.Any())
                 {
-                    var favorites = await GetVideoMetadata(true, favoritesProgramIds.ToArray());
-                    return favorites;
+                    return await GetVideoMetadata(true, favoritesProgramIds.ToArray());
                 }
 
                 return new List<VideoItem>();
@@ -180,8 +178,7 @@ namespace MelnoDex.Core.Impl.Services
                     var recommendationsIds = ModelParser.ParseRecommendationsResponse(operationResult);
                     if (recommendationsIds != null)
                     {
-                        var recommendations = await GetVideoMetadata(false,recommendationsIds.ToArray());
-                        return recommendations;
+                        return await GetVideoMetadata(false,recommendationsIds.ToArray());
                     }
 
                     return null;
@@ -204,9 +201,7 @@ namespace MelnoDex.Core.Impl.Services
             {
                 var movieRecommendationsIds = ModelParser.ParseRecommendationsResponse(operationResult);
 
-                var movieRecommendations = await GetVideoMetadata(false, movieRecommendationsIds.ToArray());
-
-                return movieRecommendations;
+                return await GetVideoMetadata(false, movieRecommendationsIds.ToArray());
             }
         }
 
@@ -220,8 +215,7 @@ namespace MelnoDex.Core.Impl.Services
 
             using (Stream operationResult = await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, GET_CATALOG_OP, wsParams, false))
             {
-                var catalog = ModelParser.ParseCatalog(operationResult, isFavorite);
-                return catalog;
+                return ModelParser.ParseCatalog(operationResult, isFavorite);
             }
         }
 
@@ -433,11 +427,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task TrackVideoQuality(string programId, int quality, int timecode, string sessionId)
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var wsParams = new List<KeyValuePair<string, string>>
             {
-                new KeyValuePair<string, string>(CLIENT_ID_PARAM, ioManager.ClientId.ToString(CultureInfo.InvariantCulture)),
+                new KeyValuePair<string, string>(CLIENT_ID_PARAM, userInfoManager.ClientId.ToString(CultureInfo.InvariantCulture)),
                 new KeyValuePair<string, string>(PROGRAM_ID_PARAM, programId),
                 new KeyValuePair<string, string>(TIMECODE_PARAM, timecode.ToString(CultureInfo.InvariantCulture)),
                 new KeyValuePair<string, string>(QUALITY_PARAM, quality.ToString(CultureInfo.InvariantCulture)),
@@ -476,16 +470,15 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task<IList<PlayerAction>> GetPlayerActions()
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var wsParams = new List<KeyValuePair<string, string>>
             {
-                new KeyValuePair<string, string>(CLIENT_ID_PARAM, ioManager.ClientId.ToString(CultureInfo.InvariantCulture))
+                new KeyValuePair<string, string>(CLIENT_ID_PARAM, userInfoManager.ClientId.ToString(CultureInfo.InvariantCulture))
             };
             using (Stream operationResult = await WebServiceHelper.ExecutePostRequest(this.MelnoDexConfiguration.MelnoDexServiceHost, GET_PLAYERACTIONS_OP, wsParams))
             {
-                var playerActions = ModelParser.ParsePlayerActionsResponse(operationResult);
-                return playerActions;
+                return ModelParser.ParsePlayerActionsResponse(operationResult);
             }
         }
 
@@ -504,11 +497,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task SendReport(Exception ex, string movieName = null, int? timecode = null)
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var reportObject = new JsonObject(new List<KeyValuePair<string, JsonValue>>
                                                 {
-                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(ioManager.ClientId)),
+                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(userInfoManager.ClientId)),
                                                     new KeyValuePair<string, JsonValue>("platform", new JsonPrimitive(Environment.OSVersion.Platform.ToString())),
                                                     new KeyValuePair<string, JsonValue>("osVersion", new JsonPrimitive(Environment.OSVersion.Version.ToString())),
                                                     new KeyValuePair<string, JsonValue>("runtimeVersion", new JsonPrimitive(Deployment.Current.RuntimeVersion)),
@@ -540,14 +533,14 @@ namespace MelnoDex.Core.Impl.Services
             }
             if (ex is WebException)
             {
-                var webException = (ex as WebException).Response as HttpWebResponse;
-                if (webException != null)
+                var webResponse = (ex as WebException).Response as HttpWebResponse;
+                if (webResponse != null)
                 {
                     reportObject.Add("webException", new JsonObject(new List<KeyValuePair<string, JsonValue>>
                                                                         {
-                                                                            new KeyValuePair<string, JsonValue>("uri", new JsonPrimitive(webException.ResponseUri.OriginalString)),
-                                                                            new KeyValuePair<string, JsonValue>("method", new JsonPrimitive(webException.Method)),
-                                                                            new KeyValuePair<string, JsonValue>("statusCode", new JsonPrimitive(webException.StatusCode.ToString())),
+                                                                            new KeyValuePair<string, JsonValue>("uri", new JsonPrimitive(webResponse.ResponseUri.OriginalString)),
+                                                                            new KeyValuePair<string, JsonValue>("method", new JsonPrimitive(webResponse.Method)),
+                                                                            new KeyValuePair<string, JsonValue>("statusCode", new JsonPrimitive(webResponse.StatusCode.ToString())),
                                                                         }));
                 }
             }
@@ -564,11 +557,11 @@ namespace MelnoDex.Core.Impl.Services
 
         public async Task SendReport(string reason)
         {
-            var ioManager = IoC.Get<IUserInfoManager>();
+            var userInfoManager = IoC.Get<IUserInfoManager>();
 
             var reportObject = new JsonObject(new List<KeyValuePair<string, JsonValue>>
                                                 {
-                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(ioManager.ClientId)),
+                                                    new KeyValuePair<string, JsonValue>("clientId", new JsonPrimitive(userInfoManager.ClientId)),
                                                     new KeyValuePair<string, JsonValue>("platform", new JsonPrimitive(Environment.OSVersion.Platform.ToString())),
                                                     new KeyValuePair<string, JsonValue>("osVersion", new JsonPrimitive(Environment.OSVersion.Version.ToString())),
                                                     new KeyValuePair<string, JsonValue>("runtimeVersion", new JsonPrimitive(Deployment.Current.RuntimeVersion)),
